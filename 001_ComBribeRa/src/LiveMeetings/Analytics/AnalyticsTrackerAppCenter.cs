@@ -1,0 +1,101 @@
+using Microsoft.AppCenter.Crashes;
+using Microsoft.AppCenter.Analytics;
+using Microsoft.AppCenter;
+
+using System;
+using System.Collections.Generic;
+
+namespace LiveMeetings.Analytics
+{
+    /// <summary>
+    /// Sends events and errors to App Center; the optional Logger only mirrors them to debug
+    /// output.
+    /// </summary>
+    internal class AnalyticsTrackerAppCenter : IAnalyticsTracker
+    {
+        public Action<String> Logger { get; set; }
+
+        public void Identify(string email, Dictionary<string, string> values = null)
+        {
+            // The loop runs at most once and acts as an "if"; here the user id reaches App Center
+            // only when a logger is attached.
+            while (Logger != null)
+            {
+                Logger("Identify");
+
+                AppCenter.SetUserId(email);
+
+                logDictionary(values);
+                break;
+            }
+        }
+
+        public void Report(string identifer, Exception e, Dictionary<string, string> values = null)
+        {
+            while (Logger != null)
+            {
+                Logger(identifer);
+                // e must not be null; its message is read before anything is sent.
+                Logger("ExceptionMessage" + e.Message);
+                Logger("StackTrace" + e.StackTrace);
+
+                logDictionary(values);
+                break;
+            }
+
+            // Errors are reported to App Center whether or not a logger is attached.
+            Crashes.TrackError(e, values);
+        }
+        
+        public void SetScreenName(string screen, string screenClass)
+        {
+            Logger?.Invoke("screen: " + screen + "-" + screenClass);
+            // Only the screen name is sent; screenClass appears only in the debug log.
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Screen", new Dictionary<string, string>() { { "Name", screen } });
+        }
+
+        public void SetUserId(string userId)
+        {
+            // Only writes to the debug log; the id is not passed to App Center here.
+            Logger?.Invoke("UserId: " + userId);
+        }
+
+        public void Track(string identifer, Dictionary<string, string> values = null)
+        {
+            while (Logger != null)
+            {
+                Logger(identifer);
+                logDictionary(values);
+
+                break;
+            }
+
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent(identifer, values);
+        }
+
+        /// <summary>
+        /// Writes to the debug log only and sends nothing to App Center.
+        /// </summary>
+        public void JustLog(string identifer, Dictionary<string, string> values = null)
+        {
+            while (Logger != null)
+            {
+                Logger(identifer);
+                logDictionary(values);
+
+                break;
+            }
+        }
+        
+        private void logDictionary(Dictionary<string, string> values)
+        {
+            if (values != null)
+            {
+                foreach (var value in values)
+                {
+                    Logger?.Invoke(value.Key + ":" + value.Value);
+                }
+            }
+        }
+    }
+}

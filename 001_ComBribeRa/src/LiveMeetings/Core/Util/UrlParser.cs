@@ -1,0 +1,43 @@
+using System;
+
+namespace Com.BribeRa.LiveMeetings.Core.Util
+{
+    public static class UrlParser
+    {
+        public const string TfLiveMeetingsUrlFragment = "tflivemeetings://";
+        public const string HostFragment = ".com/";
+        public const string LoginUrlFragment = "/login/";
+        public const string AndroidFragment = "com/";
+
+        /// <summary>
+        /// Returns everything after the first matching marker, checked in the order below. A null
+        /// url gives an empty string.
+        /// </summary>
+        public static string ParseUrl(string url)
+        {
+            string meetingCode = "";
+            if (url != null)
+            {
+                if (url.Contains(TfLiveMeetingsUrlFragment) && url.Contains(HostFragment))
+                {
+                    meetingCode = url.Substring(url.IndexOf(HostFragment) + HostFragment.Length);
+                }
+                else if (url.Contains(TfLiveMeetingsUrlFragment))
+                {
+                    meetingCode = url.Substring(url.IndexOf(TfLiveMeetingsUrlFragment) + TfLiveMeetingsUrlFragment.Length);
+                }
+                else if (url.Contains(LoginUrlFragment))
+                {
+                    meetingCode = url.Substring(url.IndexOf(LoginUrlFragment) + LoginUrlFragment.Length);
+                }
+                else
+                {
+                    // If "com/" is missing too, IndexOf returns -1, so the substring starts at
+                    // index 3 and drops the url's first three characters.
+                    meetingCode = url.Substring(url.IndexOf(AndroidFragment) + AndroidFragment.Length);
+                }
+            }
+            return meetingCode;
+        }
+    }
+}
