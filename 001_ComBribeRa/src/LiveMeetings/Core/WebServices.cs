@@ -1,3 +1,5 @@
+using System;
+
 namespace Com.BribeRa.LiveMeetings.Core
 {
     public static class WebServices
@@ -18,7 +20,7 @@ namespace Com.BribeRa.LiveMeetings.Core
 
         private const string SocketServerCert = "ws://cert-socket-v2.meetings-cloud.example";
         private const string SocketServerProd = "ws://socket-v2.meetings-cloud.example";
-        public const int SocketServerPort = 80;
+        public static readonly int SocketServerPort = int.Parse(Environment.GetEnvironmentVariable("LIVEMEETINGS_SOCKET_PORT") ?? "80");
 
         /// <summary>
         /// Format with a stream or participant id to get its desktop-share stream name, e.g. "42"
@@ -27,11 +29,13 @@ namespace Com.BribeRa.LiveMeetings.Core
         public const string DesktopStream = "{0}-desktop";
 
         /// <summary>
-        /// Changing these aliases switches every endpoint to another environment at compile time,
-        /// because the URLs below are constants built from them.
+        /// Changing these aliases switches every endpoint to another environment, because the URLs
+        /// below are built from them. LIVEMEETINGS_API, when set, replaces the host of every
+        /// address the app calls, and LIVEMEETINGS_SOCKET and LIVEMEETINGS_SOCKET_PORT the socket
+        /// server, so the app can be pointed at a server on this machine.
         /// </summary>
-        public const string Host = Prod;
-        public const string SocketServer = SocketServerProd;
+        public static readonly string Host = ApiHost(Prod);
+        public static readonly string SocketServer = Environment.GetEnvironmentVariable("LIVEMEETINGS_SOCKET") ?? SocketServerProd;
         /// <summary>
         /// {0} is filled with the meeting identifier to build the join link shared in invites.
         /// </summary>
@@ -45,7 +49,7 @@ namespace Com.BribeRa.LiveMeetings.Core
         /// </summary>
         public const string UpgradeAppErrorCode = "INVALID_DEVICE_DETAILS";
 
-        public const string PostLogin = Host + "/auth-token";
+        public static readonly string PostLogin = Host + "/auth-token";
         public const string PostLoginAccountNumberParam = "accountNumber";
         public const string PostLoginPasswordParam = "password";
         public const string PostLoginTimeoutParam = "timeout";
@@ -53,18 +57,18 @@ namespace Com.BribeRa.LiveMeetings.Core
         /// <summary>
         /// {0} is the auth token itself, so the token appears in the request path.
         /// </summary>
-        public const string GetUserViaAuthToken = Host + "/auth-token/{0}";
+        public static readonly string GetUserViaAuthToken = Host + "/auth-token/{0}";
 
-        public const string ResetPassword = "https://ssl.meetings-portal.example/secure/app/login/_pwd.asp";
+        public static readonly string ResetPassword = ApiHost("https://ssl.meetings-portal.example") + "/secure/app/login/_pwd.asp";
         public const string ResetPasswordParameter = "uid";
 
-        public const string MeetingLookup = Host + "/meetings/{0}";
+        public static readonly string MeetingLookup = Host + "/meetings/{0}";
 
         /// <summary>
         /// {0} is the user id and {1} the meeting id; the same order is used by every
         /// users/meetings route.
         /// </summary>
-        public const string SendMeetingInvites = Host + "/users/{0}/meetings/{1}/invite";
+        public static readonly string SendMeetingInvites = Host + "/users/{0}/meetings/{1}/invite";
         public const string SendMeetingInvitesNameParameter = "name";
         public const string SendMeetingInvitesEmailParameter = "email_address";
         public const string SendMeetingInvitesRecipientsParameter = "recipients";
@@ -75,10 +79,10 @@ namespace Com.BribeRa.LiveMeetings.Core
         /// Start and end dates go straight into the query string, so they must already be in a form
         /// the server accepts and is URL-safe.
         /// </summary>
-        public const string AllMeetings = Host + "/users/{0}/meetings?filters[startDate]={1}&filters[endDate]={2}";
-        public const string AllRecurringMeetings = Host + "/users/{0}/meeting-recurrences?filters[startDate]={1}&filters[endDate]={2}";
+        public static readonly string AllMeetings = Host + "/users/{0}/meetings?filters[startDate]={1}&filters[endDate]={2}";
+        public static readonly string AllRecurringMeetings = Host + "/users/{0}/meeting-recurrences?filters[startDate]={1}&filters[endDate]={2}";
 
-        public const string MeetingCreate = Host + "/users/{0}/meetings";
+        public static readonly string MeetingCreate = Host + "/users/{0}/meetings";
         public const string MeetingCreateNameParameter = "name";
         public const string MeetingCreateDescriptionParameter = "description";
         public const string MeetingCreateStartDateParameter = "startDate";
@@ -87,22 +91,22 @@ namespace Com.BribeRa.LiveMeetings.Core
         public const string MeetingCreateRecurringParameter = "isRecurring";
         public const string MeetingCreateRecurrenceIdParameter = "meetingRecurrenceId";
 
-        public const string MeetingRecurrenceCreate = Host + "/users/{0}/meeting-recurrences";
+        public static readonly string MeetingRecurrenceCreate = Host + "/users/{0}/meeting-recurrences";
         public const string MeetingRecurrenceCreateEndDateParameter = "recurrenceEndDate";
         public const string MeetingRecurrenceCreateFrequencyParameter = "recurrenceFrequency";
 
         /// <summary>
         /// Update and delete share one address; only the HTTP method tells them apart.
         /// </summary>
-        public const string MeetingUpdate = Host + "/users/{0}/meetings/{1}";
+        public static readonly string MeetingUpdate = Host + "/users/{0}/meetings/{1}";
         public const string MeetingUpdateNameParameter = "name";
         public const string MeetingUpdateDescriptionParameter = "description";
         public const string MeetingUpdateStartDateParameter = "startDate";
 
-        public const string MeetingDelete = Host + "/users/{0}/meetings/{1}";
-        public const string MeetingRecurrenceDelete = Host + "/users/{0}/meeting-recurrences/{1}";
+        public static readonly string MeetingDelete = Host + "/users/{0}/meetings/{1}";
+        public static readonly string MeetingRecurrenceDelete = Host + "/users/{0}/meeting-recurrences/{1}";
 
-        public const string CreateUser = Host + "/meetings/{0}/attendees";
+        public static readonly string CreateUser = Host + "/meetings/{0}/attendees";
         public const string CreateUserNameParameter = "name";
         public const string CreateUserStateParameter = "state";
         public const string CreateUserJoinTimeParameter = "joinTime";
@@ -111,17 +115,22 @@ namespace Com.BribeRa.LiveMeetings.Core
         /// These routes use the singular "user" and "meeting" segments, unlike the plural routes
         /// above; they must be kept exactly as the server expects.
         /// </summary>
-        public const string LaunchMeetingToken = Host + "/user/{0}/meetings/{1}/owner";
+        public static readonly string LaunchMeetingToken = Host + "/user/{0}/meetings/{1}/owner";
 
-        public const string MeetingPresentations = Host + "/meetings/{0}/presentations";
-        public const string MeetingPresentation = Host + "/meetings/{0}/presentations/{1}";
+        public static readonly string MeetingPresentations = Host + "/meetings/{0}/presentations";
+        public static readonly string MeetingPresentation = Host + "/meetings/{0}/presentations/{1}";
 
-        public const string GetAttendee = Host + "/meeting/{0}/attendee/{1}";
+        public static readonly string GetAttendee = Host + "/meeting/{0}/attendee/{1}";
 
-        public const string PostOpenTokToken = Host + "/meetings/{0}/opentok/token";
-        public const string PostLiveSwitchRegisterToken = Host + "/meetings/{0}/liveswitch/token/register";
-        public const string PostLiveSwitchJoinToken = Host + "/meetings/{0}/liveswitch/token/join";
+        public static readonly string PostOpenTokToken = Host + "/meetings/{0}/opentok/token";
+        public static readonly string PostLiveSwitchRegisterToken = Host + "/meetings/{0}/liveswitch/token/register";
+        public static readonly string PostLiveSwitchJoinToken = Host + "/meetings/{0}/liveswitch/token/join";
 
-        public const string PostFile = Host + "/user/{0}/meetings/{1}/files";
+        public static readonly string PostFile = Host + "/user/{0}/meetings/{1}/files";
+
+        private static string ApiHost(string host)
+        {
+            return Environment.GetEnvironmentVariable("LIVEMEETINGS_API") ?? host;
+        }
     }
 }

@@ -53,7 +53,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Constants
 
             MeetingDescription = new Label();
             MeetingDescription.SetBinding(Label.TextProperty, nameof(MeetingLookup.Description));
-            MeetingDescription.SetBinding(IsVisibleProperty, nameof(MeetingLookup.ShowDescription));
+            MeetingDescription.SetBinding(VisualElement.IsVisibleProperty, nameof(MeetingLookup.ShowDescription));
 
             MeetingStartTime = new Label();
             MeetingStartTime.SetBinding(Label.TextProperty, nameof(MeetingLookup.MeetingStartTime));
@@ -74,7 +74,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Constants
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 Source = "ic_lock_outline_black_24dp",
             };
-            LockImage.SetBinding(IsVisibleProperty, nameof(MeetingLookup.PrivateMeeting));
+            LockImage.SetBinding(VisualElement.IsVisibleProperty, nameof(MeetingLookup.PrivateMeeting));
 
 
             LaunchButton = new Button
@@ -87,7 +87,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Constants
             // The button passes its whole MeetingLookup to the launch handler, so the handler
             // needs no lookup of its own.
             LaunchButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
-            LaunchButton.SetBinding(IsVisibleProperty, nameof(MeetingLookup.MeetingCanLaunch));
+            LaunchButton.SetBinding(VisualElement.IsVisibleProperty, nameof(MeetingLookup.MeetingCanLaunch));
             // Handlers are attached once per cell; recycled cells keep the same handlers and only
             // their binding context changes.
             LaunchButton.Clicked += LaunchMeetingHandler;

@@ -1,3 +1,4 @@
+using BribeRa.Mobile.Helpers.Models;
 using System;
 using Com.BribeRa.Mobile.Core.Date;
 using Com.BribeRa.LiveMeetings.Core.Resources;
@@ -6,7 +7,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Models
     /// <summary>
     /// Question asked by a participant, with its time shown in local time.
     /// </summary>
-    public class ParticipantQuestion : ObservableModel
+    public class ParticipantQuestion : ObservableObject
     {
         public MeetingParticipant User { get; set; }
 

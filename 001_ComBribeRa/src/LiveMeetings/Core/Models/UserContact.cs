@@ -1,8 +1,9 @@
+using BribeRa.Mobile.Helpers.Models;
 using Newtonsoft.Json;
 
 namespace Com.BribeRa.LiveMeetings.Core.Models
 {
-    public class UserContact : ObservableModel
+    public class UserContact : ObservableObject
     {
         private bool isSelected;
 

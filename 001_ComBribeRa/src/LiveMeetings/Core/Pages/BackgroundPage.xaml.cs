@@ -28,9 +28,9 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
 		void OnCancelTapped(System.Object sender, System.EventArgs args) => Navigation.PopModalAsync();
 
-		void BackgroundTapped(System.Object sender, Xamarin.Forms.SelectedItemChangedEventArgs args)
+		void BackgroundTapped(System.Object sender, Xamarin.Forms.SelectionChangedEventArgs args)
 		{
-			var background = BackgroundList.SelectedItem as CustomBackground;
+			var background = BackgroundList.SelectedItem as SocketServer.Events.CustomBackground;
 			var meetingBackgroundEvent = new MeetingBackgroundChange(ViewModel.MeetingHash, ViewModel.Me,
 				background.Name, null);
 			LiveMeetingsApp.SocketServer.Emit("send", (meetingBackgroundEvent.ToJObject()));

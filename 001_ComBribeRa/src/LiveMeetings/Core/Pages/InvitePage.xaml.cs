@@ -1,14 +1,11 @@
-using Com.BribeRa.LiveMeetings.Core.Business;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Com.BribeRa.LiveMeetings.Core.ViewModels;
 using Com.BribeRa.LiveMeetings.Core.Resources;
-using Com.BribeRa.LiveMeetings.Core.Factories;
 using System.Xml.Serialization;
 using System.Windows;
-using Com.BribeRa.LiveMeetings.Core.Clients;
 
 namespace Com.BribeRa.LiveMeetings.Core.Pages
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BribeRa.Mobile.WebServices.Models;
+using Com.BribeRa.LiveMeetings.Core.Resources;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -40,9 +41,9 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
 
 			if (timeout)
-				LiveMeetingsApp.Message(Resources.AppResources.SessionTimeout);
+				LiveMeetingsApp.Message(AppResources.SessionTimeout);
 
-			CopyrightLbl.Text = string.Format(Resources.AppResources.Copyright, DateTime.Now.Year);
+			CopyrightLbl.Text = string.Format(AppResources.Copyright, DateTime.Now.Year);
 
 			// Login stays disabled until both fields are non-empty; each handler checks its own
 			// new text plus the other field.
@@ -72,7 +73,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
 		private void OnJoinMeetingInfoClicked(object sender, EventArgs args)
 		{
-			DisplayAlert(Resources.AppResources.JoinMeetingTeachTitle, Resources.AppResources.JoinMeetingTeachMessage, Resources.AppResources.Ok);
+			DisplayAlert(AppResources.JoinMeetingTeachTitle, AppResources.JoinMeetingTeachMessage, AppResources.Ok);
 		}
 
 		private void KeepMeLoggedInGestureRecognizer(object sender, EventArgs args)
@@ -86,7 +87,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 			// length.
 			if (string.IsNullOrWhiteSpace(MemberId.Text) || string.IsNullOrWhiteSpace(Password.Text))
 			{
-				ViewModel.ErrorMsg = Resources.AppResources.Error_Missing_Invalid;
+				ViewModel.ErrorMsg = AppResources.Error_Missing_Invalid;
 				return;
 			}
 

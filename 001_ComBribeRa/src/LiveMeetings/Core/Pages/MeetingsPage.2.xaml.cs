@@ -14,6 +14,24 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 {
     public partial class MeetingsPage : OrientationAwarePage, IMeetingsPage
     {
+        private Grid ContentGrid, PresentationGrid;
+        private Frame PresentationFrame;
+        private RowDefinition PresenterControlRow;
+        private StackLayout PresenterControls, ButtonBar;
+        private ScrollView VideoLayout;
+        private FlexLayout FlexGrid;
+        private SvgCachedImage TextNoShare;
+        private CachedImage ImageSlideCurrent;
+        private VideoPlayer VideoSlide;
+        private ParticipantStream DesktopStream;
+        private WebView WebViewShare;
+        private Whiteboard Whiteboard;
+        private Button StartButton;
+        private ThemeImage EndPresentation, ImagePresentations, ImageChat, ImageParticipant, ImageWhiteboard, ImageInvite, ImageQuestion;
+        private HostView OwnerStream, HostStream;
+        private ParticipantView OwnerVideo, HostVideo;
+        private AttendeePod UserPod;
+
         /// <summary>
         /// Builds the page in code; the participant waiting room is added to the root grid last, so
         /// it draws over the meeting content when shown.

@@ -6,9 +6,7 @@ using FFImageLoading.Forms;
 using BribeRa.Mobile.Helpers.Pages;
 using Xamarin.Forms;
 using Com.BribeRa.LiveMeetings.Core.Models;
-using Com.BribeRa.LiveMeetings.Core.Helpers;
 using Com.BribeRa.LiveMeetings.Core.Resources;
-using Com.BribeRa.LiveMeetings.Core.Apis;
 using Com.BribeRa.LiveMeetings.Core.Controls;
 
 namespace Com.BribeRa.LiveMeetings.Core.Pages

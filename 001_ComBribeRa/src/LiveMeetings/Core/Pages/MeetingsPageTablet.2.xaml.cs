@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
-using Com.BribeRa.LiveMeetings.Core.Abstractions;
-using Com.BribeRa.LiveMeetings.Core.Exceptions;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.ViewModels;
@@ -13,7 +11,6 @@ using FFImageLoading.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Com.BribeRa.LiveMeetings.Core.Consts.AppConsts;
 
 namespace Com.BribeRa.LiveMeetings.Core.Pages {
     public partial class MeetingsPageTablet : global::BribeRa.Mobile.Helpers.Pages.OrientationAwarePage, IMeetingsPage {

@@ -1,25 +1,16 @@
-using Com.BribeRa.LiveMeetings.Core.PageModels;
 using BribeRa.Mobile.Helpers.Pages;
-using BribeRa.Livemeetings.Pluginterface;
 using Com.BribeRa.LiveMeetings.Core.Services;
-using Com.BribeRa.LiveMeetings.Core.Messages;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Xamarin.Forms;
 using Polly;
 using Xamarin.Essentials;
 using FFImageLoading;
-using Com.BribeRa.LiveMeetings.Core.Session;
-using Com.BribeRa.LiveMeetings.Core.Diagnostics.Log;
 using Com.BribeRa.LiveMeetings.Core.ValueConverters;
-using Com.BribeRa.LiveMeetings.Core.Vendor;
-using BribeRa.Mobile.Extensions;
 using Com.BribeRa.LiveMeetings.Core.Extensions;
 
 using BribeRa.Mobile.ColorPicker.Control;
 using Com.BribeRa.LiveMeetings.Core.Controls;
 using Image = Com.BribeRa.LiveMeetings.Core.Controls.ThemeImage;
-using Com.BribeRa.LiveMeetings.Core.Media;
-using Com.BribeRa.LiveMeetings.Core.Interfaces.Mobile;
 
 namespace Com.BribeRa.LiveMeetings.Core.Pages
 {

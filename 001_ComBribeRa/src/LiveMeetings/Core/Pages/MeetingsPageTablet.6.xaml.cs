@@ -2,11 +2,9 @@ using System;
 using Com.BribeRa.LiveMeetings.Core.Controls;
 using Com.BribeRa.LiveMeetings.Core.Extensions;
 using Com.BribeRa.LiveMeetings.Core.Services;
-using Com.BribeRa.LiveMeetings.Core.Utils;
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
 using BribeRa.Mobile.Helpers.Pages;
-using BribeRa.Mobile.ColorPicker;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Com.BribeRa.LiveMeetings.Core.Controls;
 using Com.BribeRa.LiveMeetings.Core.Models;
-using Com.BribeRa.LiveMeetings.Core.Services.Http;
 using Com.BribeRa.LiveMeetings.Core.Views;
 using Com.BribeRa.LiveMeetings.Core.ViewModels;
 using LiveMeetings.Analytics;
 using Newtonsoft.Json;
 using BribeRa.Mobile.ColorPicker.Control;
 using BribeRa.Mobile.Controls;
-using BribeRa.Mobile.Core.Models.Rest;
-using BribeRa.Mobile.Core.Services.Toast;
 using BribeRa.Mobile.Helpers.Pages;
-using BribeRa.Mobile.Toasts.Core;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -63,6 +59,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
     public MeetingsPageTablet(Meeting meeting)
     {
       InitializeComponent();
+      ListMessages.ItemTemplate = new DataTemplate(CreateMessageCell);
+      ListParticipants.ItemTemplate = new DataTemplate(new AttendeeActionsTemplate { root = this }.LoadDataTemplate);
+      ListPresentations.ItemTemplate = new DataTemplate(new LanguageTemplate { root = this }.LoadDataTemplate);
+      ListSlides.ItemTemplate = new DataTemplate(new AttachmentTemplate { root = this }.LoadDataTemplate);
 
       ViewModel = new MeetingsPageViewModel(meeting);
 

@@ -5,9 +5,9 @@ namespace Com.BribeRa.LiveMeetings.Core.Util
     public static class UrlParser
     {
         public const string TfLiveMeetingsUrlFragment = "tflivemeetings://";
-        public const string HostFragment = ".com/";
+        public const string HostFragment = ".example/";
         public const string LoginUrlFragment = "/login/";
-        public const string AndroidFragment = "com/";
+        public const string AndroidFragment = "example/";
 
         /// <summary>
         /// Returns everything after the first matching marker, checked in the order below. A null
@@ -32,8 +32,8 @@ namespace Com.BribeRa.LiveMeetings.Core.Util
                 }
                 else
                 {
-                    // If "com/" is missing too, IndexOf returns -1, so the substring starts at
-                    // index 3 and drops the url's first three characters.
+                    // If "example/" is missing too, IndexOf returns -1, so the substring starts at
+                    // index 7 and drops the url's first seven characters.
                     meetingCode = url.Substring(url.IndexOf(AndroidFragment) + AndroidFragment.Length);
                 }
             }

@@ -49,7 +49,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             // Subscribe before Connect so events sent right after the connection opens are not
             // missed.
             LiveMeetingsApp.SocketServer.EventReceived += socketServerEventHanadler;
-            LiveMeetingsApp.SocketServer.Connect("wss://socket.meetings.example", 443, 5);
+            LiveMeetingsApp.SocketServer.Connect(WebServices.SocketServer, WebServices.SocketServerPort, 5);
         }
 
         public void DisconnectFromSocketServer()
@@ -130,7 +130,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         public async Task<OpenTokToken> GetOpenTokToken(string meetingHash)
         {
             // The OpenTok token request needs no body, only the meeting hash in the path.
-            return await Post<OpenTokToken>(@"https://api.meetings.example/meetings/" + meetingHash + "/opentok/token", new KeyValuePair<string, string>[] { }, "GetOpenTokToken");
+            return await Post<OpenTokToken>(string.Format(WebServices.PostOpenTokToken, meetingHash), new KeyValuePair<string, string>[] { }, "GetOpenTokToken");
         }
 
         public async Task<OpenTokToken> GetLiveSwitchRegisterToken(string meetingHash, string userId, string deviceId, string clientId)
@@ -143,7 +143,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             };
 
             // The register token is read into the same OpenTokToken shape as the OpenTok call.
-            return await Post<OpenTokToken>($"https://api.meetings.example/meetings/{meetingHash}/liveswitch/token/register", postBody, "GetLiveSwitchRegisterToken");
+            return await Post<OpenTokToken>(string.Format(WebServices.PostLiveSwitchRegisterToken, meetingHash), postBody, "GetLiveSwitchRegisterToken");
         }
 
         public async Task<LaunchMeetingToken> GetLiveSwitchJoinToken(string meetingHash, string userId, string deviceId, string clientId)
@@ -155,7 +155,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                 new KeyValuePair<string, string>("clientId", clientId),
             };
 
-            return await Post<LaunchMeetingToken>($"https://api.meetings.example/meetings/{meetingHash}/liveswitch/token/join", postBody, "GetLiveSwitchJoinToken");
+            return await Post<LaunchMeetingToken>(string.Format(WebServices.PostLiveSwitchJoinToken, meetingHash), postBody, "GetLiveSwitchJoinToken");
         }
 
 

@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using Polly;
 using BribeRa.Mobile.Helpers.Collections;
 using BribeRa.Mobile.WebServices.Models;
+using CustomBackground = Com.BribeRa.LiveMeetings.Core.SocketServer.Events.CustomBackground;
 
 namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 	public class BackgroundViewModel : LiveMeetingsWebServiceViewModel {
@@ -50,7 +51,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 
 			using (var file = File.Open(path, FileMode.Open)) {
 				// Every file is sent with the JPEG content type whatever its extension.
-				var result = await PostFile<UploadFileResponse>($"https://api.example/user/{Member.AccountNumber}/meetings/{MeetingHash}/files", fileName, file, "image/jpeg");
+				var result = await PostFile<UploadFileResponse>(string.Format(WebServices.PostFile, Member.AccountNumber, MeetingHash), fileName, file, "image/jpeg", null);
 				if(!result.IsError) {
 					// The local copy is deleted only after a successful upload; on failure it
 					// stays on disk.

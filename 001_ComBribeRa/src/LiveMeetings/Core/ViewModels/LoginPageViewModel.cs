@@ -101,7 +101,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
 
             // Only a non-error result goes on to the subscription and charity checks; an error
             // shows the server message instead.
-            var result = await Post<AuthToken>("https://api.meetings-cloud.example/auth-token", data, nameof(Login));
+            var result = await Post<AuthToken>(WebServices.PostLogin, data, nameof(Login));
             if (!result.IsError)
             {
                 if (!result.User.Account.HasMonthlySubscription)
@@ -175,7 +175,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
             if (!string.IsNullOrWhiteSpace(authToken))
             {
                 // The token travels in the URL path.
-                var url = String.Format("https://api.meetings-cloud.example/auth-token/{0}", authToken);
+                var url = String.Format(WebServices.GetUserViaAuthToken, authToken);
                 var member = await Get<Member>(url, nameof(CheckAuthTokenStatus));
                 if (!member.IsError)
                 {

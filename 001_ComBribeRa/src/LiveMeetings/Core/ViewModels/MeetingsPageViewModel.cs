@@ -7,9 +7,7 @@ using Newtonsoft.Json.Linq;
 using Com.BribeRa.LiveMeetings.Core.Pages;
 using System.Linq;
 using Com.BribeRa.LiveMeetings.Core.Resources;
-using Xamarin.Essentials.Implementation;
 using Com.BribeRa.Mobile;
-using Com.BribeRa.LiveMeetings.Core.Exceptions;
 using Microsoft.AppCenter.Analytics;
 using System.Collections.Generic;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
@@ -332,7 +330,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             }
         }
 
-        public string MeetingUrl => $"https://meetings.bribera.example/en/login/{Meeting.Id}";
+        public string MeetingUrl => string.Format(WebServices.MeetingUrl, Meeting.Id);
         public bool ShowPresenterControls => IsPresenter && Presentation != null;
 
         //Meeting Started
@@ -1114,7 +1112,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     // CustomBackground is replaced only when the event carries one. Otherwise the
                     // previous custom URL is kept.
                     if (lobbyBackgroundUrlEvent.Data.CustomBackground != null) {
-                        Meeting.Data.Settings.CustomBackground = new CustomBackground() {
+                        Meeting.Data.Settings.CustomBackground = new Models.CustomBackground() {
                             Url = lobbyBackgroundUrlEvent.Data.CustomBackground?.Url
                         };
                     }

@@ -184,7 +184,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Views
         private void OnSwitchCameraTapped(object sender, EventArgs args)
         {
             // Any direction other than Front becomes Front.
-            Direction = Direction == CameraDirection.Front ? CameraDirection.Back : CameraDirection.Front;
+            Direction = Direction == CameraDirection.Front ? CameraDirection.Rear : CameraDirection.Front;
             SwitchCameraAction?.Invoke(Direction);
         }
 

@@ -7,7 +7,7 @@ using BribeRa.Mobile.ColorPicker.Control;
 namespace Com.BribeRa.LiveMeetings.Core.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ColorPickerDialog : CustomDialog
+    public partial class ColorPickerDialog : global::BribeRa.Mobile.Views.CustomDialog
     {
 
         public readonly static BindableProperty SelectedColorProperty = BindableProperty.Create(
