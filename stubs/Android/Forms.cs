@@ -132,6 +132,7 @@ namespace Xamarin.Forms.Platform.Android
             while (page != null)
             {
                 Watch(page);
+                page.IsPlatformEnabled = true;
                 if (page is NavigationPage navigation)
                 {
                     page = navigation.CurrentPage;
@@ -321,6 +322,8 @@ namespace Xamarin.Forms
 
         public static bool IsInitialized { get; private set; }
 
+        private static readonly object dialogs = new object();
+
         /// <summary>
         /// The idiom is LIVEMEETINGS_IDIOM (Phone or Tablet, Phone by default); the screen is
         /// LIVEMEETINGS_SCREEN as WIDTHxHEIGHT, by default that of a phone or tablet held upright.
@@ -338,12 +341,12 @@ namespace Xamarin.Forms
 
             if (!IsInitialized)
             {
-                MessagingCenter.Subscribe<Page, AlertArguments>(activity, Page.AlertSignalName, (page, alert) =>
+                MessagingCenter.Subscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName, (page, alert) =>
                 {
                     Host.Write("ALERT: " + alert.Title + " | " + alert.Message);
                     alert.SetResult(Host.AnswerAlert(alert));
                 });
-                MessagingCenter.Subscribe<Page, ActionSheetArguments>(activity, Page.ActionSheetSignalName, (page, sheet) =>
+                MessagingCenter.Subscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName, (page, sheet) =>
                 {
                     Host.Write("ACTIONSHEET: " + sheet.Title + " | " + string.Join(", ", sheet.Buttons));
                     sheet.SetResult(Host.AnswerActionSheet(sheet));

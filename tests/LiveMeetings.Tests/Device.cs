@@ -28,9 +28,17 @@ namespace LiveMeetings.Tests
             }
         }
 
-        public static MainActivity Start(string link = null)
+        public static string Api => Environment.GetEnvironmentVariable("LIVEMEETINGS_API");
+
+        /// <summary>
+        /// sameDevice keeps the data of the last start, as a second launch on one phone would.
+        /// </summary>
+        public static MainActivity Start(string link = null, bool sameDevice = false)
         {
-            Environment.SetEnvironmentVariable("LIVEMEETINGS_DATA_DIR", Path.Combine(Path.GetTempPath(), "lm-test-" + Guid.NewGuid().ToString("N")));
+            if (!sameDevice)
+            {
+                Environment.SetEnvironmentVariable("LIVEMEETINGS_DATA_DIR", Path.Combine(Path.GetTempPath(), "lm-test-" + Guid.NewGuid().ToString("N")));
+            }
             var activity = new MainActivity { Intent = new Intent(link) };
             activity.PerformCreate(null);
             return activity;
@@ -48,6 +56,35 @@ namespace LiveMeetings.Tests
         public static void Until(Func<bool> done, string what)
         {
             Xunit.Assert.True(Host.RunUntil(done, Wait), what);
+        }
+
+        /// <summary>
+        /// The first element under root, in the page's tree, that is a T and matches.
+        /// </summary>
+        public static T Find<T>(Element root, Func<T, bool> match = null) where T : Element
+        {
+            if (root is T found && (match == null || match(found)))
+            {
+                return found;
+            }
+            return ((IElementController)root).LogicalChildren.Select(child => Find(child, match)).FirstOrDefault(child => child != null);
+        }
+
+        public static void Click(Button button) => ((IButtonController)button).SendClicked();
+
+        public static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+
+        /// <summary>
+        /// Logs in as the good account of the data file and waits for My Meetings.
+        /// </summary>
+        public static Com.BribeRa.LiveMeetings.Core.Pages.MyMeetingsPage LogIn(bool keepLoggedIn = false)
+        {
+            var login = WaitFor<Com.BribeRa.LiveMeetings.Core.Pages.LoginPage>();
+            login.FindByName<CheckBox>("CheckboxKeepLoggedin").IsChecked = keepLoggedIn;
+            login.FindByName<Entry>("MemberId").Text = "100123";
+            login.FindByName<Entry>("Password").Text = "secret";
+            Click(login.FindByName<Button>("LoginBtn"));
+            return WaitFor<Com.BribeRa.LiveMeetings.Core.Pages.MyMeetingsPage>();
         }
 
         public static int LineCount => Host.Lines.Count;

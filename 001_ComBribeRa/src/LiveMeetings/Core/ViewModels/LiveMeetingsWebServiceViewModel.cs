@@ -10,6 +10,14 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
     /// </summary>
     public abstract class LiveMeetingsWebServiceViewModel : BaseWebServiceViewModel
     {
+        /// <summary>
+        /// An expired session logs the member out, and the login page says why.
+        /// </summary>
+        protected LiveMeetingsWebServiceViewModel()
+        {
+            SessionTimeout += (sender, args) => Device.BeginInvokeOnMainThread(() => ((LiveMeetingsApp)Application.Current).Logout(timeout: true));
+        }
+
         public override string ApplicationName => LiveMeetingsApp.ApplicationName;
 
         public override int ApplicationVersion => LiveMeetingsApp.Version;

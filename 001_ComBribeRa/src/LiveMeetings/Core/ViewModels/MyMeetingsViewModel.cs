@@ -62,15 +62,16 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         public async Task<WebServiceError> LoadMeetings(bool showOverlay)
         {
             IsLoading = showOverlay;
+            var userId = Member.Id;
             var start = StartRange.Date.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
             var end = EndRange.Date.AddDays(1).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
-            var meetings = await GetList<MeetingLookup>(string.Format(WebServices.AllMeetings, Member.Id, start, end), "LoadMeetings");
+            var meetings = await GetList<MeetingLookup>(string.Format(WebServices.AllMeetings, userId, start, end), "LoadMeetings");
             if (meetings.IsError)
             {
                 IsLoading = false;
                 return meetings;
             }
-            var recurrences = await GetList<RecurrenceLookup>(string.Format(WebServices.AllRecurringMeetings, Member.Id, start, end), "LoadRecurringMeetings");
+            var recurrences = await GetList<RecurrenceLookup>(string.Format(WebServices.AllRecurringMeetings, userId, start, end), "LoadRecurringMeetings");
             IsLoading = false;
             if (recurrences.IsError)
             {

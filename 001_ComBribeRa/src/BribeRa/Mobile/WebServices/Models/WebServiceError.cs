@@ -14,8 +14,8 @@ namespace BribeRa.Mobile.WebServices.Models
 		public bool IsError
 		{
 			// Any non-zero code or non-blank message counts as an error even without a connection
-			// failure.
-			get { return (IsConnectionError || Code != 0 || !string.IsNullOrWhiteSpace(Message)); }
+			// failure, and so does an expired session, whose result carries no data.
+			get { return (Timeout || IsConnectionError || Code != 0 || !string.IsNullOrWhiteSpace(Message)); }
 		}
 
 		[JsonIgnore]
