@@ -29,10 +29,11 @@ const fromDay = (inDays, at) => {
   return new Date(Date.UTC(now.getUTCFullYear(), now.getUTCMonth(), now.getUTCDate() + inDays, h, m));
 };
 
-// Scheduled dates of a series, from its start until its end date, inclusive.
+// Scheduled dates of a series, from its start until the end of its end date's day.
 function scheduleDates(start, frequency, until) {
   const dates = [];
-  for (let d = new Date(start), i = 0; d <= until && i < 1000; i++) {
+  const end = until.getTime() + day;
+  for (let d = new Date(start), i = 0; d < end && i < 1000; i++) {
     const weekday = d.getUTCDay();
     if (frequency !== 'weekdaily' || (weekday !== 0 && weekday !== 6)) dates.push(new Date(d));
     if (frequency === 'daily' || frequency === 'weekdaily') d.setUTCDate(d.getUTCDate() + 1);
@@ -237,9 +238,11 @@ const routes = [
     const account = authorize(req, res, m[1]);
     const meeting = account && ownMeeting(res, account, m[2]);
     if (!meeting) return;
-    const recipients = body.recipients || [];
-    if (!recipients.length) return fail(res, 422, 'No recipients.');
-    log.push({ type: 'invite', meeting: meeting.hash, from: body.email_address, name: body.name, recipients, subject: body.subject, body: body.body });
+    // The sender and each contact come as strings that hold JSON.
+    const parse = (value) => (typeof value === 'string' ? JSON.parse(value) : value);
+    const recipients = (body.contacts || []).map(parse).filter((c) => /^[^@\s]+@[^@\s]+$/.test((c && c.email) || ''));
+    if (!recipients.length) return fail(res, 422, 'No valid recipients.');
+    log.push({ type: 'invite', meeting: meeting.hash, from: parse(body.contactInfo), recipients, subject: body.subject, message: body.message });
     ok(res, { result: 'sent', count: recipients.length });
   }],
   ['POST', /^\/user\/([^/]+)\/meetings\/([^/]+)\/files$/, async (req, res, m, body) => {

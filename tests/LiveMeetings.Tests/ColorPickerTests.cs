@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System;
 using BribeRa.Mobile.ColorPicker.Control;
 using Com.BribeRa.LiveMeetings.Core.Pages;
@@ -15,7 +16,7 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
-        public void PickerReportsEachColourSetAndRedrawsThroughItsRenderer()
+        public async Task PickerReportsEachColourSetAndRedrawsThroughItsRenderer()
         {
             var picker = new ColorPicker();
             Color reported = Color.Default;
@@ -30,7 +31,7 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
-        public void AppDialogShowsItsColourReportsThePickOnDoneAndClosesWithoutDoneAction()
+        public async Task AppDialogShowsItsColourReportsThePickOnDoneAndClosesWithoutDoneAction()
         {
             var dialog = new Com.BribeRa.LiveMeetings.Core.Views.ColorPickerDialog { SelectedColor = Color.Green };
             var picker = dialog.FindByName<ColorPicker>("ColorPicker");
@@ -53,7 +54,7 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
-        public void LibraryDialogReportsThePickOnDone()
+        public async Task LibraryDialogReportsThePickOnDone()
         {
             var dialog = new BribeRa.Mobile.ColorPicker.Dialog.ColorPickerDialog { SelectedColor = Color.Green };
             var picker = dialog.FindByName<ColorPicker>("ColorPicker");

@@ -11,6 +11,8 @@ using Xamarin.Forms.Platform.Android;
 namespace LiveMeetings.Tests
 {
     /// <summary>
+    /// Tests are async Task methods: a void test would wait for every async void the app started,
+    /// some of which go on after the test ends, on a main thread nobody runs any more.
     /// Starts the app as Android would, on a device of its own (a fresh data folder), against the
     /// stub server that LIVEMEETINGS_API names.
     /// </summary>
@@ -39,6 +41,8 @@ namespace LiveMeetings.Tests
             {
                 Environment.SetEnvironmentVariable("LIVEMEETINGS_DATA_DIR", Path.Combine(Path.GetTempPath(), "lm-test-" + Guid.NewGuid().ToString("N")));
             }
+            Host.AnswerAlert = alert => alert.Cancel == null;
+            Host.AnswerActionSheet = sheet => sheet.Cancel;
             var activity = new MainActivity { Intent = new Intent(link) };
             activity.PerformCreate(null);
             return activity;
@@ -69,6 +73,14 @@ namespace LiveMeetings.Tests
             }
             return ((IElementController)root).LogicalChildren.Select(child => Find(child, match)).FirstOrDefault(child => child != null);
         }
+
+        public static void Activate(MenuItem item) => ((IMenuItemController)item).Activate();
+
+        /// <summary>
+        /// Taps the navigation menu's row at index: My Meetings, Settings, Logout.
+        /// </summary>
+        public static void Menu(int index) =>
+            ((Com.BribeRa.LiveMeetings.Core.Pages.MainPage)Application.Current.MainPage).Flyout.FindByName<ListView>("MenuListView").NotifyRowTapped(index, null);
 
         public static void Click(Button button) => ((IButtonController)button).SendClicked();
 

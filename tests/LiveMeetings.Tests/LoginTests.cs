@@ -20,7 +20,7 @@ namespace LiveMeetings.Tests
     public class LoginTests
     {
         [Fact]
-        public void LogInOpensMyMeetings()
+        public async Task LogInOpensMyMeetings()
         {
             Device.Start();
             Device.LogIn();
@@ -33,7 +33,7 @@ namespace LiveMeetings.Tests
         [InlineData("100123", "wrong", null)]
         [InlineData("100456", "secret", nameof(AppResources.NoMonthlySubscription))]
         [InlineData("900789", "secret", nameof(AppResources.NoCharityAccounts))]
-        public void LogInRefusals(string account, string password, string message)
+        public async Task LogInRefusals(string account, string password, string message)
         {
             Device.Start();
             var login = Device.WaitFor<LoginPage>();
@@ -48,7 +48,7 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
-        public void KeepMeLoggedInSkipsLoginOnNextStartAndNotKeepingDropsTheToken()
+        public async Task KeepMeLoggedInSkipsLoginOnNextStartAndNotKeepingDropsTheToken()
         {
             Device.Start();
             Device.LogIn(keepLoggedIn: true);
@@ -62,19 +62,18 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
-        public void LogOutFromTheMenuReturnsToLoginAndForgetsTheToken()
+        public async Task LogOutFromTheMenuReturnsToLoginAndForgetsTheToken()
         {
             Device.Start();
             Device.LogIn(keepLoggedIn: true);
-            var menu = ((MainPage)Application.Current.MainPage).Flyout.FindByName<ListView>("MenuListView");
-            menu.NotifyRowTapped(2, null);
+            Device.Menu(2);
             Device.WaitFor<LoginPage>();
             Assert.Null(SecureStorage.GetAsync("AuthToken_key").Result);
             Assert.Null(LiveMeetingsApp.Member);
         }
 
         [Fact]
-        public void ExpiredSessionLogsOutWithTheSessionTimeoutMessage()
+        public async Task ExpiredSessionLogsOutWithTheSessionTimeoutMessage()
         {
             var token = LogInOnServer("1 second");
             Device.Start();
@@ -89,7 +88,7 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
-        public void ResetPasswordSendsItForTheMemberAndReturnsToLogin()
+        public async Task ResetPasswordSendsItForTheMemberAndReturnsToLogin()
         {
             Device.Start();
             var login = Device.WaitFor<LoginPage>();
@@ -106,7 +105,7 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
-        public void WebServiceRepliesBecomeErrorsTimeoutsAndConnectionFailures()
+        public async Task WebServiceRepliesBecomeErrorsTimeoutsAndConnectionFailures()
         {
             Device.Start();
             Device.WaitFor<LoginPage>();

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Android.Content;
 using Com.BribeRa.LiveMeetings.Core.Pages;
 using Com.BribeRa.LiveMeetings.Core.Util;
@@ -9,7 +10,7 @@ namespace LiveMeetings.Tests
     public class StartTests
     {
         [Fact]
-        public void StartWithoutLinkShowsLogin()
+        public async Task StartWithoutLinkShowsLogin()
         {
             Device.Start();
             Device.WaitFor<LoginPage>();
@@ -18,7 +19,7 @@ namespace LiveMeetings.Tests
         [Theory]
         [InlineData("tflivemeetings://meetings.app.example/ABC123")]
         [InlineData("https://meetings.app.example/ABC123")]
-        public void StartWithLinkShowsThatMeetingsJoinPage(string link)
+        public async Task StartWithLinkShowsThatMeetingsJoinPage(string link)
         {
             Device.Start(link);
             Device.WaitFor<JoinMeetingPage>();
@@ -26,7 +27,7 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
-        public void NewIntentReloadsToNewMeetingAndBringToFrontWithoutMeetingToLogin()
+        public async Task NewIntentReloadsToNewMeetingAndBringToFrontWithoutMeetingToLogin()
         {
             var activity = Device.Start();
             Device.WaitFor<LoginPage>();
@@ -42,7 +43,7 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
-        public void UrlParserFindsTheMeetingCodeInEachKindOfLink()
+        public async Task UrlParserFindsTheMeetingCodeInEachKindOfLink()
         {
             Assert.Equal("ABC123", UrlParser.ParseUrl("tflivemeetings://meetings.cert.example/ABC123"));
             Assert.Equal("ABC123", UrlParser.ParseUrl("tflivemeetings://ABC123"));

@@ -17,15 +17,15 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 		public MeetingLookup Meeting { get; set; }
 		public DateTime MeetingStartDate {
 			get { return Meeting.StartDate.ToLocalTime(); }
-			// Keeps the stored hour, minute and second and replaces only the date, so date and
-			// time pickers can be set in either order.
-			set { var m = Meeting.StartDate; Meeting.StartDate = new DateTime(value.Year, value.Month, value.Day, m.Hour, m.Minute, m.Second); }
+			// Keeps the local hour, minute and second and replaces only the date, so date and
+			// time pickers can be set in either order; the start is stored in UTC.
+			set { var m = Meeting.StartDate.ToLocalTime(); Meeting.StartDate = new DateTime(value.Year, value.Month, value.Day, m.Hour, m.Minute, m.Second, DateTimeKind.Local).ToUniversalTime(); }
 		}
 		public TimeSpan MeetingStartTime {
 			get { return Meeting.StartDate.ToLocalTime().TimeOfDay; }
-			// Keeps the stored date and replaces only the time of day; seconds come from the
+			// Keeps the local date and replaces only the time of day; seconds come from the
 			// picker's TimeSpan.
-			set { var m = Meeting.StartDate; Meeting.StartDate = new DateTime(m.Year, m.Month, m.Day, value.Hours, value.Minutes, value.Seconds); }
+			set { var m = Meeting.StartDate.ToLocalTime(); Meeting.StartDate = new DateTime(m.Year, m.Month, m.Day, value.Hours, value.Minutes, value.Seconds, DateTimeKind.Local).ToUniversalTime(); }
 		}
 		public bool PrivateMeeting {
 			get { return Meeting.PrivateMeeting; }
@@ -37,7 +37,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 		}
 		public DateTime RecurrenceEndDate {
 			get { return Meeting.RecurrenceEndDate.ToLocalTime(); }
-			set { Meeting.RecurrenceEndDate = value; }
+			set { Meeting.RecurrenceEndDate = value.ToUniversalTime(); }
 		}
 
 		public List<string> RecurrenceTypes {
@@ -195,11 +195,11 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 		}
 
 		/// <summary>
-		/// Converts to UTC and writes ISO 8601 with a literal Z, e.g. 14:30 local at UTC+2 gives
-		/// "2024-05-01T12:30:00Z".
+		/// Writes a stored date, which is UTC, as ISO 8601 with a literal Z, e.g. 14:30 local at
+		/// UTC+2, stored as 12:30, gives "2024-05-01T12:30:00Z".
 		/// </summary>
 		string formatDate(DateTime date) {
-			return date.ToUniversalTime().ToString(@"yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
+			return DateTime.SpecifyKind(date, DateTimeKind.Utc).ToString(@"yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
 		}
 	}
 }

@@ -234,7 +234,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             var result =
                 await PostJson<WebServiceError>(
                     SendMeetingInvitesUrl(Meeting.Hash), message, "SendInvites"
-                );
+                ) ?? new WebServiceError();
 
             IsLoading = false;
 

@@ -80,7 +80,6 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
             var all = meetings.Items
                 .Concat(recurrences.Items.SelectMany(recurrence => recurrence.ToMeetings()))
-                .Where(meeting => meeting.StartDate.ToLocalTime() >= StartRange.Date && meeting.StartDate.ToLocalTime() < EndRange.Date.AddDays(1))
                 .OrderBy(meeting => meeting.StartDate);
             MeetingsByDay = new ObservableCollection<MeetingDayGroup>(all.GroupBy(meeting => meeting.GroupName).Select(day => new MeetingDayGroup(day.Key, day)));
             return meetings;
