@@ -172,7 +172,12 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             {
                 case "participant:join":
                     var participantJoin = ((JContainer)args.Response.GetResponse()).ToObject<ParticipantJoinEvent>();
-                    handleParticipantJoin(participantJoin);
+                    // Other participants' joins reach this client too; only its own user's is the
+                    // reply to its join.
+                    if (participantJoin.IsError || Equals(participantJoin.User?.Id, User?.Id))
+                    {
+                        handleParticipantJoin(participantJoin);
+                    }
                     break;
 
                 case "meeting:current-state":
@@ -274,7 +279,8 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
             // Owner validation is followed by a normal participant join, using the join token from
             // the reply as the user id.
-            var participantJoin = new ParticipantJoinEvent(ownerEvent.Token, new CreateUser { Id = ownerEvent.Data.JoinToken });
+            User = new CreateUser { Id = ownerEvent.Data.JoinToken };
+            var participantJoin = new ParticipantJoinEvent(ownerEvent.Token, User);
             LiveMeetingsApp.SocketServer.Emit("send", participantJoin.ToJObject());
 
         }

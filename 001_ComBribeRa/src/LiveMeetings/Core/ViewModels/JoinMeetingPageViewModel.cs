@@ -73,9 +73,9 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             }
             
             OpenTokToken opentoken = await GetOpenTokToken(lookup.Hash);
-            // This return and the one after CreateSession leave IsLoading true.
             if(opentoken.IsError)
             {
+                IsLoading = false;
                 LiveMeetingsApp.Error(AppResources.OpenTokTokenError);
                 return;
             }
@@ -83,6 +83,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             bool sessionCreated = await DependencyService.Get<IOpenTokService>().CreateSession(lookup.OpenTokSession, opentoken.Token);
             if (!sessionCreated)
             {
+                IsLoading = false;
                 LiveMeetingsApp.Error(AppResources.OpenTokSessionError);
                 return;
             }
@@ -146,6 +147,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                 OpenTokToken opentoken = await GetOpenTokToken(lookup.Hash);
                 if(opentoken.IsError)
                 {
+                    IsLoading = false;
                     LiveMeetingsApp.Error(AppResources.OpenTokTokenError);
                     return;
                 }
@@ -153,6 +155,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                 bool sessionCreated = await DependencyService.Get<IOpenTokService>().CreateSession(lookup.OpenTokSession, opentoken.Token);
                 if (!sessionCreated)
                 {
+                    IsLoading = false;
                     LiveMeetingsApp.Error(AppResources.OpenTokSessionError);
                     return;
                 }
