@@ -218,7 +218,18 @@ module.exports = function meetingServer(io, { data, meetings, leaveGraceMs }) {
       if (!meeting.ownerName) meeting.ownerName = (data.accounts.find((a) => a.id === meeting.owner) || {}).name;
       const state = stateOf(meeting);
       const mine = socket.data.participant;
-      const me = mine && mine.hash === meeting.hash ? state.modules.participants.history[mine.inviteHash] : null;
+      let me = mine && mine.hash === meeting.hash ? state.modules.participants.history[mine.inviteHash] : null;
+      const known = !me && msg.user && state.modules.participants.history[msg.user.inviteHash];
+      const old = known && io.of('/').sockets.get(known.socketId);
+      if (known && !(old && old.connected)) {
+        // A participant whose connection dropped and came back on a new socket.
+        me = known;
+        me.socketId = socket.id;
+        socket.data.participant = { hash: meeting.hash, inviteHash: me.inviteHash };
+        const key = meeting.hash + '/' + me.inviteHash;
+        if (pendingLeaves.has(key)) clearTimeout(pendingLeaves.get(key).timer);
+        pendingLeaves.delete(key);
+      }
       const handler = handlers[msg.eventType];
       if (!handler) return toOthers(socket, meeting.hash, msg.eventType, msg, { user: msg.user, data: msg.data });
       if (!me && !['meeting:validate-owner', 'participant:join', 'meeting:current-state'].includes(msg.eventType)) {

@@ -2,7 +2,7 @@
 // (socket.io). Its accounts, meetings, recurrences, presentations and contacts come from
 // data.json (STUB_DATA names another file); what clients create or change is kept in memory.
 // PORT (default 3000) is where it listens. GET /stub/log lists the invites and password resets
-// it received.
+// it received; POST /stub/drop-connections cuts the sockets' connections.
 'use strict';
 const http = require('http');
 const crypto = require('crypto');
@@ -293,6 +293,11 @@ const routes = [
     ok(res, { id: presentation.id, name: presentation.name, slides: presentation.slides.map((s) => Object.assign({ isPaused: true, currentTime: 0 }, s)) });
   }],
   ['GET', /^\/stub\/log$/, async (req, res) => send(res, 200, log)],
+  // Cuts every client's connection, as a dropped network would; the clients reconnect.
+  ['POST', /^\/stub\/drop-connections$/, async (req, res) => {
+    for (const socket of io.of('/').sockets.values()) socket.conn.close();
+    send(res, 200, {});
+  }]
 ];
 
 const server = http.createServer(async (req, res) => {
@@ -311,6 +316,7 @@ const server = http.createServer(async (req, res) => {
 });
 
 // ---------------------------------------------------------------- meeting socket
-require('./meeting')(new Server(server, { allowEIO3: true, cors: { origin: '*' } }), { data, meetings, leaveGraceMs, log });
+const io = new Server(server, { allowEIO3: true, cors: { origin: '*' } });
+require('./meeting')(io, { data, meetings, leaveGraceMs, log });
 
 server.listen(port, '127.0.0.1', () => console.log(`stub server on http://127.0.0.1:${port}`));

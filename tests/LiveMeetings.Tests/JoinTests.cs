@@ -5,7 +5,11 @@ using System.Threading.Tasks;
 using Com.BribeRa.LiveMeetings.Core;
 using Com.BribeRa.LiveMeetings.Core.Pages;
 using Com.BribeRa.LiveMeetings.Core.Resources;
+using Com.BribeRa.LiveMeetings.Core.Models;
+using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
 using Com.BribeRa.LiveMeetings.Core.ViewModels;
+using Com.BribeRa.Mobile.SocketServer;
+using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -28,14 +32,149 @@ namespace LiveMeetings.Tests
             return page;
         }
 
-        [Fact]
-        public async Task GuestJoinsFromALink()
+        /// <summary>
+        /// A launch token for the good account's meeting, as My Meetings' Launch asks for it.
+        /// </summary>
+        public static string OwnerToken(string hash)
         {
-            JoinAsGuest("https://meetings.app.example/ABC123", "Pat Guest");
+            var client = new HttpClient();
+            var login = client.PostAsync(Device.Api + "/auth-token", new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["accountNumber"] = "100123", ["password"] = "secret"
+            })).Result;
+            var token = (string)JObject.Parse(login.Content.ReadAsStringAsync().Result)["result"]["token"];
+            client.DefaultRequestHeaders.Add("authorization", "Bearer " + token);
+            var owner = client.PostAsync(Device.Api + $"/user/1001/meetings/{hash}/owner", new StringContent("")).Result;
+            return (string)JObject.Parse(owner.Content.ReadAsStringAsync().Result)["result"]["token"];
+        }
+
+        [Theory]
+        [InlineData("Phone")]
+        [InlineData("Tablet")]
+        public async Task GuestJoinsFromALink(string idiom)
+        {
+            Environment.SetEnvironmentVariable("LIVEMEETINGS_IDIOM", idiom);
+            try
+            {
+                JoinAsGuest("https://meetings.app.example/ABC123", "Pat Guest");
+                var meeting = idiom == "Phone" ? (Page)Device.WaitFor<MeetingsPage>() : Device.WaitFor<MeetingsPageTablet>();
+                var viewModel = (MeetingsPageViewModel)meeting.BindingContext;
+                Assert.Equal("Pat Guest", viewModel.Meeting.Me.Name);
+                Assert.False(viewModel.IsOwner);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LIVEMEETINGS_IDIOM", null);
+            }
+        }
+
+        [Theory]
+        [InlineData("XYZ999", "MeetingNotFound", nameof(AppResources.MeetingNotFound))]
+        [InlineData("END000", "MeetingHasEnded", null)]
+        [InlineData("PRV789", "MeetingNotFound", nameof(AppResources.JoinPrivateMeetingError))]
+        public async Task PagesOtherStatesAndOkLeavesToLogin(string hash, string state, string text)
+        {
+            Device.Start("https://meetings.app.example/" + hash);
+            var page = Device.WaitFor<JoinMeetingPage>();
+            var viewModel = (JoinMeetingPageViewModel)page.BindingContext;
+            var flag = typeof(JoinMeetingPageViewModel).GetProperty(state);
+            Device.Until(() => (bool)flag.GetValue(viewModel) && !viewModel.IsLoading, state);
+            if (text != null)
+            {
+                Assert.Equal(AppResources.ResourceManager.GetString(text), viewModel.NoJoinText);
+            }
+            Device.Click(Device.Find<Button>(page, b => b.Text == AppResources.Ok && b.IsVisible && ((View)b.Parent).IsVisible));
+            Device.WaitFor<LoginPage>();
+        }
+
+        [Fact]
+        public async Task InviteLinkJoinsAsTheInvitedAttendeeAndABlankNameIsRefused()
+        {
+            Device.Start("https://meetings.app.example/ABC123");
+            var page = Device.WaitFor<JoinMeetingPage>();
+            page.FindByName<Entry>("EntryParticipantName").Text = "  ";
+            Assert.False(page.FindByName<Button>("ButtonJoin").IsEnabled);
+
+            Device.Start("https://meetings.app.example/PRV789/INV001");
+            var meeting = Device.WaitFor<MeetingsPage>();
+            Assert.Equal("Robin Guest", ((MeetingsPageViewModel)meeting.BindingContext).Meeting.Me.Name);
+        }
+
+        [Fact]
+        public async Task HostLaunchesFromMyMeetings()
+        {
+            Device.Start();
+            var myMeetings = Device.LogIn();
+            var viewModel = (MyMeetingsViewModel)myMeetings.BindingContext;
+            Device.Until(() => viewModel.MeetingsByDay.SelectMany(d => d).Any(m => m.Hash == "ABC123"), "listed");
+            var cell = (ViewCell)myMeetings.FindByName<ListView>("ListMeetings").ItemTemplate.CreateContent();
+            cell.BindingContext = viewModel.MeetingsByDay.SelectMany(d => d).First(m => m.Hash == "ABC123");
+            Device.Click(Device.Find<Button>(cell.View, b => b.Text == AppResources.Launch));
+            var meeting = Device.WaitFor<MeetingsPage>();
+            Assert.True(((MeetingsPageViewModel)meeting.BindingContext).IsOwner);
+        }
+
+        [Fact]
+        public async Task HostLaunchesFromALaunchLink()
+        {
+            Device.Start("tflivemeetings://meetings.app.example/launch/DEF456/" + OwnerToken("DEF456"));
             var meeting = Device.WaitFor<MeetingsPage>();
             var viewModel = (MeetingsPageViewModel)meeting.BindingContext;
-            Assert.Equal("Pat Guest", viewModel.Meeting.Me.Name);
-            Assert.False(viewModel.IsOwner);
+            Assert.True(viewModel.IsOwner);
+            Assert.Equal("Dana Host", viewModel.Meeting.Me.Name);
+        }
+
+        [Fact]
+        public async Task ADroppedConnectionToastsAndTheMeetingIsSubscribedAgain()
+        {
+            JoinAsGuest("https://meetings.app.example/ABC123", "Kim Reconnect");
+            var viewModel = (MeetingsPageViewModel)Device.WaitFor<MeetingsPage>().BindingContext;
+            var since = Device.LineCount;
+            new HttpClient().PostAsync(Device.Api + "/stub/drop-connections", new StringContent("")).Wait();
+            Device.Until(() => Device.Printed("TOAST Disconnected", since), "disconnected toast");
+            Device.Until(() => Device.Printed("TOAST ReconnectSuccess", since), "reconnected toast");
+            viewModel.ChatViewModel.ChatShowing = true;
+            viewModel.ChatViewModel.AddUserMessage("still here");
+            Device.Until(() => viewModel.ChatViewModel.Messages.Any(m => m.Text == "still here"), "chat reaches the room again");
+        }
+
+        [Fact]
+        public async Task SocketMessagesWriteTheirEnvelopeAndReadErrors()
+        {
+            Device.Start();
+            Device.WaitFor<LoginPage>();
+            var message = new ChatEvent("ABC123", new MeetingParticipant { Id = "ME1", Name = "Me" }, "hello").ToJObject();
+            Assert.Equal("ABC123", (string)message["token"]);
+            Assert.Equal("lm", (string)message["application"]);
+            Assert.Equal("popup:chat:new-message", (string)message["eventType"]);
+            Assert.Equal("live-meetings", (string)message["deviceDetails"]["application"]);
+            Assert.Equal("android", (string)message["deviceDetails"]["os"]);
+            Assert.Equal("ME1", (string)message["user"]["inviteHash"]);
+            Assert.Equal("hello", (string)message["data"]["text"]);
+
+            var reply = new EventResponse(JObject.Parse("{\"eventType\":\"participant:join\",\"error\":{\"code\":\"INVALID_USER\",\"message\":\"No\"}}"));
+            Assert.Equal("participant:join", reply.GetEventType());
+            var join = reply.GetResponse().ToObject<ParticipantJoinEvent>();
+            Assert.True(join.IsError);
+            Assert.Equal("INVALID_USER", join.Error.Code);
+            Assert.False(new ParticipantJoinEvent("ABC123", new CreateUser { Id = "X" }).IsError);
+        }
+
+        [Theory]
+        [InlineData(0, "This version of the app is no longer supported. Please update it.")]
+        [InlineData(1, null)]
+        public async Task HandshakeErrorsShowTheServersMessageOnlyForAnOldApp(int version, string shown)
+        {
+            Device.Start("https://meetings.app.example/ABC123");
+            var page = Device.WaitFor<JoinMeetingPage>();
+            var viewModel = (JoinMeetingPageViewModel)page.BindingContext;
+            Device.Until(() => viewModel.Meeting != null && LiveMeetingsApp.SocketServer.IsConnected(), "ready");
+            LiveMeetingsApp.Version = version;
+            var since = Device.LineCount;
+            LiveMeetingsApp.SocketServer.Emit("send", new ParticipantJoinEvent("ABC123", new CreateUser { Id = "NOT-INVITED", Name = "X" }).ToJObject());
+            Device.Until(() => Device.Printed("ALERT: " + AppResources.Error, since), "error shown");
+            Assert.True(Device.Printed(shown ?? AppResources.CouldNotJoinMeeting, since));
+            Assert.False(viewModel.IsLoading);
         }
     }
 }
