@@ -226,6 +226,7 @@ module.exports = function meetingServer(io, { data, meetings, leaveGraceMs }) {
         me = known;
         me.socketId = socket.id;
         socket.data.participant = { hash: meeting.hash, inviteHash: me.inviteHash };
+        socket.join(room(meeting.hash));
         const key = meeting.hash + '/' + me.inviteHash;
         if (pendingLeaves.has(key)) clearTimeout(pendingLeaves.get(key).timer);
         pendingLeaves.delete(key);

@@ -82,6 +82,12 @@ namespace LiveMeetings.Tests
         public static void Menu(int index) =>
             ((Com.BribeRa.LiveMeetings.Core.Pages.MainPage)Application.Current.MainPage).Flyout.FindByName<ListView>("MenuListView").NotifyRowTapped(index, null);
 
+        /// <summary>
+        /// A part of a page that it builds in code and keeps in a field of its own.
+        /// </summary>
+        public static T Field<T>(object page, string name) =>
+            (T)page.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(page);
+
         public static void Click(Button button) => ((IButtonController)button).SendClicked();
 
         public static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);

@@ -37,6 +37,25 @@ namespace LiveMeetings.Tests
         /// </summary>
         public static string OwnerToken(string hash)
         {
+            var client = OwnerClient();
+            var owner = client.PostAsync(Device.Api + $"/user/1001/meetings/{hash}/owner", new StringContent("")).Result;
+            return (string)JObject.Parse(owner.Content.ReadAsStringAsync().Result)["result"]["token"];
+        }
+
+        /// <summary>
+        /// A meeting of the good account's, starting now.
+        /// </summary>
+        public static string NewMeeting()
+        {
+            var reply = OwnerClient().PostAsync(Device.Api + "/users/1001/meetings", new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["name"] = "Test meeting", ["startDate"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"), ["isPrivate"] = "false"
+            })).Result;
+            return (string)JObject.Parse(reply.Content.ReadAsStringAsync().Result)["result"]["hash"];
+        }
+
+        private static HttpClient OwnerClient()
+        {
             var client = new HttpClient();
             var login = client.PostAsync(Device.Api + "/auth-token", new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
             {
@@ -44,8 +63,7 @@ namespace LiveMeetings.Tests
             })).Result;
             var token = (string)JObject.Parse(login.Content.ReadAsStringAsync().Result)["result"]["token"];
             client.DefaultRequestHeaders.Add("authorization", "Bearer " + token);
-            var owner = client.PostAsync(Device.Api + $"/user/1001/meetings/{hash}/owner", new StringContent("")).Result;
-            return (string)JObject.Parse(owner.Content.ReadAsStringAsync().Result)["result"]["token"];
+            return client;
         }
 
         [Theory]
@@ -127,7 +145,7 @@ namespace LiveMeetings.Tests
         [Fact]
         public async Task ADroppedConnectionToastsAndTheMeetingIsSubscribedAgain()
         {
-            JoinAsGuest("https://meetings.app.example/ABC123", "Kim Reconnect");
+            JoinAsGuest("https://meetings.app.example/" + NewMeeting(), "Kim Reconnect");
             var viewModel = (MeetingsPageViewModel)Device.WaitFor<MeetingsPage>().BindingContext;
             var since = Device.LineCount;
             new HttpClient().PostAsync(Device.Api + "/stub/drop-connections", new StringContent("")).Wait();

@@ -38,7 +38,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
                             if (result)
                             {
-                                ((IMeetingsPage)((NavigationPage)Detail).CurrentPage).CleanupMeetingForExit();
+                                ((IMeetingsPage)((NavigationPage)Detail).RootPage).CleanupMeetingForExit();
                                 // The id is cleared before the socket disconnects, so later taps
                                 // no longer see a running meeting.
                                 LiveMeetingsApp.CurrentMeetingId = null;
@@ -59,7 +59,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
                                 if (result)
                                 {
-                                    ((IMeetingsPage)((NavigationPage)Detail).CurrentPage).CleanupMeetingForExit();
+                                    ((IMeetingsPage)((NavigationPage)Detail).RootPage).CleanupMeetingForExit();
                                     LiveMeetingsApp.CurrentMeetingId = null;
                                     LiveMeetingsApp.SocketServer.Disconnect();
                                 }
@@ -80,7 +80,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
                                 if (result)
                                 {
-                                    ((IMeetingsPage)((NavigationPage)Detail).CurrentPage).CleanupMeetingForExit();
+                                    ((IMeetingsPage)((NavigationPage)Detail).RootPage).CleanupMeetingForExit();
                                     LiveMeetingsApp.CurrentMeetingId = null;
                                     LiveMeetingsApp.SocketServer.Disconnect();
                                 }
