@@ -134,7 +134,7 @@ module.exports = function meetingServer(io, { data, meetings, leaveGraceMs }) {
       const d = msg.data || {};
       state.settings.background = d.newBackgroundName;
       if (d.newCustomBackground) state.settings.customBackground = d.newCustomBackground;
-      toRoom(meeting.hash, msg.eventType, msg, { user: msg.user, data: { background: d.newBackgroundName, customBackground: d.newCustomBackground || null } });
+      toRoom(meeting.hash, msg.eventType, msg, { user: msg.user, data: d });
     },
     'media-presenter:presentation:start': (socket, msg, meeting, state) => {
       const presentation = msg.data && msg.data.presentation;

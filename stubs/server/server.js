@@ -2,7 +2,7 @@
 // (socket.io). Its accounts, meetings, recurrences, presentations and contacts come from
 // data.json (STUB_DATA names another file); what clients create or change is kept in memory.
 // PORT (default 3000) is where it listens. GET /stub/log lists the invites and password resets
-// it received; POST /stub/drop-connections cuts the sockets' connections.
+// it received; POST /stub/drop-connections/{hash} cuts the connections of a meeting's sockets.
 'use strict';
 const http = require('http');
 const crypto = require('crypto');
@@ -293,9 +293,9 @@ const routes = [
     ok(res, { id: presentation.id, name: presentation.name, slides: presentation.slides.map((s) => Object.assign({ isPaused: true, currentTime: 0 }, s)) });
   }],
   ['GET', /^\/stub\/log$/, async (req, res) => send(res, 200, log)],
-  // Cuts every client's connection, as a dropped network would; the clients reconnect.
-  ['POST', /^\/stub\/drop-connections$/, async (req, res) => {
-    for (const socket of io.of('/').sockets.values()) socket.conn.close();
+  // Cuts the connections of the clients in a meeting, as a dropped network would; they reconnect.
+  ['POST', /^\/stub\/drop-connections\/([^/]+)$/, async (req, res, m) => {
+    for (const socket of await io.in('lm:' + m[1]).fetchSockets()) socket.conn.close();
     send(res, 200, {});
   }]
 ];

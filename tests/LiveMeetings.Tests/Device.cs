@@ -57,9 +57,17 @@ namespace LiveMeetings.Tests
             return (T)Host.VisiblePage;
         }
 
+        /// <summary>
+        /// Socket events change the app's lists on the socket's thread, so a look at one may meet
+        /// it half changed: that look counts as not yet.
+        /// </summary>
         public static void Until(Func<bool> done, string what)
         {
-            Xunit.Assert.True(Host.RunUntil(done, Wait), what);
+            Xunit.Assert.True(Host.RunUntil(() =>
+            {
+                try { return done(); }
+                catch (InvalidOperationException) { return false; }
+            }, Wait), what);
         }
 
         /// <summary>

@@ -79,6 +79,7 @@ namespace LiveMeetings.Tests
                 var viewModel = (MeetingsPageViewModel)meeting.BindingContext;
                 Assert.Equal("Pat Guest", viewModel.Meeting.Me.Name);
                 Assert.False(viewModel.IsOwner);
+                ((IMeetingsPage)meeting).CleanupMeetingForExit();
             }
             finally
             {
@@ -145,10 +146,11 @@ namespace LiveMeetings.Tests
         [Fact]
         public async Task ADroppedConnectionToastsAndTheMeetingIsSubscribedAgain()
         {
-            JoinAsGuest("https://meetings.app.example/" + NewMeeting(), "Kim Reconnect");
+            var hash = NewMeeting();
+            JoinAsGuest("https://meetings.app.example/" + hash, "Kim Reconnect");
             var viewModel = (MeetingsPageViewModel)Device.WaitFor<MeetingsPage>().BindingContext;
             var since = Device.LineCount;
-            new HttpClient().PostAsync(Device.Api + "/stub/drop-connections", new StringContent("")).Wait();
+            new HttpClient().PostAsync(Device.Api + "/stub/drop-connections/" + hash, new StringContent("")).Wait();
             Device.Until(() => Device.Printed("TOAST Disconnected", since), "disconnected toast");
             Device.Until(() => Device.Printed("TOAST ReconnectSuccess", since), "reconnected toast");
             viewModel.ChatViewModel.ChatShowing = true;

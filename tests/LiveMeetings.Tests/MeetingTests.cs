@@ -29,6 +29,7 @@ namespace LiveMeetings.Tests
         /// </summary>
         private Party AsGuest(bool start = true)
         {
+            Device.Start();
             var hash = JoinTests.NewMeeting();
             var host = Party.Host(hash);
             if (start)
@@ -43,13 +44,22 @@ namespace LiveMeetings.Tests
         /// <summary>
         /// The app as the host of a new meeting that the party joins as a guest.
         /// </summary>
-        private Party AsHost(bool start = true)
+        private Party AsHost(bool start = true, bool loggedIn = false)
         {
             var hash = JoinTests.NewMeeting();
-            Device.Start("tflivemeetings://meetings.app.example/launch/" + hash + "/" + JoinTests.OwnerToken(hash));
+            if (loggedIn)
+            {
+                Device.Start();
+                var myMeetings = (MyMeetingsViewModel)Device.LogIn().BindingContext;
+                Assert.False(myMeetings.CreateLaunchToken(new MeetingLookup { Hash = hash, Name = "Logged in", OpenTokSession = "session-" + hash }).IsFaulted);
+            }
+            else
+            {
+                Device.Start("tflivemeetings://meetings.app.example/launch/" + hash + "/" + JoinTests.OwnerToken(hash));
+            }
             page = Device.WaitFor<MeetingsPage>();
             var guest = Party.Guest(hash, "Party Guest");
-            Device.Until(() => ViewModel.ParticipantsViewModel.Participants.Any(p => p.Id == guest.Me.Id), "guest listed");
+            Device.Until(() => ViewModel.ParticipantsViewModel.Participants?.Any(p => p.Id == guest.Me.Id) == true, "guest listed");
             if (start)
             {
                 Device.Click(Device.Field<Button>(page, "StartButton"));
@@ -159,6 +169,210 @@ namespace LiveMeetings.Tests
             Device.Menu(0);
             Device.WaitFor<MyMeetingsPage>();
             Assert.Null(LiveMeetingsApp.CurrentMeetingId);
+        }
+
+        /// <summary>
+        /// The row a list shows for an item, as the platform would make it.
+        /// </summary>
+        private static View Row(ListView list, object item)
+        {
+            var cell = (ViewCell)list.ItemTemplate.CreateContent();
+            cell.BindingContext = item;
+            return cell.View;
+        }
+
+        private static System.Collections.Generic.List<ThemeImage> Icons(Element row)
+        {
+            var icons = new System.Collections.Generic.List<ThemeImage>();
+            void Walk(Element e)
+            {
+                if (e is ThemeImage icon) icons.Add(icon);
+                foreach (var child in ((IElementController)e).LogicalChildren) Walk(child);
+            }
+            Walk(row);
+            return icons;
+        }
+
+        private ParticipantsPage OpenParticipants(Party guest, out View row)
+        {
+            Device.Tap(Device.Field<ThemeImage>(page, "ImageParticipant"));
+            var participants = Device.WaitFor<ParticipantsPage>();
+            var list = participants.FindByName<ListView>("ListParticipants");
+            var viewModel = (ParticipantsPageViewModel)participants.BindingContext;
+            Device.Until(() => viewModel.Participants?.Any(p => p.Id == guest.Me.Id) == true, "guest listed");
+            row = Row(list, viewModel.Participants.First(p => p.Id == guest.Me.Id));
+            return participants;
+        }
+
+        [Fact]
+        public async Task HostManagesParticipants()
+        {
+            using (var guest = AsHost())
+            {
+                var participants = OpenParticipants(guest, out var row);
+                Device.Activate(participants.ToolbarItems.First(item => item.Text == AppResources.RefreshParticipants));
+                Device.Tap(Icons(row)[0]);
+                guest.WaitFor("participant:toggle-mute", e => (bool)e["data"]["newMuteState"]);
+                Device.Tap(Icons(row)[1]);
+                guest.WaitFor("participant:toggle-camera", e => (bool)e["data"]["newCameraState"] && (string)e["data"]["participant"]["inviteHash"] == guest.Me.Id);
+                Device.WaitFor<MeetingsPage>();
+
+                participants = OpenParticipants(guest, out row);
+                Device.Activate(participants.ToolbarItems.Last());
+                guest.WaitFor("popup:participants:toggle-enabled", e => !(bool)e["data"]["newEnabledState"]);
+                Device.Tap(Icons(row)[2]);
+                guest.WaitFor("participant:presenter:change", e => (string)e["data"]["newPresenter"]["inviteHash"] == guest.Me.Id);
+                Device.WaitFor<MeetingsPage>();
+
+                Device.Tap(Device.Field<ThemeImage>(page, "ImageParticipant"));
+                participants = Device.WaitFor<ParticipantsPage>();
+                Device.Until(() => ((ParticipantsPageViewModel)participants.BindingContext).Presenter?.Id == guest.Me.Id, "guest presents");
+                Host.AnswerAlert = alert => true;
+                Device.Tap(participants.FindByName<View>("BlockPresenterImage"));
+                guest.WaitFor("participant:leave", e => (bool)e["data"]["fromBlockEvent"] && (string)e["user"]["inviteHash"] == guest.Me.Id);
+            }
+        }
+
+        [Fact]
+        public async Task GuestAsksAndTheHostSeesAnswersAndTurnsQuestionsOff()
+        {
+            using (var host = AsGuest())
+            {
+                Device.Tap(Device.Field<ThemeImage>(page, "ImageQuestion"));
+                var ask = Device.WaitFor<AskQuestionsPage>();
+                var editor = ask.FindByName<Editor>("QuestionEditor");
+                editor.Text = "Too short";
+                Assert.False(ask.FindByName<Button>("SendButton").IsEnabled);
+                editor.Text = "What is the plan for next year?";
+                Device.Click(ask.FindByName<Button>("SendButton"));
+                host.WaitFor("meeting:ask-question", e => (string)e["data"]["message"]["text"] == "What is the plan for next year?");
+                Device.WaitFor<MeetingsPage>();
+            }
+            using (var guest = AsHost())
+            {
+                var since = Device.LineCount;
+                guest.Send(new Com.BribeRa.LiveMeetings.Core.Events.AskQuestionEvent(guest.Hash, guest.Me, "Will there be a recording?"));
+                var questions = ViewModel.AnswerQuestionViewModel;
+                Device.Until(() => questions.Questions.Any(q => q.Question == "Will there be a recording?"), "question received");
+                Device.Until(() => Device.Printed("BADGE: Questions 1", since), "badge shown");
+                Device.Activate(page.ToolbarItems.First());
+                var answer = Device.WaitFor<AnswerQuestionsPage>();
+                questions.AnswerCommand.Execute(questions.Questions.First());
+                Assert.Empty(questions.Questions);
+                Device.Activate(answer.ToolbarItems.Single());
+                guest.WaitFor("meeting:toggle-question-visibility", e => !(bool)e["data"]["newVisibleState"]);
+            }
+        }
+
+        [Fact]
+        public async Task HostPresentsSlidesInALanguageAndEnds()
+        {
+            using (var guest = AsHost())
+            {
+                Device.Tap(Device.Field<ThemeImage>(page, "ImagePresentations"));
+                var presentations = Device.WaitFor<PresentationsPage>();
+                var viewModel = (PresentationsPageViewModel)presentations.BindingContext;
+                Device.Until(() => viewModel.Presentations?.Count == 2, "presentations listed");
+                var list = presentations.FindByName<ListView>("ListPresentations");
+                Host.AnswerActionSheet = sheet => "Español";
+                Device.Tap(Icons(Row(list, viewModel.Presentations.First(p => p.Corporate))).Single());
+                guest.WaitFor("media-presenter:presentation:start", e => (string)e["data"]["presentation"]["id"] == "P2-es");
+                Device.WaitFor<MeetingsPage>();
+
+                Device.Tap(Device.Field<ThemeImage>(page, "ImagePresentations"));
+                presentations = Device.WaitFor<PresentationsPage>();
+                presentations.FindByName<ListView>("ListPresentations").SelectedItem = viewModel.Presentations.First(p => !p.Corporate);
+                Device.WaitFor<MeetingsPage>();
+                Device.Until(() => ViewModel.Presentation?.Id == "P1" && ViewModel.SlideNumber == 1, "slide 1 shown");
+                var controls = Device.Field<StackLayout>(page, "PresenterControls");
+                Device.Tap((View)controls.Children[2]);
+                guest.WaitFor("media-presenter:presentation:change-slide", e => (int)e["data"]["newSlideNumber"] == 2);
+                Device.Until(() => ViewModel.SlideNumber == 2, "slide 2 shown");
+                guest.Send(new PresentationChangeSlideEvent(guest.Hash, guest.Me, 3));
+                Device.Until(() => ViewModel.SlideNumber == 3, "slide 3 shown");
+                Device.Field<VideoPlayer>(page, "VideoSlide").PlaybackStatusChanged(true, 1.5);
+                guest.WaitFor("media-presenter:presentation:video:play");
+                Device.Field<VideoPlayer>(page, "VideoSlide").PlaybackStatusChanged(false, 2.5);
+                guest.WaitFor("media-presenter:presentation:video:pause");
+                Device.Tap(Device.Field<ThemeImage>(page, "EndPresentation"));
+                guest.WaitFor("media-presenter:presentation:end");
+                Device.Until(() => ViewModel.Presentation == null, "presentation closed");
+            }
+        }
+
+        [Fact]
+        public async Task WhiteboardShowsDrawsUndoesRedoesClearsAndItsPaletteSwitchesTools()
+        {
+            using (var guest = AsHost())
+            {
+                var board = Device.Field<Whiteboard>(page, "Whiteboard");
+                Device.Tap(Device.Field<ThemeImage>(page, "ImageWhiteboard"));
+                guest.WaitFor("whiteboard:toggle-visibility", e => (bool)e["data"]["newVisibleState"]);
+                Device.Until(() => board.IsVisible, "board shown");
+                board.StrokeFinished(new[] { new Point(1, 1), new Point(20, 30) });
+                guest.WaitFor("whiteboard:draw", e => e["data"]["pathPoints"].Count() == 2);
+
+                var stroke = new WhiteboardDraw { Action = "draw", Marker = new WhiteboardMarker { Color = "rgba(255,0,0,1)", Width = 4, Type = "marker" }, PathPoints = new System.Collections.Generic.List<WhiteboardPathPoint> { new WhiteboardPathPoint { X = 5, Y = 5 } } };
+                guest.Send(new WhiteboardDrawEvent(guest.Hash, guest.Me, stroke));
+                Device.Until(() => board.Strokes.Count == 2 && board.Strokes[1].Color == Color.Red, "guest's stroke drawn");
+                guest.Send(new WhiteboardUndoEvent(guest.Hash, guest.Me));
+                Device.Until(() => board.Strokes.Count == 1, "undone");
+                guest.Send(new WhiteboardRedoEvent(guest.Hash, guest.Me));
+                Device.Until(() => board.Strokes.Count == 2, "redone");
+                guest.Send(new WhiteboardClearEvent(guest.Hash, guest.Me));
+                Device.Until(() => board.Strokes.Count == 0, "cleared");
+
+                Device.Tap(Device.Find<ThemeImage>(page, i => i.Source is FileImageSource f && f.File == "ic_palette_black_24dp"));
+                var palette = Device.WaitFor<WhiteboardPage>();
+                Device.Tap((View)palette.FindByName<CheckBox>("HighlighterCheckbox").Parent);
+                Assert.Equal(MarkerType.Highlighter, ViewModel.WhiteboardMarker);
+                palette.FindByName<CheckBox>("EraserCheckbox").IsChecked = true;
+                Assert.Equal(MarkerType.Eraser, ViewModel.WhiteboardMarker);
+                Assert.False(palette.FindByName<CheckBox>("HighlighterCheckbox").IsChecked);
+                palette.FindByName<CheckBox>("EraserCheckbox").IsChecked = false;
+                Assert.True(palette.FindByName<CheckBox>("EraserCheckbox").IsChecked);
+                palette.FindByName<BribeRa.Mobile.ColorPicker.Control.ColorPicker>("ColorPicker").SelectedColor = Color.Blue;
+                Assert.Equal(Color.Blue, ViewModel.WhiteboardColor);
+            }
+        }
+
+        [Fact]
+        public async Task BackgroundPresetOrUploadedPhotoReachesBothSides()
+        {
+            using (var guest = AsHost(loggedIn: true))
+            {
+                Host.AnswerActionSheet = sheet => AppResources.ChangeBackground;
+                Device.Tap(Device.Field<ThemeImage>(page, "ImageInvite"));
+                var backgrounds = Device.WaitFor<BackgroundPage>();
+                var list = backgrounds.FindByName<CollectionView>("BackgroundList");
+                list.SelectedItem = ((BackgroundViewModel)backgrounds.BindingContext).Backgrounds.First(b => b.Name == "instant-pay");
+                guest.WaitFor("lobby:background:change", e => (string)e["data"]["newBackgroundName"] == "instant-pay");
+                Device.Until(() => ViewModel.MeetingBackgroundUrl.EndsWith("instant-pay.svg"), "background shown");
+
+                var photo = System.IO.Path.GetTempFileName();
+                System.IO.File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
+                Environment.SetEnvironmentVariable("LIVEMEETINGS_PHOTO", photo);
+                Device.Tap(Device.Field<ThemeImage>(page, "ImageInvite"));
+                backgrounds = Device.WaitFor<BackgroundPage>();
+                Device.Click(Device.Find<Button>((View)backgrounds.FindByName<CollectionView>("BackgroundList").Header, b => b.Text == AppResources.ChoosePhoto));
+                var custom = guest.WaitFor("lobby:background:change", e => e["data"]["newCustomBackground"]?.Type == Newtonsoft.Json.Linq.JTokenType.Object);
+                Assert.Contains("/files/", (string)custom["data"]["newCustomBackground"]["url"]);
+                Environment.SetEnvironmentVariable("LIVEMEETINGS_PHOTO", null);
+            }
+        }
+
+        [Fact]
+        public async Task MeetingSettingsInviteAndCopyTheLink()
+        {
+            using (AsHost())
+            {
+                Host.AnswerActionSheet = sheet => AppResources.CopyMeetingLink;
+                Device.Tap(Device.Field<ThemeImage>(page, "ImageInvite"));
+                Device.Until(() => Xamarin.Essentials.Share.LastText == string.Format(AppResources.MessageMeetingInProgress, string.Format(WebServices.MeetingUrl, ViewModel.Meeting.Id)), "link shared");
+                Host.AnswerActionSheet = sheet => AppResources.InvitePageTitle;
+                Device.Tap(Device.Field<ThemeImage>(page, "ImageInvite"));
+                Device.WaitFor<InvitePage>();
+            }
         }
     }
 }

@@ -448,8 +448,8 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
          DesktopStream.Stop();
          DesktopStream.Release();
 
-         MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, "QuestionsCount");
-         MessagingCenter.Unsubscribe<AnswerQuestionViewModel>(this, "QuestionsCount");
+         MessagingCenter.Unsubscribe<MeetingsPageViewModel, int>(this, "QuestionsCount");
+         MessagingCenter.Unsubscribe<AnswerQuestionViewModel, int>(this, "QuestionsCount");
 
          // The pause and resume subscriptions are removed only on Android.
          if (Device.RuntimePlatform.Equals("Android")) {

@@ -178,11 +178,11 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 			// two. Unchecking the active one checks it again, so one tool always stays selected.
 			if (MarkerCheckbox.IsChecked)
 			{
+				ViewModel.WhiteboardMarker = MarkerType.Line;
 				HighlighterCheckbox.IsChecked = false;
 				EraserCheckbox.IsChecked = false;
-				ViewModel.WhiteboardMarker = MarkerType.Line;
 			}
-			else
+			else if (ViewModel.WhiteboardMarker == MarkerType.Line)
 			{
 				// Setting this raises CheckedChanged again, and that call takes the checked
 				// branch.
@@ -194,11 +194,11 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 		{
 			if (HighlighterCheckbox.IsChecked)
 			{
+				ViewModel.WhiteboardMarker = MarkerType.Highlighter;
 				MarkerCheckbox.IsChecked = false;
 				EraserCheckbox.IsChecked = false;
-				ViewModel.WhiteboardMarker = MarkerType.Highlighter;
 			}
-			else
+			else if (ViewModel.WhiteboardMarker == MarkerType.Highlighter)
 			{
 				HighlighterCheckbox.IsChecked = true;
 			}
@@ -208,11 +208,11 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 		{
 			if (EraserCheckbox.IsChecked)
 			{
+				ViewModel.WhiteboardMarker = MarkerType.Eraser;
 				MarkerCheckbox.IsChecked = false;
 				HighlighterCheckbox.IsChecked = false;
-				ViewModel.WhiteboardMarker = MarkerType.Eraser;
 			}
-			else
+			else if (ViewModel.WhiteboardMarker == MarkerType.Eraser)
 			{
 				EraserCheckbox.IsChecked = true;
 			}
@@ -227,10 +227,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 		{
 			if (!MarkerCheckbox.IsChecked)
 			{
+				ViewModel.WhiteboardMarker = MarkerType.Line;
 				MarkerCheckbox.IsChecked = !MarkerCheckbox.IsChecked;
 				HighlighterCheckbox.IsChecked = false;
 				EraserCheckbox.IsChecked = false;
-				ViewModel.WhiteboardMarker = MarkerType.Line;
 			}
 		}
 
@@ -238,10 +238,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 		{
 			if (!HighlighterCheckbox.IsChecked)
 			{
+				ViewModel.WhiteboardMarker = MarkerType.Highlighter;
 				MarkerCheckbox.IsChecked = false;
 				HighlighterCheckbox.IsChecked = !HighlighterCheckbox.IsChecked;
 				EraserCheckbox.IsChecked = false;
-				ViewModel.WhiteboardMarker = MarkerType.Highlighter;
 			}
 		}
 
@@ -249,10 +249,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 		{
 			if (!EraserCheckbox.IsChecked)
 			{
+				ViewModel.WhiteboardMarker = MarkerType.Eraser;
 				MarkerCheckbox.IsChecked = false;
 				HighlighterCheckbox.IsChecked = false;
 				EraserCheckbox.IsChecked = !EraserCheckbox.IsChecked;
-				ViewModel.WhiteboardMarker = MarkerType.Eraser;
 			}
 		}
 

@@ -312,8 +312,8 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 				}
 			}
 
-			MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, "QuestionsCount");
-			MessagingCenter.Unsubscribe<AnswerQuestionViewModel>(this, "QuestionsCount");
+			MessagingCenter.Unsubscribe<MeetingsPageViewModel, int>(this, "QuestionsCount");
+			MessagingCenter.Unsubscribe<AnswerQuestionViewModel, int>(this, "QuestionsCount");
 
 			if (Device.RuntimePlatform.Equals("Android"))
 			{

@@ -69,19 +69,18 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
         /// <summary>
         /// The three checkboxes act as radio buttons: unchecking the active one re-checks it, so
-        /// exactly one marker stays selected. Clearing the other two re-enters their handlers,
-        /// which fall into the re-check branch only if they were already unchecked, so no loop
-        /// results.
+        /// exactly one marker stays selected. The marker is chosen before the other two are
+        /// cleared, so their handlers, re-entered by the clearing, leave them unchecked.
         /// </summary>
         void OnMarkerClicked(object sender, CheckedChangedEventArgs args)
         {
             if(MarkerCheckbox.IsChecked)
             {
+                ViewModel.WhiteboardMarker = MarkerType.Line;
                 HighlighterCheckbox.IsChecked = false;
                 EraserCheckbox.IsChecked = false;
-                ViewModel.WhiteboardMarker = MarkerType.Line;
             } 
-            else 
+            else if (ViewModel.WhiteboardMarker == MarkerType.Line) 
             {
                 MarkerCheckbox.IsChecked = true;
             }
@@ -92,11 +91,11 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
         {
             if(HighlighterCheckbox.IsChecked)
             {
+                ViewModel.WhiteboardMarker = MarkerType.Highlighter;
                 MarkerCheckbox.IsChecked = false;
                 EraserCheckbox.IsChecked = false;
-                ViewModel.WhiteboardMarker = MarkerType.Highlighter;
             } 
-            else 
+            else if (ViewModel.WhiteboardMarker == MarkerType.Highlighter) 
             {
                 HighlighterCheckbox.IsChecked = true;
             }
@@ -106,11 +105,11 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
         {
             if(EraserCheckbox.IsChecked)
             {
+                ViewModel.WhiteboardMarker = MarkerType.Eraser;
                 MarkerCheckbox.IsChecked = false;
                 HighlighterCheckbox.IsChecked = false;
-                ViewModel.WhiteboardMarker = MarkerType.Eraser;
             } 
-            else 
+            else if (ViewModel.WhiteboardMarker == MarkerType.Eraser) 
             {
                 EraserCheckbox.IsChecked = true;
             }
@@ -124,10 +123,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
         {
             if(!MarkerCheckbox.IsChecked)
             {
+                ViewModel.WhiteboardMarker = MarkerType.Line;
                 MarkerCheckbox.IsChecked = !MarkerCheckbox.IsChecked;
                 HighlighterCheckbox.IsChecked = false;
                 EraserCheckbox.IsChecked = false;
-                ViewModel.WhiteboardMarker = MarkerType.Line;
             }
         }
         
@@ -136,10 +135,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
         {
             if(!HighlighterCheckbox.IsChecked)
             {
+                ViewModel.WhiteboardMarker = MarkerType.Highlighter;
                 MarkerCheckbox.IsChecked = false;
                 HighlighterCheckbox.IsChecked = !HighlighterCheckbox.IsChecked;
                 EraserCheckbox.IsChecked = false;
-                ViewModel.WhiteboardMarker = MarkerType.Highlighter;
             }
         }
 
@@ -147,10 +146,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
         {
             if(!EraserCheckbox.IsChecked)
             {
+                ViewModel.WhiteboardMarker = MarkerType.Eraser;
                 MarkerCheckbox.IsChecked = false;
                 HighlighterCheckbox.IsChecked = false;
                 EraserCheckbox.IsChecked = !EraserCheckbox.IsChecked;
-                ViewModel.WhiteboardMarker = MarkerType.Eraser;
             }
         }
 
