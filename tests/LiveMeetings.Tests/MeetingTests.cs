@@ -80,6 +80,7 @@ namespace LiveMeetings.Tests
             using (var guest = AsHost(start: false))
             {
                 Assert.True(ViewModel.ShowOwnerWaitingRoom);
+                Assert.False(Device.Field<HostView>(page, "OwnerStream").FindByName<View>("Overlay").IsVisible);
                 Device.Click(Device.Field<Button>(page, "StartButton"));
                 guest.WaitFor("meeting:start");
                 Device.Until(() => !ViewModel.ShowOwnerWaitingRoom, "host's waiting room closed");
@@ -103,6 +104,7 @@ namespace LiveMeetings.Tests
                 guest.Send(new ToggleCameraEvent(guest.Hash, me, me, 1, true));
                 var pods = Device.Field<System.Collections.Generic.Dictionary<string, ParticipantView>>(page, "AttendeePods");
                 Device.Until(() => pods.ContainsKey(me.Id), "guest's pod shown");
+                Assert.Equal(2, ViewModel.NextAvailablePod());
                 pods[me.Id].MuteAction(true);
                 guest.WaitFor("participant:toggle-mute", e => (string)e["data"]["participant"]["inviteHash"] == me.Id && (bool)e["data"]["newMuteState"]);
             }
@@ -290,6 +292,9 @@ namespace LiveMeetings.Tests
                 Device.Until(() => ViewModel.SlideNumber == 2, "slide 2 shown");
                 guest.Send(new PresentationChangeSlideEvent(guest.Hash, guest.Me, 3));
                 Device.Until(() => ViewModel.SlideNumber == 3, "slide 3 shown");
+                Assert.Equal("3 / 3", ViewModel.CurrentSlideNumber);
+                Assert.False(ViewModel.AllowNextSlide);
+                Assert.True(ViewModel.AllowPreviousSlide);
                 Device.Field<VideoPlayer>(page, "VideoSlide").PlaybackStatusChanged(true, 1.5);
                 guest.WaitFor("media-presenter:presentation:video:play");
                 Device.Field<VideoPlayer>(page, "VideoSlide").PlaybackStatusChanged(false, 2.5);
