@@ -212,7 +212,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 						{
 							if (duration >= 0)
 							{
-								column.Width = new GridLength (duration, GridUnitType.Absolute);
+								column.Width = new GridLength (duration, GridUnitType.Star);
 							}
 						}, 0, getAnimationWidth(), Easing.SinIn);
 
@@ -225,7 +225,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 						{
 							if (duration >= 0)
 							{
-								column.Width = new GridLength (duration, GridUnitType.Absolute);
+								column.Width = new GridLength (duration, GridUnitType.Star);
 							}
 						}, getAnimationWidth(), 0, Easing.SinOut);
 
