@@ -127,7 +127,7 @@ module.exports = function meetingServer(io, { data, meetings, leaveGraceMs }) {
     },
     'participant:toggle-pause': (socket, msg, meeting, state) => {
       const who = msg.data && msg.data.participant && state.modules.participants.history[msg.data.participant.inviteHash];
-      if (who) who.isPaused = !!(msg.data.newPauseState ?? msg.data.newMuteState);
+      if (who) who.isPaused = !!msg.data.newPauseState;
       toOthers(socket, meeting.hash, msg.eventType, msg, { user: msg.user, data: msg.data });
     },
     'lobby:background:change': (socket, msg, meeting, state) => {

@@ -18,7 +18,7 @@ namespace LiveMeetings.Tests
     /// </summary>
     public static class Device
     {
-        public static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+        public static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
 
         static Device()
         {

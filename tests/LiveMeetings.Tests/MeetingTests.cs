@@ -94,8 +94,13 @@ namespace LiveMeetings.Tests
             {
                 host.Send(new ToggleCameraEvent(host.Hash, host.Me, ViewModel.Meeting.Me, 1, true));
                 Device.Until(() => ViewModel.AllowCameraControls, "camera turned on by the host");
-                Device.Tap((View)Device.Field<StackLayout>(page, "ButtonBar").Children[0]);
+                var buttons = Device.Field<StackLayout>(page, "ButtonBar").Children;
+                Device.Tap((View)buttons[0]);
                 host.WaitFor("participant:toggle-mute", e => (string)e["data"]["participant"]["inviteHash"] == ViewModel.Meeting.Me.Id && (bool)e["data"]["newMuteState"]);
+                Device.Tap((View)buttons[1]);
+                host.WaitFor("participant:toggle-pause", e => (string)e["data"]["participant"]["inviteHash"] == ViewModel.Meeting.Me.Id && (bool)e["data"]["newPauseState"]);
+                Device.Tap((View)buttons[2]);
+                Assert.Equal(CameraDirection.Rear, ViewModel.CameraDirection);
             }
             using (var guest = AsHost())
             {
@@ -107,6 +112,8 @@ namespace LiveMeetings.Tests
                 Assert.Equal(2, ViewModel.NextAvailablePod());
                 pods[me.Id].MuteAction(true);
                 guest.WaitFor("participant:toggle-mute", e => (string)e["data"]["participant"]["inviteHash"] == me.Id && (bool)e["data"]["newMuteState"]);
+                pods[me.Id].PauseAction(true);
+                guest.WaitFor("participant:toggle-pause", e => (string)e["data"]["participant"]["inviteHash"] == me.Id && (bool)e["data"]["newPauseState"]);
             }
         }
 
