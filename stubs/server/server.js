@@ -317,6 +317,6 @@ const server = http.createServer(async (req, res) => {
 
 // ---------------------------------------------------------------- meeting socket
 const io = new Server(server, { allowEIO3: true, cors: { origin: '*' } });
-require('./meeting')(io, { data, meetings, leaveGraceMs, log });
+require('./meeting')(io, { data, meetings, leaveGraceMs });
 
 server.listen(port, '127.0.0.1', () => console.log(`stub server on http://127.0.0.1:${port}`));
