@@ -19,7 +19,7 @@ namespace Xamarin.Forms.Platform.Android
     /// </summary>
     public static class Host
     {
-        private static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private static BlockingCollection<Action> queue = new BlockingCollection<Action>();
         private static readonly List<string> lines = new List<string>();
         private static Thread mainThread;
 
@@ -53,6 +53,21 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         public static void Post(Action action) => queue.Add(action);
+
+        /// <summary>
+        /// Ends the app's process, as a new device or a relaunch after the app was killed does:
+        /// the work it left for its main thread, its timers and its awaits are dropped.
+        /// </summary>
+        public static void EndProcess() => queue = new BlockingCollection<Action>();
+
+        /// <summary>
+        /// Posts to the main thread of the process that asked for it, and not to a later one.
+        /// </summary>
+        internal static Action<Action> PosterOfThisProcess()
+        {
+            var own = queue;
+            return own.Add;
+        }
 
         /// <summary>
         /// Runs the main thread's work until done is true or the time is up; false on time-out.
@@ -92,7 +107,9 @@ namespace Xamarin.Forms.Platform.Android
 
         private sealed class MainThreadContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+            private readonly Action<Action> post = PosterOfThisProcess();
+
+            public override void Post(SendOrPostCallback d, object state) => post(() => d(state));
 
             public override SynchronizationContext CreateCopy() => this;
         }
@@ -234,7 +251,8 @@ namespace Xamarin.Forms.Platform.Android
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ => Host.Post(() =>
+            var post = Host.PosterOfThisProcess();
+            timer = new Timer(_ => post(() =>
             {
                 if (!callback())
                 {

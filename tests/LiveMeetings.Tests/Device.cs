@@ -22,6 +22,10 @@ namespace LiveMeetings.Tests
 
         static Device()
         {
+            // The socket client library blocks a pool thread for each request it makes, a long
+            // poll included, so a process that opens many connections needs more threads at once
+            // than the pool starts with.
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
             if (Environment.GetEnvironmentVariable("LIVEMEETINGS_API") == null)
             {
                 Environment.SetEnvironmentVariable("LIVEMEETINGS_API", "http://127.0.0.1:3417");
@@ -37,6 +41,15 @@ namespace LiveMeetings.Tests
         /// </summary>
         public static MainActivity Start(string link = null, bool sameDevice = false)
         {
+            // The app that ran before ends as its process would: its socket closes (off the main
+            // thread, since the client library blocks while it closes), and what it left for the
+            // main thread is dropped.
+            if (Application.Current is Com.BribeRa.LiveMeetings.Core.LiveMeetingsApp)
+            {
+                var old = Com.BribeRa.LiveMeetings.Core.LiveMeetingsApp.SocketServer;
+                System.Threading.Tasks.Task.Run(() => old.Disconnect());
+            }
+            Host.EndProcess();
             if (!sameDevice)
             {
                 Environment.SetEnvironmentVariable("LIVEMEETINGS_DATA_DIR", Path.Combine(Path.GetTempPath(), "lm-test-" + Guid.NewGuid().ToString("N")));

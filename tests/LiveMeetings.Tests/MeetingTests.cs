@@ -80,7 +80,8 @@ namespace LiveMeetings.Tests
             using (var guest = AsHost(start: false))
             {
                 Assert.True(ViewModel.ShowOwnerWaitingRoom);
-                Assert.False(Device.Field<HostView>(page, "OwnerStream").FindByName<View>("Overlay").IsVisible);
+                var overlay = Device.Field<HostView>(page, "OwnerStream").FindByName<View>("Overlay");
+                Device.Until(() => !overlay.IsVisible, "host's own video not covered");
                 Device.Click(Device.Field<Button>(page, "StartButton"));
                 guest.WaitFor("meeting:start");
                 Device.Until(() => !ViewModel.ShowOwnerWaitingRoom, "host's waiting room closed");

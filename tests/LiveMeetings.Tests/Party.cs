@@ -65,7 +65,7 @@ namespace LiveMeetings.Tests
         public JObject WaitFor(string eventType, Func<JObject, bool> match = null)
         {
             JObject found = null;
-            Device.Until(() => (found = received.FirstOrDefault(e => (string)e["eventType"] == eventType && (match == null || match(e)))) != null, "party got " + eventType);
+            Device.Until(() => (found = received.FirstOrDefault(e => (string)e["eventType"] == eventType && (match == null || match(e)))) != null, "party got " + eventType + "; it has " + string.Join(", ", received.Select(e => (string)e["eventType"])));
             return found;
         }
 
