@@ -100,8 +100,9 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 		{
 			PresentationSlide slide = args.SelectedItem as PresentationSlide;
 			// IndexOf is zero based while SlideByNumber takes a one-based number, hence the +1. A
-			// cleared selection gives null, so IndexOf returns -1 and the call becomes
-			// SlideByNumber(0).
+			// cleared selection gives null and picks no slide.
+			if (slide == null)
+				return;
 			int index = ViewModel.Presentation.Slides.IndexOf (slide);
 			ViewModel.SlideByNumber (index + 1);
 		}
