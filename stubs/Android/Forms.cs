@@ -75,7 +75,7 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         public static bool RunUntil(Func<bool> done, TimeSpan timeout)
         {
-            var end = DateTime.UtcNow + timeout;
+            var end = timeout < DateTime.MaxValue - DateTime.UtcNow ? DateTime.UtcNow + timeout : DateTime.MaxValue;
             while (!done())
             {
                 var left = end - DateTime.UtcNow;

@@ -154,19 +154,21 @@ module.exports = function meetingServer(io, { data, meetings, leaveGraceMs }) {
       state.modules.mediaPresenter.presentations = { presentation: null, activeSlideNumber: 0 };
       toRoom(meeting.hash, msg.eventType, msg, { user: msg.user, data: msg.data });
     },
+    // The history is kept newest first, and historyStep counts the newest strokes undone: the
+    // app replays the history in reverse, then undoes historyStep strokes.
     'whiteboard:draw': (socket, msg, meeting, state) => {
       const draw = state.modules.draw;
-      draw.history = draw.history.slice(0, draw.historyStep);
-      draw.history.push(msg.data);
-      draw.historyStep = draw.history.length;
+      draw.history = draw.history.slice(draw.historyStep);
+      draw.history.unshift(msg.data);
+      draw.historyStep = 0;
       toRoom(meeting.hash, msg.eventType, msg, { user: msg.user, data: msg.data });
     },
     'whiteboard:undo': (socket, msg, meeting, state) => {
-      state.modules.draw.historyStep = Math.max(0, state.modules.draw.historyStep - 1);
+      state.modules.draw.historyStep = Math.min(state.modules.draw.history.length, state.modules.draw.historyStep + 1);
       toRoom(meeting.hash, msg.eventType, msg, { user: msg.user });
     },
     'whiteboard:redo': (socket, msg, meeting, state) => {
-      state.modules.draw.historyStep = Math.min(state.modules.draw.history.length, state.modules.draw.historyStep + 1);
+      state.modules.draw.historyStep = Math.max(0, state.modules.draw.historyStep - 1);
       toRoom(meeting.hash, msg.eventType, msg, { user: msg.user });
     },
     'whiteboard:clear': (socket, msg, meeting, state) => {
@@ -193,18 +195,16 @@ module.exports = function meetingServer(io, { data, meetings, leaveGraceMs }) {
   io.on('connection', (socket) => {
     socket.on('subscribe', (name) => {
       socket.join(name);
-      // A client that reconnects sends only "subscribe": it takes over a participant of this room
-      // whose socket dropped within the grace period.
-      for (const [key, pending] of pendingLeaves) {
-        if (room(pending.hash) === name) {
-          clearTimeout(pending.timer);
-          pendingLeaves.delete(key);
-          const participant = stateOf(meetings.get(pending.hash)).modules.participants.history[pending.inviteHash];
-          if (participant) participant.socketId = socket.id;
-          socket.data.participant = { hash: pending.hash, inviteHash: pending.inviteHash };
-          break;
-        }
-      }
+      // A client that reconnects subscribes again, naming nobody: it takes over the room's dropped
+      // participant only when there is just one. Otherwise its next "send", which names it, does.
+      const dropped = [...pendingLeaves].filter(([key, pending]) => room(pending.hash) === name);
+      if (socket.data.participant || dropped.length !== 1) return;
+      const [key, pending] = dropped[0];
+      clearTimeout(pending.timer);
+      pendingLeaves.delete(key);
+      const participant = stateOf(meetings.get(pending.hash)).modules.participants.history[pending.inviteHash];
+      if (participant) participant.socketId = socket.id;
+      socket.data.participant = { hash: pending.hash, inviteHash: pending.inviteHash };
     });
 
     socket.on('send', (msg) => {

@@ -14,7 +14,7 @@ const { Server } = require('socket.io');
 
 const data = JSON.parse(fs.readFileSync(process.env.STUB_DATA || path.join(__dirname, 'data.json'), 'utf8'));
 const port = Number(process.env.PORT || 3000);
-const leaveGraceMs = Number(process.env.STUB_LEAVE_GRACE_MS || 5000);
+const leaveGraceMs = Number(process.env.STUB_LEAVE_GRACE_MS || 15000);
 const uploads = fs.mkdtempSync(path.join(os.tmpdir(), 'lm-uploads-'));
 const log = [];
 const tokens = new Map();

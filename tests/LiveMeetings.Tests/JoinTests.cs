@@ -147,15 +147,18 @@ namespace LiveMeetings.Tests
         public async Task ADroppedConnectionToastsAndTheMeetingIsSubscribedAgain()
         {
             var hash = NewMeeting();
-            JoinAsGuest("https://meetings.app.example/" + hash, "Kim Reconnect");
+            Device.Start("tflivemeetings://meetings.app.example/launch/" + hash + "/" + OwnerToken(hash));
             var viewModel = (MeetingsPageViewModel)Device.WaitFor<MeetingsPage>().BindingContext;
+            using var guest = Party.Guest(hash, "Kim Reconnect");
             var since = Device.LineCount;
             new HttpClient().PostAsync(Device.Api + "/stub/drop-connections/" + hash, new StringContent("")).Wait();
             Device.Until(() => Device.Printed("TOAST Disconnected", since), "disconnected toast");
             Device.Until(() => Device.Printed("TOAST ReconnectSuccess", since), "reconnected toast");
             viewModel.ChatViewModel.ChatShowing = true;
             viewModel.ChatViewModel.AddUserMessage("still here");
-            Device.Until(() => viewModel.ChatViewModel.Messages.Any(m => m.Text == "still here"), "chat reaches the room again");
+            Device.Until(() => viewModel.ChatViewModel.Messages.Any(m => m.Text == "still here" && m.IsMe), "chat reaches the room again");
+            guest.Send(new ChatEvent(hash, guest.Me, "guest still here"));
+            Device.Until(() => viewModel.ChatViewModel.Messages.Any(m => m.Text == "guest still here" && m.Author.Id == guest.Me.Id && !m.IsMe), "the guest's chat under the guest's name");
         }
 
         [Fact]

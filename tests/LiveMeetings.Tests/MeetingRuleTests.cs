@@ -17,8 +17,8 @@ namespace LiveMeetings.Tests
             Device.WaitFor<LoginPage>();
         }
 
-        private static WhiteboardDraw Stroke(int x) =>
-            new WhiteboardDraw { Action = "draw", Marker = new WhiteboardMarker(), PathPoints = new System.Collections.Generic.List<WhiteboardPathPoint> { new WhiteboardPathPoint { X = x } } };
+        internal static WhiteboardDraw Stroke(int x) =>
+            new WhiteboardDraw { Action = "draw", Marker = new WhiteboardMarker { Color = "rgba(0,0,0,1)" }, PathPoints = new System.Collections.Generic.List<WhiteboardPathPoint> { new WhiteboardPathPoint { X = x } } };
 
         [Fact]
         public async Task WhiteboardHistoryUndoesRedoesDropsTheRedoTailAndClears()

@@ -350,6 +350,29 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
+        public async Task AGuestWhoJoinsLaterSeesTheBoardAsTheHostLeftIt()
+        {
+            Device.Start();
+            var hash = JoinTests.NewMeeting();
+            using (var host = Party.Host(hash))
+            {
+                host.Send(new StartMeetingEvent(hash, host.Me));
+                host.Send(new VisibilityStateEvent(hash, host.Me, true));
+                foreach (var x in new[] { 1, 2, 3 })
+                {
+                    host.Send(new WhiteboardDrawEvent(hash, host.Me, MeetingRuleTests.Stroke(x)));
+                }
+                host.Send(new WhiteboardUndoEvent(hash, host.Me));
+                host.WaitFor("whiteboard:undo");
+                JoinTests.JoinAsGuest("https://meetings.app.example/" + hash, "Late Guest");
+                var board = Device.Field<Whiteboard>(Device.WaitFor<MeetingsPage>(), "Whiteboard");
+                Device.Until(() => board.Strokes.Select(s => s.Draw.PathPoints[0].X).SequenceEqual(new float[] { 1, 2 }), "the host's two strokes shown");
+                host.Send(new WhiteboardRedoEvent(hash, host.Me));
+                Device.Until(() => board.Strokes.Select(s => s.Draw.PathPoints[0].X).SequenceEqual(new float[] { 1, 2, 3 }), "the third stroke redone");
+            }
+        }
+
+        [Fact]
         public async Task BackgroundPresetOrUploadedPhotoReachesBothSides()
         {
             using (var guest = AsHost(loggedIn: true))
