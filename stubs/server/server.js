@@ -317,6 +317,14 @@ const server = http.createServer(async (req, res) => {
 
 // ---------------------------------------------------------------- meeting socket
 const io = new Server(server, { allowEIO3: true, cors: { origin: '*' } });
+// The app's socket library (Engine.IO protocol 3) reads the text of a polling payload as UTF-8
+// bytes written one character each, as the servers of its day wrote it.
+io.engine.on('connection', (socket) => {
+  if (socket.protocol !== 3 || socket.transport.name !== 'polling') return;
+  const parser = socket.transport.parser;
+  const asBytes = (packet) => (typeof packet.data === 'string' ? Object.assign({}, packet, { data: Buffer.from(packet.data, 'utf8').toString('latin1') }) : packet);
+  socket.transport.parser = Object.assign({}, parser, { encodePayload: (packets, binary, done) => parser.encodePayload(packets.map(asBytes), binary, done) });
+});
 require('./meeting')(io, { data, meetings, leaveGraceMs });
 
 server.listen(port, '127.0.0.1', () => console.log(`stub server on http://127.0.0.1:${port}`));
