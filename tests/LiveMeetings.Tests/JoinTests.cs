@@ -80,6 +80,8 @@ namespace LiveMeetings.Tests
                 Assert.Equal("Pat Guest", viewModel.Meeting.Me.Name);
                 Assert.False(viewModel.IsOwner);
                 ((IMeetingsPage)meeting).CleanupMeetingForExit();
+                Device.Start("https://meetings.app.example/" + NewMeeting(), sameDevice: true);
+                Assert.Equal("Pat Guest", Device.WaitFor<JoinMeetingPage>().FindByName<Entry>("EntryParticipantName").Text);
             }
             finally
             {

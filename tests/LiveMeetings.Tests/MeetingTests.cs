@@ -223,9 +223,22 @@ namespace LiveMeetings.Tests
                 Device.Activate(participants.ToolbarItems.First(item => item.Text == AppResources.RefreshParticipants));
                 Device.Tap(Icons(row)[0]);
                 guest.WaitFor("participant:toggle-mute", e => (bool)e["data"]["newMuteState"]);
-                Device.Tap(Icons(row)[1]);
-                guest.WaitFor("participant:toggle-camera", e => (bool)e["data"]["newCameraState"] && (string)e["data"]["participant"]["inviteHash"] == guest.Me.Id);
-                Device.WaitFor<MeetingsPage>();
+                using var second = Party.Guest(guest.Hash, "Second Guest");
+                using var third = Party.Guest(guest.Hash, "Third Guest");
+                var pods = new System.Collections.Generic.List<int>();
+                foreach (var each in new[] { guest, second, third })
+                {
+                    if (each != guest)
+                    {
+                        OpenParticipants(each, out row);
+                    }
+                    Device.Tap(Icons(row)[1]);
+                    pods.Add((int)guest.WaitFor("participant:toggle-camera", e => (bool)e["data"]["newCameraState"] && (string)e["data"]["participant"]["inviteHash"] == each.Me.Id)["data"]["podNumber"]);
+                    Device.WaitFor<MeetingsPage>();
+                }
+                Assert.Equal(new[] { 1, 2, 3 }, pods);
+                var shown = Device.Field<System.Collections.Generic.Dictionary<string, ParticipantView>>(page, "AttendeePods");
+                Device.Until(() => new[] { guest, second, third }.All(each => shown.ContainsKey(each.Me.Id)), "all three guests' pods shown");
 
                 participants = OpenParticipants(guest, out row);
                 Device.Activate(participants.ToolbarItems.Last());
@@ -328,10 +341,13 @@ namespace LiveMeetings.Tests
                 var stroke = new WhiteboardDraw { Action = "draw", Marker = new WhiteboardMarker { Color = "rgba(255,0,0,1)", Width = 4, Type = "marker" }, PathPoints = new System.Collections.Generic.List<WhiteboardPathPoint> { new WhiteboardPathPoint { X = 5, Y = 5 } } };
                 guest.Send(new WhiteboardDrawEvent(guest.Hash, guest.Me, stroke));
                 Device.Until(() => board.Strokes.Count == 2 && board.Strokes[1].Color == Color.Red, "guest's stroke drawn");
+                stroke.Marker.Type = "eraser";
+                guest.Send(new WhiteboardDrawEvent(guest.Hash, guest.Me, stroke));
+                Device.Until(() => board.Strokes.Count == 3 && board.Strokes[2].Color == Color.White, "guest's eraser stroke white");
                 guest.Send(new WhiteboardUndoEvent(guest.Hash, guest.Me));
-                Device.Until(() => board.Strokes.Count == 1, "undone");
+                Device.Until(() => board.Strokes.Count == 2, "undone");
                 guest.Send(new WhiteboardRedoEvent(guest.Hash, guest.Me));
-                Device.Until(() => board.Strokes.Count == 2, "redone");
+                Device.Until(() => board.Strokes.Count == 3, "redone");
                 guest.Send(new WhiteboardClearEvent(guest.Hash, guest.Me));
                 Device.Until(() => board.Strokes.Count == 0, "cleared");
 

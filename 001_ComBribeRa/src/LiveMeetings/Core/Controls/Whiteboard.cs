@@ -77,17 +77,18 @@ namespace Com.BribeRa.LiveMeetings.Core.Controls
                 },
                 PathPoints = points.Select(point => new WhiteboardPathPoint { X = (float)point.X, Y = (float)point.Y }).ToList()
             };
-            DrawLine(Marker == MarkerType.Eraser ? Color.White : LineColor, draw);
+            DrawLine(LineColor, draw);
             DrawEvent?.Invoke(this, new WhiteboardEventArgs { WhiteboardEvent = draw });
         }
 
         /// <summary>
         /// Adds a stroke without raising DrawEvent; strokes undone before it can no longer be redone.
+        /// An eraser stroke is white, whatever its colour.
         /// </summary>
         public void DrawLine(Color color, WhiteboardDraw draw)
         {
             history.RemoveRange(shown, history.Count - shown);
-            history.Add(new WhiteboardStroke(color, draw));
+            history.Add(new WhiteboardStroke(draw.Marker?.Type == WhiteboardAction.Eraser ? Color.White : color, draw));
             shown = history.Count;
             Redraw();
         }

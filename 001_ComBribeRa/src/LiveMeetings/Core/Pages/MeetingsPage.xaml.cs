@@ -511,7 +511,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
             {
                 if (ViewModel.IsPresenter)
                 {
-                    HostStream.Mute = ViewModel.PreviousMuteState;
+                    (ViewModel.IsOwner ? OwnerStream : HostStream).Mute = ViewModel.PreviousMuteState;
                 }
                 else
                 {
@@ -529,7 +529,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
                 // true, and it is cleared right below, so later pause/play cycles reuse the first
                 // value instead of recording the forced mute. A non-presenter with the camera off
                 // always records false.
-                ViewModel.PreviousMuteState = ViewModel.IsPresenter ? HostStream.Mute : (ViewModel.CameraOn && UserPod.Mute);
+                ViewModel.PreviousMuteState = ViewModel.IsPresenter ? (ViewModel.IsOwner ? OwnerStream : HostStream).Mute : (ViewModel.CameraOn && UserPod.Mute);
 
                 // The toast appears only when the microphone was live and is about to be muted by
                 // the video, so users who were already muted see nothing.
@@ -545,7 +545,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
             {
                 // While a video slide plays, the microphone is forced to muted. On pause it goes
                 // back to the state captured before playback, so a user who was muted stays muted.
-                HostStream.Mute = videoPlaying ? videoPlaying : ViewModel.PreviousMuteState;
+                (ViewModel.IsOwner ? OwnerStream : HostStream).Mute = videoPlaying ? videoPlaying : ViewModel.PreviousMuteState;
             }
             else
             {

@@ -744,7 +744,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 			{
 				if (ViewModel.IsPresenter)
 				{
-					HostStream.Mute = ViewModel.PreviousMuteState;
+					(ViewModel.IsOwner ? OwnerStream : HostStream).Mute = ViewModel.PreviousMuteState;
 				}
 				else
 				{
@@ -765,7 +765,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 			{
 				// The presenter's state comes from HostStream, and an attendee with the camera on
 				// uses UserPod. Anyone else counts as unmuted.
-				ViewModel.PreviousMuteState = ViewModel.IsPresenter ? HostStream.Mute : ViewModel.CameraOn ? UserPod.Mute : false;
+				ViewModel.PreviousMuteState = ViewModel.IsPresenter ? (ViewModel.IsOwner ? OwnerStream : HostStream).Mute : ViewModel.CameraOn ? UserPod.Mute : false;
 				// The toast appears only when the mic really gets muted by the video.
 				if (!ViewModel.PreviousMuteState)
 				{
@@ -779,7 +779,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
 			if (ViewModel.IsPresenter)
 			{
-				HostStream.Mute = videoPlaying || ViewModel.PreviousMuteState;
+				(ViewModel.IsOwner ? OwnerStream : HostStream).Mute = videoPlaying || ViewModel.PreviousMuteState;
 			}
 			else if (ViewModel.CameraOn)
 			{

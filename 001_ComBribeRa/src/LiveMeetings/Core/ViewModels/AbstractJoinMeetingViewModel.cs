@@ -101,6 +101,8 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             // assigned or setting Id throws.
             if (!User.IsError)
             {
+                // The join page fills its name entry from this the next time.
+                Preferences.Set("joinMeetingName_key", name);
                 Meeting.Id = meetingHash;
                 var participantJoin = new ParticipantJoinEvent(meetingHash, User);
 

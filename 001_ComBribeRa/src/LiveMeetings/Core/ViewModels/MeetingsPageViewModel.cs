@@ -238,19 +238,15 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         }
 
         /// <summary>
-        /// Looks through pod numbers 0 to 17 against the values in AttendeeStreams. When no streams
-        /// are tracked the loop never runs and the result is 1.
+        /// The lowest pod number from 1 that no stream in AttendeeStreams holds, at most 17. When no
+        /// streams are tracked the result is 1.
         /// </summary>
         public int NextAvailablePod() {
-            var n = 0;
-            while(AttendeeStreams.Values.Count > 0 && n <= 17) {
-                if(AttendeeStreams.Values.Contains(n)) {
-                    return n+1;
-                } else {
-                    n++;
-                }
+            var n = 1;
+            while(AttendeeStreams.Values.Contains(n) && n < 17) {
+                n++;
             }
-            return n+1;
+            return n;
         }
 
         /// <summary>
@@ -765,6 +761,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                             AttendeeStreams[cameraEvent.Data.Participant.Id] = (int)cameraEvent.Data.PodNumber;
                             cameraEvent.Data.Participant.PodNumber = cameraEvent.Data.PodNumber;
                             ToggleAttendeeCamera?.Invoke(this, new ToggleAttendeePodEventArgs() { State = true, Id = cameraEvent.Data.Participant.Id, PodNumber = (int)cameraEvent.Data.PodNumber, Name = cameraEvent.Data.Participant.Name });
+                            ParticipantsViewModel.NextAvailableAttendeePod = NextAvailablePod();
                         }
                         else
                         {
