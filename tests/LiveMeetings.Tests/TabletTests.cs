@@ -87,12 +87,12 @@ namespace LiveMeetings.Tests
                 Panel<Frame>(AppResources.Chat, "ChatFrame");
                 var column = page.FindByName<ColumnDefinition>("SideColumn");
                 Device.Until(() => Math.Abs(column.Width.Value - 2.5) < 0.001 && column.Width.IsStar, "side column open at 2.5 stars");
+                host.Send(new ChatEvent(host.Hash, host.Me, "To the tablet"));
+                var list = page.FindByName<ListView>("ListMessages");
+                Device.Until(() => (list.ItemsSource as System.Collections.Generic.IEnumerable<ChatMessage>)?.Any(m => m.Text == "To the tablet") == true, "message shown before sending any");
                 page.FindByName<Entry>("EntryMessage").Text = "From the tablet";
                 Device.Tap(page.FindByName<View>("ImageSend"));
                 host.WaitFor("popup:chat:new-message", e => (string)e["data"]["message"]["text"] == "From the tablet");
-                host.Send(new ChatEvent(host.Hash, host.Me, "To the tablet"));
-                Device.Until(() => ViewModel.ChatViewModel.Messages.Any(m => m.Text == "To the tablet"), "message shown");
-                Assert.Same(ViewModel.ChatViewModel.Messages, page.FindByName<ListView>("ListMessages").ItemsSource);
             }
         }
 
@@ -104,6 +104,7 @@ namespace LiveMeetings.Tests
                 var chat = Panel<Frame>(AppResources.Chat, "ChatFrame");
                 var column = page.FindByName<ColumnDefinition>("SideColumn");
                 Device.Until(() => Math.Abs(column.Width.Value - 2.5) < 0.001, "open in landscape");
+                Assert.Equal((1, 0, 1), (Grid.GetColumn(chat), Grid.GetRow(chat), Grid.GetRowSpan(chat)));
                 Host.Rotate();
                 Device.Until(() => column.Width.Value == 3 && column.Width.IsStar, "portrait width");
                 Assert.True(chat.IsVisible);
@@ -111,6 +112,7 @@ namespace LiveMeetings.Tests
                 Host.Rotate();
                 Device.Until(() => Math.Abs(column.Width.Value - 2.5) < 0.001, "landscape width");
                 Assert.True(chat.IsVisible);
+                Assert.Equal((1, 1, 0, 1), (Grid.GetColumn(chat), Grid.GetColumnSpan(chat), Grid.GetRow(chat), Grid.GetRowSpan(chat)));
                 Device.Activate(page.ToolbarItems.First(item => item.Text == AppResources.Chat));
                 Device.Until(() => !chat.IsVisible && column.Width.Value == 0, "panel closed");
             }
@@ -191,8 +193,17 @@ namespace LiveMeetings.Tests
                 page.FindByName<Editor>("Body").Text = "From the tablet";
                 var done = page.FindByName<View>("ImageInviteDone");
                 Assert.True(done.IsVisible);
+                var since = Device.LineCount;
                 Device.Tap(done);
-                Device.Until(() => JArray.Parse(new HttpClient().GetStringAsync(Device.Api + "/stub/log").Result).Any(e => (string)e["message"] == "From the tablet"), "invite sent");
+                Device.Until(() => Device.Printed("TOAST Success", since), "invite sent");
+                Assert.Contains(JArray.Parse(new HttpClient().GetStringAsync(Device.Api + "/stub/log").Result), e => (string)e["message"] == "From the tablet");
+                var subject = page.FindByName<Entry>("Subject");
+                var body = page.FindByName<Editor>("Body");
+                Assert.Equal((ViewModel.InvitePeopleViewModel.Subject, ViewModel.InvitePeopleViewModel.Body), (subject.Text, body.Text));
+                subject.Text = "Second round";
+                body.Text = "Again from the tablet";
+                Device.Tap(done);
+                Device.Until(() => JArray.Parse(new HttpClient().GetStringAsync(Device.Api + "/stub/log").Result).Any(e => (string)e["subject"] == string.Format(AppResources.SubmittedSubject, "Second round") && (string)e["message"] == "Again from the tablet"), "second invite sent");
             }
         }
     }

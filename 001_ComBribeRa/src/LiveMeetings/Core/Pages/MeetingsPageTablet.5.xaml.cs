@@ -84,47 +84,48 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
                     else
                     {
 
-                        // A wide landscape screen gets the panels as a side column in column 0
-                        // over all three rows. The width is reset to -1 so the column decides it,
-                        // which undoes the 360 set in the near-square case.
+                        // A wide landscape screen gets the panels in the side column (column 1) of
+                        // row 0, beside the presentation, so the videos and buttons below stay
+                        // uncovered. The width is reset to -1 so the column decides it, which
+                        // undoes the 360 set in the near-square case.
                         Grid.SetRow(ChatFrame, 0);
-                        Grid.SetRowSpan(ChatFrame, 3);
-                        Grid.SetColumn(ChatFrame, 0);
+                        Grid.SetRowSpan(ChatFrame, 1);
+                        Grid.SetColumn(ChatFrame, 1);
                         Grid.SetColumnSpan(ChatFrame, 1);
                         ChatFrame.WidthRequest = -1;
                         ChatFrame.HeightRequest = -1;
 
                         Grid.SetRow(ParticipantsFrame, 0);
-                        Grid.SetRowSpan(ParticipantsFrame, 3);
-                        Grid.SetColumn(ParticipantsFrame, 0);
+                        Grid.SetRowSpan(ParticipantsFrame, 1);
+                        Grid.SetColumn(ParticipantsFrame, 1);
                         Grid.SetColumnSpan(ParticipantsFrame, 1);
                         ParticipantsFrame.WidthRequest = -1;
                         ParticipantsFrame.HeightRequest = -1;
 
                         Grid.SetRow(PresentationListFrame, 0);
-                        Grid.SetRowSpan(PresentationListFrame, 3);
-                        Grid.SetColumn(PresentationListFrame, 0);
+                        Grid.SetRowSpan(PresentationListFrame, 1);
+                        Grid.SetColumn(PresentationListFrame, 1);
                         Grid.SetColumnSpan(PresentationListFrame, 1);
                         PresentationListFrame.WidthRequest = -1;
                         PresentationListFrame.HeightRequest = -1;
 
                         Grid.SetRow(WhiteboardPaletteFrame, 0);
-                        Grid.SetRowSpan(WhiteboardPaletteFrame, 3);
-                        Grid.SetColumn(WhiteboardPaletteFrame, 0);
+                        Grid.SetRowSpan(WhiteboardPaletteFrame, 1);
+                        Grid.SetColumn(WhiteboardPaletteFrame, 1);
                         Grid.SetColumnSpan(WhiteboardPaletteFrame, 1);
                         WhiteboardPaletteFrame.WidthRequest = -1;
                         WhiteboardPaletteFrame.HeightRequest = -1;
 
                         Grid.SetRow(QuestionsFrame, 0);
-                        Grid.SetRowSpan(QuestionsFrame, 3);
-                        Grid.SetColumn(QuestionsFrame, 0);
+                        Grid.SetRowSpan(QuestionsFrame, 1);
+                        Grid.SetColumn(QuestionsFrame, 1);
                         Grid.SetColumnSpan(QuestionsFrame, 1);
                         QuestionsFrame.WidthRequest = -1;
                         QuestionsFrame.HeightRequest = -1;
 
                         Grid.SetRow(InvitePeopleFrame, 0);
-                        Grid.SetRowSpan(InvitePeopleFrame, 3);
-                        Grid.SetColumn(InvitePeopleFrame, 0);
+                        Grid.SetRowSpan(InvitePeopleFrame, 1);
+                        Grid.SetColumn(InvitePeopleFrame, 1);
                         Grid.SetColumnSpan(InvitePeopleFrame, 1);
                         InvitePeopleFrame.WidthRequest = -1;
                         InvitePeopleFrame.HeightRequest = -1;

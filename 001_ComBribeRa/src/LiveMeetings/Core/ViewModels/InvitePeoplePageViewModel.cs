@@ -80,6 +80,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             set
             {
                 this.subject = value;
+                OnPropertyChanged(nameof(Subject));
             }
         }
 
@@ -91,6 +92,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             set
             {
                 this.body = value;
+                OnPropertyChanged(nameof(Body));
             }
         }
 
