@@ -45,6 +45,17 @@ module.exports = function meetingServer(io, { data, meetings, leaveGraceMs }) {
     toRoom(meeting.hash, 'participant:leave', { token: meeting.hash }, { user: participant, data: { fromBlockEvent } });
   }
 
+  // Hands a participant whose socket dropped to the socket it came back on.
+  function takeOver(socket, hash, inviteHash) {
+    const key = hash + '/' + inviteHash;
+    if (pendingLeaves.has(key)) clearTimeout(pendingLeaves.get(key).timer);
+    pendingLeaves.delete(key);
+    const participant = stateOf(meetings.get(hash)).modules.participants.history[inviteHash];
+    if (participant) participant.socketId = socket.id;
+    socket.data.participant = { hash, inviteHash };
+    socket.join(room(hash));
+  }
+
   // Each handler answers one event type; the sender's participant is "me" when it has joined.
   const handlers = {
     'meeting:validate-owner': (socket, msg, meeting) => {
@@ -197,14 +208,9 @@ module.exports = function meetingServer(io, { data, meetings, leaveGraceMs }) {
       socket.join(name);
       // A client that reconnects subscribes again, naming nobody: it takes over the room's dropped
       // participant only when there is just one. Otherwise its next "send", which names it, does.
-      const dropped = [...pendingLeaves].filter(([key, pending]) => room(pending.hash) === name);
+      const dropped = [...pendingLeaves.values()].filter((pending) => room(pending.hash) === name);
       if (socket.data.participant || dropped.length !== 1) return;
-      const [key, pending] = dropped[0];
-      clearTimeout(pending.timer);
-      pendingLeaves.delete(key);
-      const participant = stateOf(meetings.get(pending.hash)).modules.participants.history[pending.inviteHash];
-      if (participant) participant.socketId = socket.id;
-      socket.data.participant = { hash: pending.hash, inviteHash: pending.inviteHash };
+      takeOver(socket, dropped[0].hash, dropped[0].inviteHash);
     });
 
     socket.on('send', (msg) => {
@@ -224,12 +230,7 @@ module.exports = function meetingServer(io, { data, meetings, leaveGraceMs }) {
       if (known && !(old && old.connected)) {
         // A participant whose connection dropped and came back on a new socket.
         me = known;
-        me.socketId = socket.id;
-        socket.data.participant = { hash: meeting.hash, inviteHash: me.inviteHash };
-        socket.join(room(meeting.hash));
-        const key = meeting.hash + '/' + me.inviteHash;
-        if (pendingLeaves.has(key)) clearTimeout(pendingLeaves.get(key).timer);
-        pendingLeaves.delete(key);
+        takeOver(socket, meeting.hash, me.inviteHash);
       }
       const handler = handlers[msg.eventType];
       if (!handler) return toOthers(socket, meeting.hash, msg.eventType, msg, { user: msg.user, data: msg.data });
