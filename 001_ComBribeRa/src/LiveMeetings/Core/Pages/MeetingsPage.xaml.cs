@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.Controls;
+using Com.BribeRa.LiveMeetings.Core.Views;
 
 namespace Com.BribeRa.LiveMeetings.Core.Pages
 {
@@ -511,7 +512,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
             {
                 if (ViewModel.IsPresenter)
                 {
-                    (ViewModel.IsOwner ? OwnerStream : HostStream).Mute = ViewModel.PreviousMuteState;
+                    PresenterStream.Mute = ViewModel.PreviousMuteState;
                 }
                 else
                 {
@@ -519,6 +520,12 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
                 }
             };
         }
+
+        /// <summary>
+        /// The stream a presenter publishes through, as the mic button picks it: the owner's own,
+        /// or HostStream for another presenter.
+        /// </summary>
+        private HostView PresenterStream => ViewModel.IsOwner ? OwnerStream : HostStream;
 
         private void handleAutoMuteLogic(bool videoPlaying)
         {
@@ -529,7 +536,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
                 // true, and it is cleared right below, so later pause/play cycles reuse the first
                 // value instead of recording the forced mute. A non-presenter with the camera off
                 // always records false.
-                ViewModel.PreviousMuteState = ViewModel.IsPresenter ? (ViewModel.IsOwner ? OwnerStream : HostStream).Mute : (ViewModel.CameraOn && UserPod.Mute);
+                ViewModel.PreviousMuteState = ViewModel.IsPresenter ? PresenterStream.Mute : (ViewModel.CameraOn && UserPod.Mute);
 
                 // The toast appears only when the microphone was live and is about to be muted by
                 // the video, so users who were already muted see nothing.
@@ -545,7 +552,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
             {
                 // While a video slide plays, the microphone is forced to muted. On pause it goes
                 // back to the state captured before playback, so a user who was muted stays muted.
-                (ViewModel.IsOwner ? OwnerStream : HostStream).Mute = videoPlaying ? videoPlaying : ViewModel.PreviousMuteState;
+                PresenterStream.Mute = videoPlaying ? videoPlaying : ViewModel.PreviousMuteState;
             }
             else
             {

@@ -744,7 +744,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 			{
 				if (ViewModel.IsPresenter)
 				{
-					(ViewModel.IsOwner ? OwnerStream : HostStream).Mute = ViewModel.PreviousMuteState;
+					PresenterStream.Mute = ViewModel.PreviousMuteState;
 				}
 				else
 				{
@@ -755,6 +755,12 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 		}
 
 		/// <summary>
+		/// The stream a presenter publishes through, as the mic button picks it: the owner's own,
+		/// or HostStream for another presenter.
+		/// </summary>
+		private HostView PresenterStream => ViewModel.IsOwner ? OwnerStream : HostStream;
+
+		/// <summary>
 		/// While a video slide plays, the mic is forced to mute. On pause it goes back to the
 		/// recorded earlier state. For example, if the user was already muted, that earlier state
 		/// is true, so they stay muted after a pause.
@@ -763,9 +769,9 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 		{			
 			if (ViewModel.ShowVideoSlideAutoplayHint)
 			{
-				// The presenter's state comes from HostStream, and an attendee with the camera on
-				// uses UserPod. Anyone else counts as unmuted.
-				ViewModel.PreviousMuteState = ViewModel.IsPresenter ? (ViewModel.IsOwner ? OwnerStream : HostStream).Mute : ViewModel.CameraOn ? UserPod.Mute : false;
+				// The presenter's state comes from PresenterStream, and an attendee with the camera
+				// on uses UserPod. Anyone else counts as unmuted.
+				ViewModel.PreviousMuteState = ViewModel.IsPresenter ? PresenterStream.Mute : ViewModel.CameraOn ? UserPod.Mute : false;
 				// The toast appears only when the mic really gets muted by the video.
 				if (!ViewModel.PreviousMuteState)
 				{
@@ -779,7 +785,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
 			if (ViewModel.IsPresenter)
 			{
-				(ViewModel.IsOwner ? OwnerStream : HostStream).Mute = videoPlaying || ViewModel.PreviousMuteState;
+				PresenterStream.Mute = videoPlaying || ViewModel.PreviousMuteState;
 			}
 			else if (ViewModel.CameraOn)
 			{
