@@ -203,7 +203,7 @@ namespace LiveMeetings.Tests
                 subject.Text = "Second round";
                 body.Text = "Again from the tablet";
                 Device.Tap(done);
-                Device.Until(() => JArray.Parse(new HttpClient().GetStringAsync(Device.Api + "/stub/log").Result).Any(e => (string)e["subject"] == string.Format(AppResources.SubmittedSubject, "Second round") && (string)e["message"] == "Again from the tablet"), "second invite sent");
+                Device.Until(() => JArray.Parse(new HttpClient().GetStringAsync(Device.Api + "/stub/log").Result).Any(e => (string)e["subject"] == "Second round" && (string)e["message"] == "Again from the tablet"), "second invite sent");
             }
         }
     }

@@ -103,8 +103,8 @@ namespace Com.BribeRa.LiveMeetings.Core.Models
         public string CameraIcon => CameraOn ? "ic_videocam_white_24dp" : "ic_videocam_off_white_24dp";
 
         /// <summary>
-        /// Gives "You" for the local user, "Host" for the owner, and empty text otherwise; "You"
-        /// wins when both hold.
+        /// Gives "(You)" for the local user, "(Host)" for the owner, and empty text otherwise;
+        /// "(You)" wins when both hold.
         /// </summary>
         [JsonIgnore]
         public string Descriptor
