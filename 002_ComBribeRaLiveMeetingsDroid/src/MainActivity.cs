@@ -132,12 +132,14 @@ namespace Com.BribeRa.LiveMeetings.Droid
                 }
             }
             // A parsed link always reloads the app, even during a meeting. With no link, a
-            // launcher bring-to-front reloads only while no meeting is marked active.
+            // launcher bring-to-front reloads only while no meeting is marked active. The running
+            // app's socket is closed first, so its meeting no longer reaches the new app.
             if (!string.IsNullOrWhiteSpace(url))
             {
                 AnalyticsHelper.Track("JoinPageFlow");
 
                 meetingActive = true;
+                LiveMeetingsApp.SocketServer.Disconnect();
                 LoadApplication(new LiveMeetingsApp(url));
             }
             else if (intent.Flags.HasFlag(ActivityFlags.BroughtToFront))
@@ -146,6 +148,7 @@ namespace Com.BribeRa.LiveMeetings.Droid
                 {
                     AnalyticsHelper.Track("LauncherFlow");
 
+                    LiveMeetingsApp.SocketServer.Disconnect();
                     LoadApplication(new LiveMeetingsApp());
                 }
                 else

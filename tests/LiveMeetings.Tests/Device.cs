@@ -41,13 +41,11 @@ namespace LiveMeetings.Tests
         /// </summary>
         public static MainActivity Start(string link = null, bool sameDevice = false)
         {
-            // The app that ran before ends as its process would: its socket closes (off the main
-            // thread, since the client library blocks while it closes), and what it left for the
-            // main thread is dropped.
+            // The app that ran before ends as its process would: its socket is closed before the
+            // next app starts, and what it left for the main thread is dropped.
             if (Application.Current is Com.BribeRa.LiveMeetings.Core.LiveMeetingsApp)
             {
-                var old = Com.BribeRa.LiveMeetings.Core.LiveMeetingsApp.SocketServer;
-                System.Threading.Tasks.Task.Run(() => old.Disconnect());
+                Com.BribeRa.LiveMeetings.Core.LiveMeetingsApp.SocketServer.Disconnect();
             }
             Host.EndProcess();
             if (!sameDevice)

@@ -24,6 +24,14 @@ namespace LiveMeetings.Tests
         public static JoinMeetingPage JoinAsGuest(string link, string name)
         {
             Device.Start(link);
+            return Join(name);
+        }
+
+        /// <summary>
+        /// On the join page shown, once the meeting is looked up, types the name and taps Join.
+        /// </summary>
+        private static JoinMeetingPage Join(string name)
+        {
             var page = Device.WaitFor<JoinMeetingPage>();
             var viewModel = (JoinMeetingPageViewModel)page.BindingContext;
             Device.Until(() => viewModel.Meeting != null && LiveMeetingsApp.SocketServer.IsConnected(), "meeting looked up and socket connected");
@@ -87,6 +95,25 @@ namespace LiveMeetings.Tests
             {
                 Environment.SetEnvironmentVariable("LIVEMEETINGS_IDIOM", null);
             }
+        }
+
+        [Fact]
+        public async Task ALinkDuringAMeetingLeavesThatMeetingAndItsEndBehind()
+        {
+            var first = NewMeeting();
+            JoinAsGuest("https://meetings.app.example/" + first, "Lee Reload");
+            var me = ((MeetingsPageViewModel)Device.WaitFor<MeetingsPage>().BindingContext).Meeting.Me.Id;
+            using var host = Party.Host(first);
+
+            ((Com.BribeRa.LiveMeetings.Droid.MainActivity)Com.BribeRa.LiveMeetings.Droid.MainActivity.Context).PerformNewIntent(new Android.Content.Intent("https://meetings.app.example/" + NewMeeting()));
+            Device.WaitFor<JoinMeetingPage>();
+            host.WaitFor("participant:leave", e => (string)e["user"]["inviteHash"] == me);
+            var since = Device.LineCount;
+            host.Send(new EndMeetingEvent(first, host.Me));
+            host.WaitFor("meeting:end");
+            Join("Lee Reload");
+            Device.WaitFor<MeetingsPage>();
+            Assert.False(Device.Printed(AppResources.HostEndedMeeting, since));
         }
 
         [Theory]

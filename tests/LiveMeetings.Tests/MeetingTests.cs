@@ -209,8 +209,9 @@ namespace LiveMeetings.Tests
             var participants = Device.WaitFor<ParticipantsPage>();
             var list = participants.FindByName<ListView>("ListParticipants");
             var viewModel = (ParticipantsPageViewModel)participants.BindingContext;
-            Device.Until(() => viewModel.Participants?.Any(p => p.Id == guest.Me.Id) == true, "guest listed");
-            row = Row(list, viewModel.Participants.First(p => p.Id == guest.Me.Id));
+            MeetingParticipant listed = null;
+            Device.Until(() => (listed = viewModel.Participants?.FirstOrDefault(p => p.Id == guest.Me.Id)) != null, "guest listed");
+            row = Row(list, listed);
             return participants;
         }
 

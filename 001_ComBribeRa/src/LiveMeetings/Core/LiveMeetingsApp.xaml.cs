@@ -202,10 +202,10 @@ namespace Com.BribeRa.LiveMeetings.Core
         /// </summary>
         private void SubscribeToMeeting(string id)
         {
-            if (SocketServer.IsConnected() && !string.IsNullOrWhiteSpace(id))
+            if (server.IsConnected() && !string.IsNullOrWhiteSpace(id))
             {
-                CurrentMeetingId = id;
-                SocketServer.Emit("subscribe", $"lm:{id}");
+                currentMeetingId = id;
+                server.Emit("subscribe", $"lm:{id}");
             }
         }
 
@@ -221,7 +221,7 @@ namespace Com.BribeRa.LiveMeetings.Core
                     // The video session is closed, then the socket, and the id is cleared so a
                     // later Connected or Reconnected event does not resubscribe.
                     DependencyService.Get<IOpenTokService>().Disconnect();
-                    SocketServer.Disconnect();
+                    server.Disconnect();
                     currentMeetingId = null;
                     buildLoginPage();
                 };
@@ -236,7 +236,7 @@ namespace Com.BribeRa.LiveMeetings.Core
                 MeetingsPageTablet meetingsPageTablet = new MeetingsPageTablet(meeting);
                 meetingsPageTablet.LeaveMeeting += () => {
                     DependencyService.Get<IOpenTokService>().Disconnect();
-                    SocketServer.Disconnect();
+                    server.Disconnect();
                     currentMeetingId = null;
                     buildLoginPage();
                 };
@@ -255,7 +255,7 @@ namespace Com.BribeRa.LiveMeetings.Core
         public void LeaveMeetingFromJoinPage()
         {
             DependencyService.Get<IOpenTokService>().Disconnect();
-            SocketServer.Disconnect();
+            server.Disconnect();
             currentMeetingId = null;
             Device.BeginInvokeOnMainThread(() =>
             {
