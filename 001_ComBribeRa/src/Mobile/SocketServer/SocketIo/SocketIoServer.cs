@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Quobject.SocketIoClientDotNet.Client;
 
@@ -73,6 +74,11 @@ namespace Com.BribeRa.Mobile.SocketServer.SocketIo
             });
         }
 
+        /// <summary>
+        /// A socket still opening is closed once it has opened or failed: the library drops a close
+        /// that comes before its first request has started, and that request then goes on asking
+        /// the server for a new session for good.
+        /// </summary>
         public void Disconnect()
         {
             var old = socket;
@@ -81,7 +87,21 @@ namespace Com.BribeRa.Mobile.SocketServer.SocketIo
             if (old != null)
             {
                 old.Off();
-                old.Disconnect();
+                var io = old.Io();
+                var closed = 0;
+                Action close = () =>
+                {
+                    if (Interlocked.Exchange(ref closed, 1) == 0)
+                    {
+                        old.Disconnect();
+                    }
+                };
+                io.Once(Manager.EVENT_OPEN, close);
+                io.Once(Manager.EVENT_CONNECT_ERROR, close);
+                if (io.ReadyState != Manager.ReadyStateEnum.OPENING)
+                {
+                    close();
+                }
             }
         }
 
