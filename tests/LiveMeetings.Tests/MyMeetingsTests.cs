@@ -96,16 +96,36 @@ namespace LiveMeetings.Tests
             Device.Until(() => ViewModel.EmptyList, "empty range shown");
         }
 
-        [Fact]
-        public async Task ScheduledMeetingAppearsAtThePickedLocalTime()
+        /// <summary>
+        /// Runs once in the test run's zone and once in a half-hour zone, where a meeting just
+        /// after midnight falls on the previous day if the offset loses its half hour.
+        /// </summary>
+        [Theory]
+        [InlineData(null)]
+        [InlineData("Asia/Kolkata")]
+        public async Task ScheduledMeetingAppearsAtThePickedLocalTimeUnderItsDay(string zone)
         {
-            var day = DateTime.Today.AddDays(3);
-            var add = Schedule("Planning " + Guid.NewGuid().ToString("N").Substring(0, 6), day, new TimeSpan(14, 30, 0));
-            var name = add.FindByName<Entry>("MeetingName").Text;
-            Device.Activate(add.ToolbarItems.Single());
-            Device.WaitFor<MyMeetingsPage>();
-            var meeting = WaitForMeeting(m => m.Name == name, "new meeting listed");
-            Assert.Equal(day.Add(new TimeSpan(14, 30, 0)), meeting.StartDate.ToLocalTime());
+            var runZone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", zone ?? runZone);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var day = DateTime.Today.AddDays(3);
+                var add = Schedule("Planning " + Guid.NewGuid().ToString("N").Substring(0, 6), day, new TimeSpan(0, 15, 0));
+                var name = add.FindByName<Entry>("MeetingName").Text;
+                Device.Activate(add.ToolbarItems.Single());
+                Device.WaitFor<MyMeetingsPage>();
+                var meeting = WaitForMeeting(m => m.Name == name, "new meeting listed");
+                Assert.Equal(day.Add(new TimeSpan(0, 15, 0)), meeting.StartDate.ToLocalTime());
+                Assert.Equal(TimeZoneInfo.Local.GetUtcOffset(day).TotalHours, meeting.UtcOffset);
+                Assert.Equal(day.ToString("dddd", AppResources.Culture) + " " + day.ToString("M", AppResources.Culture),
+                    ViewModel.MeetingsByDay.Single(group => group.Contains(meeting)).Key);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", runZone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

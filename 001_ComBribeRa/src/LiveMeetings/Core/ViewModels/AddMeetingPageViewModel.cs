@@ -100,9 +100,9 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 
 				createParams.Add(new KeyValuePair<string, string>("name", Meeting.Name));
 				createParams.Add(new KeyValuePair<string, string>("startDate", formatDate(Meeting.StartDate)));
-				// Only whole hours of the local offset are sent, so a zone such as +05:30 is sent
-				// as "5".
-				createParams.Add(new KeyValuePair<string, string>("utcOffset", TimeZoneInfo.Local.GetUtcOffset(Meeting.StartDate).Hours.ToString()));
+				// The whole local offset is sent in hours, so a zone such as +05:30 is sent as
+				// "5.5".
+				createParams.Add(new KeyValuePair<string, string>("utcOffset", TimeZoneInfo.Local.GetUtcOffset(Meeting.StartDate).TotalHours.ToString(CultureInfo.InvariantCulture)));
 				createParams.Add(new KeyValuePair<string, string>("isPrivate", Meeting.PrivateMeeting ? "true" : "false"));
 				createParams.Add(new KeyValuePair<string, string>("isRecurring", "true"));
 				createParams.Add(new KeyValuePair<string, string>("meetingRecurrenceId", Meeting.RecurrenceId.ToString()));
@@ -122,7 +122,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 
 				createParams.Add(new KeyValuePair<string, string>("name", Meeting.Name));
 				createParams.Add(new KeyValuePair<string, string>("startDate", formatDate(Meeting.StartDate)));
-				createParams.Add(new KeyValuePair<string, string>("utcOffset", TimeZoneInfo.Local.GetUtcOffset(Meeting.StartDate).Hours.ToString()));
+				createParams.Add(new KeyValuePair<string, string>("utcOffset", TimeZoneInfo.Local.GetUtcOffset(Meeting.StartDate).TotalHours.ToString(CultureInfo.InvariantCulture)));
 				createParams.Add(new KeyValuePair<string, string>("isPrivate", Meeting.PrivateMeeting ? "true" : "false"));
 
 				if (Meeting.Description != null) {
