@@ -9,6 +9,7 @@ using Com.BribeRa.LiveMeetings.Core.Pages;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.ViewModels;
 using Com.BribeRa.LiveMeetings.Core.Views;
+using Com.BribeRa.Mobile.Core.Date;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -118,7 +119,7 @@ namespace LiveMeetings.Tests
                 var meeting = WaitForMeeting(m => m.Name == name, "new meeting listed");
                 Assert.Equal(day.Add(new TimeSpan(0, 15, 0)), meeting.StartDate.ToLocalTime());
                 Assert.Equal(TimeZoneInfo.Local.GetUtcOffset(day).TotalHours, meeting.UtcOffset);
-                Assert.Equal(day.ToString("dddd", AppResources.Culture) + " " + day.ToString("M", AppResources.Culture),
+                Assert.Equal(DateUtil.ToDayName(day, AppResources.Culture) + " " + DateUtil.ToMonthNameAndDay(day, AppResources.Culture),
                     ViewModel.MeetingsByDay.Single(group => group.Contains(meeting)).Key);
             }
             finally
