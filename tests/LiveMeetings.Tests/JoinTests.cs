@@ -170,6 +170,11 @@ namespace LiveMeetings.Tests
             var viewModel = (MeetingsPageViewModel)meeting.BindingContext;
             Assert.True(viewModel.IsOwner);
             Assert.Equal("Dana Host", viewModel.Meeting.Me.Name);
+
+            var since = Device.LineCount;
+            Device.Start("tflivemeetings://meetings.app.example/launch/DEF456");
+            Device.WaitFor<JoinMeetingPage>();
+            Device.Until(() => Device.Printed("ALERT: " + AppResources.Error + " | " + AppResources.LaunchMeetingError, since), "a launch without its token refused");
         }
 
         [Fact]

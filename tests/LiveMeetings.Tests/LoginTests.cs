@@ -26,6 +26,7 @@ namespace LiveMeetings.Tests
             Device.LogIn();
             Assert.Equal("100123", LiveMeetingsApp.Member.AccountNumber);
             Assert.IsType<MainPage>(Application.Current.MainPage);
+            Assert.Equal("100123", Microsoft.AppCenter.AppCenter.UserId);
         }
 
         [Theory]

@@ -58,6 +58,19 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
+        public async Task AMeetingStateWithoutParticipantsKeepsTheListAndItsLookups()
+        {
+            var guest = new MeetingParticipant { Id = "G1", Name = "Guest" };
+            var history = new System.Collections.Generic.Dictionary<string, MeetingParticipant> { ["G1"] = guest };
+            var meeting = new Meeting { Me = new MeetingParticipant { Id = "ME" }, Data = new MeetingData { Presenter = "ME", Modules = new Modules { Participants = new ParticipantModule { History = history } } } };
+            var participants = new ParticipantsPageViewModel(meeting);
+            participants.RefreshParticipants(null).Wait();
+            Assert.Same(guest, participants.ParticpantById("G1"));
+            participants.RemoveParticipant("G1");
+            Assert.Null(participants.ParticpantById("G1"));
+        }
+
+        [Fact]
         public async Task ChatKeepsTheNewestMessagesDropsColonTokensAndQuestionsNeedElevenCharacters()
         {
             var me = new MeetingParticipant { Id = "ME", Name = "Me" };

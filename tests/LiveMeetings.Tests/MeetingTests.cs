@@ -111,6 +111,10 @@ namespace LiveMeetings.Tests
                 var pods = Device.Field<System.Collections.Generic.Dictionary<string, ParticipantView>>(page, "AttendeePods");
                 Device.Until(() => pods.ContainsKey(me.Id), "guest's pod shown");
                 Assert.Equal(2, ViewModel.NextAvailablePod());
+                var first = pods[me.Id];
+                guest.Send(new ToggleCameraEvent(guest.Hash, me, me, 1, true));
+                Device.Until(() => pods[me.Id] != first, "guest's pod shown again");
+                Assert.Single(Device.Field<FlexLayout>(page, "FlexGrid").Children.OfType<ParticipantView>(), pod => pod.InviteHash == me.Id);
                 pods[me.Id].MuteAction(true);
                 guest.WaitFor("participant:toggle-mute", e => (string)e["data"]["participant"]["inviteHash"] == me.Id && (bool)e["data"]["newMuteState"]);
                 pods[me.Id].PauseAction(true);
@@ -155,6 +159,18 @@ namespace LiveMeetings.Tests
             {
                 host.Send(new EndMeetingEvent(host.Hash, host.Me));
                 Device.WaitFor<LoginPage>();
+            }
+            using (var host = AsGuest())
+            {
+                bool? onMainThread = null;
+                Host.AnswerAlert = alert =>
+                {
+                    onMainThread = Host.IsMainThread;
+                    return true;
+                };
+                Party.Invited(host.Hash, ViewModel.Meeting.Me.Id).Dispose();
+                Device.WaitFor<LoginPage>();
+                Assert.True(onMainThread);
             }
             using (var guest = AsHost())
             {
@@ -222,8 +238,19 @@ namespace LiveMeetings.Tests
             {
                 var participants = OpenParticipants(guest, out var row);
                 Device.Activate(participants.ToolbarItems.First(item => item.Text == AppResources.RefreshParticipants));
-                Device.Tap(Icons(row)[0]);
+                var listedMost = 0;
+                ViewModel.ParticipantsViewModel.PropertyChanged += (sender, e) =>
+                {
+                    var listed = e.PropertyName == nameof(ParticipantsPageViewModel.Participants) ? ViewModel.ParticipantsViewModel.Participants : null;
+                    listedMost = Math.Max(listedMost, listed?.Count(p => p.Id == guest.Me.Id) ?? 0);
+                };
+                foreach (var tap in Enumerable.Range(0, 9))
+                {
+                    Device.Tap(Icons(row)[0]);
+                }
                 guest.WaitFor("participant:toggle-mute", e => (bool)e["data"]["newMuteState"]);
+                Host.Run(TimeSpan.FromSeconds(1));
+                Assert.Equal(1, listedMost);
                 using var second = Party.Guest(guest.Hash, "Second Guest");
                 using var third = Party.Guest(guest.Hash, "Third Guest");
                 var pods = new System.Collections.Generic.List<int>();
@@ -235,6 +262,7 @@ namespace LiveMeetings.Tests
                     }
                     Device.Tap(Icons(row)[1]);
                     pods.Add((int)guest.WaitFor("participant:toggle-camera", e => (bool)e["data"]["newCameraState"] && (string)e["data"]["participant"]["inviteHash"] == each.Me.Id)["data"]["podNumber"]);
+                    Device.Until(() => ViewModel.ParticipantsViewModel.NextAvailableAttendeePod == pods.Count + 1, "the app took the pod");
                     Device.WaitFor<MeetingsPage>();
                 }
                 Assert.Equal(new[] { 1, 2, 3 }, pods);
@@ -325,6 +353,13 @@ namespace LiveMeetings.Tests
                 guest.WaitFor("media-presenter:presentation:end");
                 Device.Until(() => ViewModel.Presentation == null, "presentation closed");
             }
+            using (var host = AsGuest())
+            {
+                host.Send(new PresentationStartEvent(host.Hash, host.Me, new MeetingPresentation { Id = "EMPTY", Slides = new System.Collections.Generic.List<PresentationSlide>() }));
+                Device.Until(() => ViewModel.Presentation?.Id == "EMPTY", "a presentation without slides started");
+                host.Send(new PresentationEndEvent(host.Hash, host.Me));
+                Device.Until(() => ViewModel.Presentation == null, "and ended");
+            }
         }
 
         [Fact]
@@ -367,13 +402,15 @@ namespace LiveMeetings.Tests
         }
 
         [Fact]
-        public async Task AGuestWhoJoinsLaterSeesTheBoardAsTheHostLeftIt()
+        public async Task AGuestWhoJoinsLaterSeesTheBoardAndTheCamerasAsTheHostLeftThem()
         {
             Device.Start();
             var hash = JoinTests.NewMeeting();
             using (var host = Party.Host(hash))
+            using (var camera = Party.Guest(hash, "Camera Guest"))
             {
                 host.Send(new StartMeetingEvent(hash, host.Me));
+                host.Send(new ToggleCameraEvent(hash, host.Me, camera.Me, 1, true));
                 host.Send(new VisibilityStateEvent(hash, host.Me, true));
                 foreach (var x in new[] { 1, 2, 3 })
                 {
@@ -382,8 +419,12 @@ namespace LiveMeetings.Tests
                 host.Send(new WhiteboardUndoEvent(hash, host.Me));
                 host.WaitFor("whiteboard:undo");
                 JoinTests.JoinAsGuest("https://meetings.app.example/" + hash, "Late Guest");
-                var board = Device.Field<Whiteboard>(Device.WaitFor<MeetingsPage>(), "Whiteboard");
+                page = Device.WaitFor<MeetingsPage>();
+                var board = Device.Field<Whiteboard>(page, "Whiteboard");
                 Device.Until(() => board.Strokes.Select(s => s.Draw.PathPoints[0].X).SequenceEqual(new float[] { 1, 2 }), "the host's two strokes shown");
+                var pods = Device.Field<System.Collections.Generic.Dictionary<string, ParticipantView>>(page, "AttendeePods");
+                Device.Until(() => pods.ContainsKey(camera.Me.Id), "the guest already on camera shown");
+                Assert.Equal(2, ViewModel.NextAvailablePod());
                 host.Send(new WhiteboardRedoEvent(hash, host.Me));
                 Device.Until(() => board.Strokes.Select(s => s.Draw.PathPoints[0].X).SequenceEqual(new float[] { 1, 2, 3 }), "the third stroke redone");
             }

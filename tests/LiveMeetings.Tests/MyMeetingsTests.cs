@@ -89,10 +89,18 @@ namespace LiveMeetings.Tests
             Device.Until(() => !list.IsRefreshing && ViewModel.ShowList, "refreshed");
 
             var picker = page.FindByName<DateRangePicker>("MeetingRangePicker");
+            var start = picker.FindByName<DatePicker>("StartDatePicker");
+            var end = picker.FindByName<DatePicker>("EndDatePicker");
             Device.Activate(page.ToolbarItems.First());
+            start.Date = ViewModel.StartRange.AddDays(-10);
+            end.Date = ViewModel.StartRange.AddDays(-5);
+            Device.Click(picker.FindByName<Button>("ButtonNegative"));
+            Device.Activate(page.ToolbarItems.First());
+            Assert.Equal(ViewModel.StartRange, start.Date);
+            Assert.Equal(ViewModel.EndRange, end.Date);
             Assert.True(picker.IsVisible);
-            picker.FindByName<DatePicker>("StartDatePicker").Date = DateTime.Today.AddYears(3);
-            picker.FindByName<DatePicker>("EndDatePicker").Date = DateTime.Today.AddYears(3).AddDays(5);
+            start.Date = DateTime.Today.AddYears(3);
+            end.Date = DateTime.Today.AddYears(3).AddDays(5);
             Device.Click(picker.FindByName<Button>("ButtonPositive"));
             Device.Until(() => ViewModel.EmptyList, "empty range shown");
         }

@@ -36,7 +36,14 @@ namespace LiveMeetings.Tests
         public static Party Guest(string hash, string name)
         {
             var reply = new HttpClient().PostAsync(Device.Api + $"/meetings/{hash}/attendees", new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = name })).Result;
-            var inviteHash = (string)JObject.Parse(reply.Content.ReadAsStringAsync().Result)["result"]["invite_hash"];
+            return Invited(hash, (string)JObject.Parse(reply.Content.ReadAsStringAsync().Result)["result"]["invite_hash"]);
+        }
+
+        /// <summary>
+        /// Joins as the attendee of that invite, as a second device of the same guest would.
+        /// </summary>
+        public static Party Invited(string hash, string inviteHash)
+        {
             var party = new Party(hash);
             party.Join(inviteHash);
             return party;

@@ -50,6 +50,7 @@ namespace LiveMeetings.Tests
             Assert.Equal("ABC123", UrlParser.ParseUrl("https://portal.example.org/en/login/ABC123"));
             Assert.Equal("launch/ABC123/TOKEN", UrlParser.ParseUrl("https://meetings.app.example/launch/ABC123/TOKEN"));
             Assert.Equal("", UrlParser.ParseUrl(null));
+            Assert.Equal("ABC123", UrlParser.ParseUrl("ABC123"));
         }
     }
 }

@@ -166,7 +166,7 @@ namespace LiveMeetings.Tests
         {
             using (var host = AsGuest())
             {
-                Panel<Frame>(AppResources.Exit, "QuestionsFrame", "ic_question_white_24dp");
+                Panel<Frame>("Questions", "QuestionsFrame", "ic_question_white_24dp");
                 page.FindByName<Editor>("QuestionEditor").Text = "Is there a recording of this?";
                 Device.Click(page.FindByName<Button>("SendQuestionButton"));
                 host.WaitFor("meeting:ask-question", e => (string)e["data"]["message"]["text"] == "Is there a recording of this?");
@@ -175,7 +175,7 @@ namespace LiveMeetings.Tests
             using (var guest = AsHost())
             {
                 guest.Send(new AskQuestionEvent(guest.Hash, guest.Me, "Can you share the slides?"));
-                Panel<Frame>(AppResources.Exit, "QuestionsFrame", "ic_question_white_24dp");
+                Panel<Frame>("Questions", "QuestionsFrame", "ic_question_white_24dp");
                 var list = page.FindByName<CollectionView>("ListQuestions");
                 Device.Until(() => ((System.Collections.IList)list.ItemsSource).Count == 1, "question listed");
             }

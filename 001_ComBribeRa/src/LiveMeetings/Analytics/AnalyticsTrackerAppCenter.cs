@@ -17,17 +17,17 @@ namespace LiveMeetings.Analytics
 
         public void Identify(string email, Dictionary<string, string> values = null)
         {
-            // The loop runs at most once and acts as an "if"; here the user id reaches App Center
-            // only when a logger is attached.
+            // The loop runs at most once and acts as an "if" for the debug log; the user id
+            // reaches App Center whether or not a logger is attached.
             while (Logger != null)
             {
                 Logger("Identify");
 
-                AppCenter.SetUserId(email);
-
                 logDictionary(values);
                 break;
             }
+
+            AppCenter.SetUserId(email);
         }
 
         public void Report(string identifer, Exception e, Dictionary<string, string> values = null)

@@ -289,7 +289,7 @@ namespace Com.BribeRa.LiveMeetings.Core
         #region Alert/Notification
         public static async Task Alert(string message)
         {
-            ((LiveMeetingsApp)Current).MainPage.DisplayAlert(AppResources.Alert, message, AppResources.Ok);
+            await ((LiveMeetingsApp)Current).MainPage.DisplayAlert(AppResources.Alert, message, AppResources.Ok);
         }
 
         public static void Notification(string message)

@@ -18,9 +18,9 @@ namespace Com.BribeRa.LiveMeetings.Core
         private const string LiveSwitchApplicationIdCert = "YOUR_LIVESWITCH_APPLICATION_ID_CERT";
         private const string LiveSwitchGatewayUrlCert = "https://cloud.liveswitch.io/";
 
-        private const string SocketServerCert = "ws://cert-socket-v2.meetings-cloud.example";
-        private const string SocketServerProd = "ws://socket-v2.meetings-cloud.example";
-        public static readonly int SocketServerPort = int.Parse(Environment.GetEnvironmentVariable("LIVEMEETINGS_SOCKET_PORT") ?? "80");
+        private const string SocketServerCert = "wss://cert-socket-v2.meetings-cloud.example";
+        private const string SocketServerProd = "wss://socket-v2.meetings-cloud.example";
+        public static readonly int SocketServerPort = int.Parse(Environment.GetEnvironmentVariable("LIVEMEETINGS_SOCKET_PORT") ?? "443");
 
         /// <summary>
         /// Format with a stream or participant id to get its desktop-share stream name, e.g. "42"

@@ -119,12 +119,12 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
             if (meetingHash.Contains("launch"))
             {
                 // The index of "launch" plus 7 skips the word and one separator, so
-                // "launch/abc/xyz" yields "abc" and "xyz"; a link without a second segment after
-                // it throws on the InviteHash read.
-                string[] launchUrlSplit = (meetingHash.Substring(meetingHash.IndexOf("launch") + 7)).Split('/');
+                // "launch/abc/xyz" yields "abc" and "xyz"; a link that ends at the word or has no
+                // second segment leaves the hash empty or the InviteHash null.
+                string[] launchUrlSplit = (meetingHash.Substring(Math.Min(meetingHash.IndexOf("launch") + 7, meetingHash.Length))).Split('/');
                 LaunchAsOwner = true;
                 MeetingHash = launchUrlSplit[0];
-                InviteHash = launchUrlSplit[1];
+                InviteHash = launchUrlSplit.Length > 1 ? launchUrlSplit[1] : null;
             }
             else if (meetingHash != null && meetingHash.Contains("/"))
             {

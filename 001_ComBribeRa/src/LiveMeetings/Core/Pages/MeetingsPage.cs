@@ -59,8 +59,12 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
                      ViewModel.ToggleVideo(pause, args.Id);
                   };
 
-                  // Assigning by index replaces an earlier entry with the same id instead of
-                  // throwing, but the pod already in the grid is neither stopped nor removed.
+                  // A pod already shown for this id is stopped and taken out of the grid before
+                  // the new one replaces it.
+                  if (AttendeePods.ContainsKey(args.Id)) {
+                     AttendeePods[args.Id].Stop();
+                     FlexGrid.Children.Remove(AttendeePods[args.Id]);
+                  }
                   AttendeePods[args.Id] = attendee;
                   // A basis of 0.25 relative gives four pods per row.
                   FlexLayout.SetBasis(attendee, new FlexBasis(0.25f, true));
@@ -197,11 +201,14 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
       }
 
       /// <summary>
-      /// Unlike changeSlide, the slide is fetched off the main thread and not checked for null.
+      /// As in changeSlide, a slide number without a slide shows nothing.
       /// </summary>
       private void startPresentation(int slideNumber) {
          var slide = ViewModel.GetSlide(slideNumber);
          Device.BeginInvokeOnMainThread(async () => {
+            if (slide == null) {
+               return;
+            }
             if (slide.IsImage) {
                // Opacity is set to 0 before the source is set so the new image fades in instead of
                // flashing.

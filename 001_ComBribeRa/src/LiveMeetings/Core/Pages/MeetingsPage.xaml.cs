@@ -87,6 +87,8 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
             ViewModel.MeetingStart += () =>
             {
+                // The start sequence has run, so appearing again does not run it once more.
+                initialized = true;
                 this.StartOwnerVideo();
                 this.StartPresenterVideo();
                 ViewModel.CheckForAttendeeStreams();
@@ -539,8 +541,9 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
                 ViewModel.PreviousMuteState = ViewModel.IsPresenter ? PresenterStream.Mute : (ViewModel.CameraOn && UserPod.Mute);
 
                 // The toast appears only when the microphone was live and is about to be muted by
-                // the video, so users who were already muted see nothing.
-                if (!ViewModel.PreviousMuteState)
+                // the video, so users who were already muted, or have no stream to mute, see
+                // nothing.
+                if (!ViewModel.PreviousMuteState && (ViewModel.IsPresenter || ViewModel.CameraOn))
                 {
                     LiveMeetingsApp.ToastInfo(AppResources.MicMutedTitle, AppResources.MicMutedForVideoslide);
                 }

@@ -252,8 +252,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages {
                     ToolbarItems.Add(new ToolbarItem(AppResources.ShareMeetingLink, "ic_settings_black_24dp", () => { shareMeetingLink(); }, ToolbarItemOrder.Primary, 0));
                 }
 
-                // This is the questions toggle, even though it uses the Exit label.
-                ToolbarItems.Add(new ToolbarItem(AppResources.Exit, "ic_question_white_24dp", () => { showQuestions(false); }, ToolbarItemOrder.Primary, 0));
+                ToolbarItems.Add(new ToolbarItem("Questions", "ic_question_white_24dp", () => { showQuestions(false); }, ToolbarItemOrder.Primary, 0));
             }
 
             // The owner ends the meeting for everyone, while other users only leave it; both items

@@ -517,6 +517,13 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 						{ ViewModel.ToggleAudio(mute, args.Id); };
 						attendee.PauseAction += (pause) =>
 						{ ViewModel.ToggleVideo(pause, args.Id); };
+						// A pod already shown for this id is stopped and taken out of the grid
+						// before the new one replaces it.
+						if (AttendeePods.ContainsKey(args.Id))
+						{
+							AttendeePods[args.Id].Stop();
+							FlexGrid.Children.Remove(AttendeePods[args.Id]);
+						}
 						//Add to Collection
 						AttendeePods[args.Id] = attendee;
 						//Add to xaml Grid
@@ -773,7 +780,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 				// on uses UserPod. Anyone else counts as unmuted.
 				ViewModel.PreviousMuteState = ViewModel.IsPresenter ? PresenterStream.Mute : ViewModel.CameraOn ? UserPod.Mute : false;
 				// The toast appears only when the mic really gets muted by the video.
-				if (!ViewModel.PreviousMuteState)
+				if (!ViewModel.PreviousMuteState && (ViewModel.IsPresenter || ViewModel.CameraOn))
 				{
 					LiveMeetingsApp.ToastInfo(
 						AppResources.MicMutedTitle,
@@ -802,6 +809,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 				// The slide list is bound when the presentation starts, so a later ScrollTo can
 				// find slide items.
 				ListSlides.ItemsSource = ViewModel.Presentation.Slides;
+				if (slide == null)
+				{
+					return;
+				}
 				if (slide.IsImage)
 				{
 					// The image starts transparent so it fades in once loaded.

@@ -10,8 +10,8 @@ namespace Com.BribeRa.LiveMeetings.Core.Util
         public const string AndroidFragment = "example/";
 
         /// <summary>
-        /// Returns everything after the first matching marker, checked in the order below. A null
-        /// url gives an empty string.
+        /// Returns everything after the first matching marker, checked in the order below, or the
+        /// whole url when it has none. A null url gives an empty string.
         /// </summary>
         public static string ParseUrl(string url)
         {
@@ -30,11 +30,14 @@ namespace Com.BribeRa.LiveMeetings.Core.Util
                 {
                     meetingCode = url.Substring(url.IndexOf(LoginUrlFragment) + LoginUrlFragment.Length);
                 }
+                else if (url.Contains(AndroidFragment))
+                {
+                    meetingCode = url.Substring(url.IndexOf(AndroidFragment) + AndroidFragment.Length);
+                }
                 else
                 {
-                    // If "example/" is missing too, IndexOf returns -1, so the substring starts at
-                    // index 7 and drops the url's first seven characters.
-                    meetingCode = url.Substring(url.IndexOf(AndroidFragment) + AndroidFragment.Length);
+                    // Without any marker the url is taken as the meeting code itself.
+                    meetingCode = url;
                 }
             }
             return meetingCode;

@@ -96,7 +96,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             }
         }
 
-        private string recipient;
+        private string recipient = "";
 
         /// <summary>
         /// Display text only: with picked contacts it shows their names, truncated to

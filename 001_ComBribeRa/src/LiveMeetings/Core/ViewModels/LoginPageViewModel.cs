@@ -145,7 +145,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
                         catch (Exception exc)
                         {
                             AnalyticsHelper.Report("SecureStorageError", exc);
-                            Preferences.Set("keeplogedIn_key", false);
+                            KeepLoggedIn = false;
                         }
                     }
                     else

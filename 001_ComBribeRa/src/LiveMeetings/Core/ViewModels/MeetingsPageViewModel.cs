@@ -250,32 +250,29 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         }
 
         /// <summary>
-        /// Makes Meeting.Data.Streams a 17-slot array whenever its length differs from 17. Each
-        /// non-blank participant id is recorded as participant to slot index in AttendeeStreams and
-        /// in that participant's history entry. Example: a 5-entry array becomes 17 slots, with
-        /// indexes 5 to 16 left null.
+        /// Makes Meeting.Data.Streams a 17-slot array. Each non-blank participant id in the first
+        /// 17 slots is recorded as participant to slot index in AttendeeStreams and in that
+        /// participant's history entry. Example: a 5-entry array becomes 17 slots, with indexes 5
+        /// to 16 left null.
         /// </summary>
         private void fixAttendeeStreams() {
             AnalyticsHelper.JustLog("FixAttendeeStreams");
-            if (Meeting.Data.Streams.Count() != 17)
+            var streams = new string[17];
+
+            for (int i = 0; i < Math.Min(Meeting.Data.Streams.Length, streams.Length); i++)
             {
-                var streams = new string[17];
-
-                for (int i = 0; i < Meeting.Data.Streams.Length; i++)
+                streams[i] = Meeting.Data.Streams[i];
+                string participantId = Meeting.Data.Streams[i];
+                if (!string.IsNullOrWhiteSpace(participantId))
                 {
-                    streams[i] = Meeting.Data.Streams[i];
-                    string participantId = Meeting.Data.Streams[i];
-                    if (!string.IsNullOrWhiteSpace(participantId))
-                    {
-                        AttendeeStreams[participantId] = i;
-                        // This indexes History directly by participant id. It relies on every id
-                        // listed in Streams also having a history entry.
-                        Meeting.Data.Modules.Participants.History[participantId].PodNumber = i;
-                    }
+                    AttendeeStreams[participantId] = i;
+                    // This indexes History directly by participant id. It relies on every id
+                    // listed in Streams also having a history entry.
+                    Meeting.Data.Modules.Participants.History[participantId].PodNumber = i;
                 }
-
-                Meeting.Data.Streams = streams;
             }
+
+            Meeting.Data.Streams = streams;
         }
 
         public MeetingParticipant Me {
@@ -530,7 +527,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                 {
                     for (var i = Meeting.Data.Modules.Whiteboard.HistoryStep; i > 0; i--)
                     {
-                        DrawOnWhiteboard(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "undo" } });
+                        DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "undo" } });
                     }
                 }
             }
@@ -560,7 +557,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
 
                     ToggleAttendeeCamera(this, new ToggleAttendeePodEventArgs() { State = true, Id = entry.Key, Name = ParticipantsViewModel.ParticpantById(entry.Key)?.Name, PodNumber = entry.Value });
-                    ToggleAttendeePause(this, new ToggleAttendeeStateEventArgs() { State = false, Id = entry.Key });
+                    ToggleAttendeePause?.Invoke(this, new ToggleAttendeeStateEventArgs() { State = false, Id = entry.Key });
                 }
             }
         }
@@ -879,8 +876,11 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     if (leaveEvent.User.Me)
                     {
                         // When the local user is the one leaving, whether blocked or not, the
-                        // meeting is ended here. No participant list cleanup follows.
-                        meetingEnded(leaveEvent.Data.Blocked);
+                        // meeting is ended here, on the main thread as for meeting:end. No
+                        // participant list cleanup follows.
+                        Device.BeginInvokeOnMainThread(() => {
+                            meetingEnded(leaveEvent.Data.Blocked);
+                        });
                     } else {
                         ParticipantsViewModel.RemoveParticipant(leaveEvent.User.Id);
                         // If the presenter leaves, the slides are closed.
@@ -1065,7 +1065,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
                             if (Meeting.Data.Modules.Whiteboard.HistoryStep != 0) {
                                 for (var i = Meeting.Data.Modules.Whiteboard.HistoryStep; i > 0; i--) {
-                                    DrawOnWhiteboard(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "undo" } });
+                                    DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "undo" } });
                                 }
                             }
                         }
@@ -1105,6 +1105,8 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     break;
                 case "lobby:background:change":
                     var lobbyBackgroundUrlEvent = args.Response.GetResponse().ToObject<MeetingBackgroundChange>();
+                    // A meeting without settings gets them with its first background change.
+                    Meeting.Data.Settings = Meeting.Data.Settings ?? new MeetingSettings();
                     Meeting.Data.Settings.Background = lobbyBackgroundUrlEvent.Data.Background;
                     // CustomBackground is replaced only when the event carries one. Otherwise the
                     // previous custom URL is kept.
@@ -1140,12 +1142,12 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         }
 
         /// <summary>
-        /// Takes a 1-based slide number. ElementAt throws when the number is outside 1 to
-        /// Slides.Count, and returns null when there is no presentation.
+        /// Takes a 1-based slide number. Returns null when the number is outside 1 to Slides.Count
+        /// and when there is no presentation.
         /// </summary>
         public PresentationSlide GetSlide(int number) {
             if (Presentation != null) {
-                return Presentation.Slides.ElementAt(number - 1);
+                return Presentation.Slides.ElementAtOrDefault(number - 1);
             }
             return null;
         }

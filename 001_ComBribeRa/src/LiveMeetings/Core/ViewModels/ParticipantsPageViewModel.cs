@@ -25,6 +25,8 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         Meeting Meeting { get; set; }
         ObservableCollection<MeetingParticipant> participants;
         Dictionary<string, MeetingParticipant> ParticipantsById { get; set; }
+        readonly object reloadLock = new object();
+        int reloads;
         public MeetingParticipant Presenter { get; set; }
         public MeetingParticipant Me
         {
@@ -77,13 +79,12 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         }
 
         /// <summary>
-        /// A null map is stored but does not trigger a reload, which leaves the previous display
-        /// list in place.
+        /// A null map is ignored: the previous map and display list stay in place.
         /// </summary>
         public async Task RefreshParticipants(Dictionary<string, MeetingParticipant> participants)
         {
             AnalyticsHelper.JustLog(nameof(RefreshParticipants));
-            ParticipantsById = participants;
+            ParticipantsById = participants ?? ParticipantsById;
             if (participants != null)
             {
                 await LoadParticipants();
@@ -205,15 +206,18 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         {
             AnalyticsHelper.JustLog(nameof(LoadParticipants));
             IsLoading = true;
-            // The backing field is replaced before the Participants setter runs, so the working
-            // list fills without raising change notifications.
-            participants = new ObservableCollection<MeetingParticipant>();
+            // Each reload fills a working list of its own from a copy of the map taken here, so
+            // reloads that overlap neither share a list nor read the map while an update writes
+            // it; the Participants setter then shows the sorted list.
+            var participants = new ObservableCollection<MeetingParticipant>();
+            var participantsById = ParticipantsById?.Values.ToList();
+            var reload = System.Threading.Interlocked.Increment(ref reloads);
             await Task.Run(() =>
             {
 
-                if ((ParticipantsById != null) && (ParticipantsById.Count > 0))
+                if ((participantsById != null) && (participantsById.Count > 0))
                 {
-                    foreach (MeetingParticipant participant in ParticipantsById.Values)
+                    foreach (MeetingParticipant participant in participantsById)
                     {
                         participant.MeId = Me.Id;
                         participant.OwnerPrivilege = Me.Owner;
@@ -237,11 +241,19 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
                 }
                 // Sort order: the local member first, then owners, then the participant type's own
-                // ordering. The setter raises PropertyChanged from the worker thread.
-                Participants = new ObservableCollection<MeetingParticipant>
+                // ordering. The setter raises PropertyChanged from the worker thread. A reload that
+                // a newer one has overtaken shows nothing, so the list from the newest copy stays.
+                lock (reloadLock)
+                {
+                    if (reload != reloads)
+                    {
+                        return;
+                    }
+                    Participants = new ObservableCollection<MeetingParticipant>
                        (participants.OrderByDescending(p=>p.Me)
                        .ThenByDescending(p => p.Owner)
                        .ThenBy(p=>p).ToList<MeetingParticipant>());
+                }
                 if (PresenterSet != null && Presenter != null)
                 {
                     // Raised from the worker thread, so handlers that touch the UI must marshal to

@@ -148,14 +148,15 @@ namespace Com.BribeRa.LiveMeetings.Core.Views
         public void ShowDialog(DateTime start, DateTime end) {
             currentStartDate = start;
             currentEndDate = end;
-            // Setting each Date may also fire the handlers above, which set the other picker's
-            // bound; the explicit bounds below set the same values.
-            StartDatePicker.Date = start;
+            // The bounds are set before the dates, so a date is not clamped to a bound left from
+            // the previous showing; setting each Date also fires the handlers above, which set the
+            // other picker's bound to the same values.
             StartDatePicker.MinimumDate = MinDate;
             StartDatePicker.MaximumDate = end;
-            EndDatePicker.Date = end;
             EndDatePicker.MinimumDate = start;
             EndDatePicker.MaximumDate = MaxDate;
+            StartDatePicker.Date = start;
+            EndDatePicker.Date = end;
             // The cancel button shows only when NegativeText has non-whitespace text, checked each
             // time the dialog opens.
             ButtonNegative.IsVisible = !string.IsNullOrWhiteSpace(NegativeText);

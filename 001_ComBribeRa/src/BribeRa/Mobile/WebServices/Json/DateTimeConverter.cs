@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -7,13 +8,14 @@ namespace BribeRa.Mobile.WebServices.Json
 	public class DateTimeConverter : DateTimeConverterBase
 	{
 		/// <summary>
-		/// Writes month first with a 12-hour clock, e.g. 4/12/2016 3:05:00 PM.
+		/// Writes month first with a 12-hour clock, e.g. 4/12/2016 3:05:00 PM, whatever the device
+		/// culture.
 		/// </summary>
 		private const string Format = "M/d/yyyy h:mm:ss tt";
 
 		public override void WriteJson(JsonWriter writer, Object value, JsonSerializer serializer)
 		{
-			writer.WriteValue(((DateTime)value).ToString(Format));
+			writer.WriteValue(((DateTime)value).ToString(Format, CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>
