@@ -102,6 +102,10 @@ namespace LiveMeetings.Tests
                 host.WaitFor("participant:toggle-pause", e => (string)e["data"]["participant"]["inviteHash"] == ViewModel.Meeting.Me.Id && (bool)e["data"]["newPauseState"]);
                 Device.Tap((View)buttons[2]);
                 Assert.Equal(CameraDirection.Rear, ViewModel.CameraDirection);
+                var off = new ToggleCameraEvent(host.Hash, host.Me, ViewModel.Meeting.Me, 1, false).ToJObject();
+                off["data"]["podNumber"] = null;
+                host.Send(off);
+                Device.Until(() => !ViewModel.AllowCameraControls, "camera turned off by the host without a pod number");
             }
             using (var guest = AsHost())
             {

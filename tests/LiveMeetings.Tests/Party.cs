@@ -64,7 +64,9 @@ namespace LiveMeetings.Tests
             Me = WaitFor("participant:join", e => (string)e["user"]?["inviteHash"] == inviteHash)["user"].ToObject<MeetingParticipant>();
         }
 
-        public void Send(AbstractSocketMessage message) => socket.Emit(EmitType.Send, message.ToJObject());
+        public void Send(AbstractSocketMessage message) => Send(message.ToJObject());
+
+        public void Send(JObject message) => socket.Emit(EmitType.Send, message);
 
         /// <summary>
         /// The first message of that type (and match) received, waiting for it while the app runs.

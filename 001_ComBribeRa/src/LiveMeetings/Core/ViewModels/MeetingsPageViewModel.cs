@@ -745,8 +745,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     {
                         CameraOn = cameraEvent.Data.CameraState;
                         Me = cameraEvent.Data.Participant;
-                        // PodNumber is cast to int. When the camera is turned on, a payload
-                        // without a pod number cannot be converted and throws.
+                        // A payload without a pod number gives pod 0.
                         toggleCamera(cameraEvent.Data.CameraState, Me.Id, (int)cameraEvent.Data.PodNumber);
                     }
                     else

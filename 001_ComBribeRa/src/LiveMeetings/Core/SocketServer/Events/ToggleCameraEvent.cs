@@ -43,7 +43,11 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         [JsonProperty("participant")]
         public MeetingParticipant Participant { get; set; }
 
-        [JsonProperty("podNumber")]
+        /// <summary>
+        /// Ignoring a null keeps the pod at zero, as a turn-off may carry no pod, rather than
+        /// failing on a non-nullable int.
+        /// </summary>
+        [JsonProperty("podNumber", NullValueHandling = NullValueHandling.Ignore)]
         public int PodNumber { get; set; }
 
         [JsonProperty("newCameraState")]
