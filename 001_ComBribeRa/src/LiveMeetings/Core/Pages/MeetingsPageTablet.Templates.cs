@@ -57,8 +57,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
         /// <summary>
         /// Row of the attendee list with the convener's actions.
         /// </summary>
-        private sealed partial class AttendeeActionsTemplate
+        private sealed class AttendeeActionsTemplate
         {
+            internal MeetingsPageTablet root;
+
             /// <summary>
             /// The handlers come from root, so root must be assigned before the list asks for a
             /// row.
