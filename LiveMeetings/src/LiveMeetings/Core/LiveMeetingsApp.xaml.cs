@@ -4,11 +4,13 @@ using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Pages;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.Services;
+using Com.BribeRa.LiveMeetings.Core.SocketServer;
 using Com.BribeRa.LiveMeetings.Core.Theme;
 using Com.BribeRa.Mobile.SocketServer;
 using Com.BribeRa.Mobile.SocketServer.SocketIo;
 using Com.BribeRa.Mobile.Toasts;
 using LiveMeetings.Analytics;
+using LiveMeetings.Constants;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
@@ -205,7 +207,7 @@ namespace Com.BribeRa.LiveMeetings.Core
             if (server.IsConnected() && !string.IsNullOrWhiteSpace(id))
             {
                 currentMeetingId = id;
-                server.Emit("subscribe", $"lm:{id}");
+                server.Emit(SocketEventType.Subscribe, string.Format(SocketEventType.SubscribeMessage, id));
             }
         }
 
@@ -356,7 +358,7 @@ namespace Com.BribeRa.LiveMeetings.Core
             Member = null;
             Token = null;
             // Removing the stored token stops a later launch from reusing the session.
-            SecureStorage.Remove("AuthToken_key");
+            SecureStorage.Remove(PreferenceKeys.AuthTokenKey);
             SocketServer.Disconnect();
 
             AnalyticsHelper.JustLog("LogoutComplete", null);

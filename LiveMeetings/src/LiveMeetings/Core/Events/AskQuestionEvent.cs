@@ -1,4 +1,5 @@
 using Com.BribeRa.LiveMeetings.Core.Models;
+using Com.BribeRa.LiveMeetings.Core.SocketServer;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -21,8 +22,8 @@ namespace Com.BribeRa.LiveMeetings.Core.Events
         public AskQuestionEvent(string meetingHash, MeetingParticipant user, string question)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "meeting:ask-question";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.AskQuestion;
 
             User = user;
 

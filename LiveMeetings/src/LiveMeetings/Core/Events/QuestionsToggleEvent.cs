@@ -1,4 +1,5 @@
 using Com.BribeRa.LiveMeetings.Core.Models;
+using Com.BribeRa.LiveMeetings.Core.SocketServer;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -17,8 +18,8 @@ namespace Com.BribeRa.LiveMeetings.Core.Events
         public QuestionsToggleEvent(string meetingHash, MeetingParticipant user, bool newState)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "meeting:toggle-question-visibility";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ToggleQuestionAccess;
 
             User = user;
 

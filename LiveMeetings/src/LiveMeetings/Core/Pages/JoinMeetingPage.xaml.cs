@@ -5,6 +5,7 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using LiveMeetings.Constants;
 
 namespace Com.BribeRa.LiveMeetings.Core.Pages
 {
@@ -55,9 +56,9 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
                 // Prefills the name saved under this key; a blank stored value leaves the entry
                 // empty and Join disabled.
-                if (!string.IsNullOrWhiteSpace(Preferences.Get("joinMeetingName_key", "")))
+                if (!string.IsNullOrWhiteSpace(Preferences.Get(PreferenceKeys.JoinMeetingNameKey, "")))
                 {
-                    EntryParticipantName.Text = Preferences.Get("joinMeetingName_key", "");
+                    EntryParticipantName.Text = Preferences.Get(PreferenceKeys.JoinMeetingNameKey, "");
                 }
 
                 // Not awaited: the constructor cannot await, so the owner launch runs after

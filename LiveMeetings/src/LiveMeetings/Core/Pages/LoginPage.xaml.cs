@@ -5,6 +5,7 @@ using Com.BribeRa.LiveMeetings.Core.Resources;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using LiveMeetings.Constants;
 
 namespace Com.BribeRa.LiveMeetings.Core.Pages
 {
@@ -26,7 +27,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 			BindingContext = ViewModel;
 			// Prefills the member number from the last saved value; an empty string when none is
 			// stored.
-			ViewModel.Username = Preferences.Get("LoginEmail_key", "");
+			ViewModel.Username = Preferences.Get(PreferenceKeys.LoginEmailKey, "");
 
 			LoginResult += loginHandler;
 
@@ -112,9 +113,9 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 		private async void CheckLogin()
 		{
 			global::LiveMeetings.Analytics.AnalyticsHelper.JustLog("CheckingDeviceForCredentials");
-			string token = await SecureStorage.GetAsync("AuthToken_key");
+			string token = await SecureStorage.GetAsync(PreferenceKeys.AuthTokenKey);
 			// The saved token is reused only if the user chose to stay signed in.
-			if (Preferences.Get("keeplogedIn_key", false) && !string.IsNullOrWhiteSpace(token))
+			if (Preferences.Get(PreferenceKeys.KeepLoggedInKey, false) && !string.IsNullOrWhiteSpace(token))
 			{
 				ActivityIndicator.IsVisible = true;
 				global::LiveMeetings.Analytics.AnalyticsHelper.JustLog("CheckingExistingAuthToken");

@@ -40,7 +40,7 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer
         /// <summary>
         /// The member name is misspelled; code that refers to it must use that spelling.
         /// </summary>
-        public const string BroswerLocation = "media-presenter:browser:location-change";
+        public const string BrowserLocation = "media-presenter:browser:location-change";
         public const string DesktopStream = "media-presenter:desktop:toggle-stream";
         public const string PresentationStart = "media-presenter:presentation:start";
         public const string PresentationSlideChange = "media-presenter:presentation:change-slide";

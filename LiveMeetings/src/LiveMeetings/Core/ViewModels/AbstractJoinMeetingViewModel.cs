@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using LiveMeetings.Analytics;
+using LiveMeetings.Constants;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Resources;
+using Com.BribeRa.LiveMeetings.Core.SocketServer;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
 using Com.BribeRa.Mobile.SocketServer;
 using Newtonsoft.Json.Linq;
@@ -102,7 +104,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             if (!User.IsError)
             {
                 // The join page fills its name entry from this the next time.
-                Preferences.Set("joinMeetingName_key", name);
+                Preferences.Set(PreferenceKeys.JoinMeetingNameKey, name);
                 Meeting.Id = meetingHash;
                 var participantJoin = new ParticipantJoinEvent(meetingHash, User);
 
@@ -172,7 +174,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             // Event types not listed here are logged above and otherwise ignored.
             switch (args.Response.GetEventType())
             {
-                case "participant:join":
+                case SocketEventType.ParticipantJoin:
                     var participantJoin = ((JContainer)args.Response.GetResponse()).ToObject<ParticipantJoinEvent>();
                     // Other participants' joins reach this client too; only its own user's is the
                     // reply to its join.
@@ -182,12 +184,12 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     }
                     break;
 
-                case "meeting:current-state":
+                case SocketEventType.MeetingCurrentState:
                     var currentState = ((JContainer)args.Response.GetResponse()).ToObject<MeetingCurrentStateEvent>();
                     handleMeetingCurrentState(currentState);
                     break;
 
-                case "meeting:validate-owner":
+                case SocketEventType.ValidateOwner:
                     var ownerEvent = ((JContainer)args.Response.GetResponse()).ToObject<ValidateOwnerEvent>();
                     handleValidateOwner(ownerEvent);
                     break;

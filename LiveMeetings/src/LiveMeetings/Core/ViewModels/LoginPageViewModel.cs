@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using LiveMeetings.Analytics;
+using LiveMeetings.Constants;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using BribeRa.Mobile.WebServices;
 using BribeRa.Mobile.WebServices.Models;
@@ -19,7 +20,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
         /// Read once at construction; the KeepLoggedIn setter writes the same preference key, so
         /// both stay in step.
         /// </summary>
-        private bool keepLoggedIn = Preferences.Get("keeplogedIn_key", false);
+        private bool keepLoggedIn = Preferences.Get(PreferenceKeys.KeepLoggedInKey, false);
 
         public string Username
         {
@@ -77,7 +78,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
                 {
                     // Stored before the field changes so that Login, which reads the preference
                     // rather than this field, sees the new choice.
-                    Preferences.Set("keeplogedIn_key", value);
+                    Preferences.Set(PreferenceKeys.KeepLoggedInKey, value);
                     keepLoggedIn = value;
                     OnPropertyChanged(nameof(KeepLoggedIn));
                 }
@@ -89,7 +90,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
         /// </summary>
         public LoginPageViewModel()
         {
-            Username = Preferences.Get("LoginEmail_key", "");
+            Username = Preferences.Get(PreferenceKeys.LoginEmailKey, "");
         }
 
         public async Task Login(string username, string passwordArg)
@@ -123,7 +124,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
 
                     // Saves the bound Username property, not the username argument sent to the
                     // server.
-                    Preferences.Set("LoginEmail_key", this.Username);
+                    Preferences.Set(PreferenceKeys.LoginEmailKey, this.Username);
 
                     AnalyticsHelper.Identify(
                         LiveMeetingsApp.Member.AccountNumber,
@@ -135,12 +136,12 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
 
                     // If secure storage fails, keep-logged-in is turned off so the next start does
                     // not rely on a token that was never saved.
-                    if (Preferences.Get("keeplogedIn_key", false))
+                    if (Preferences.Get(PreferenceKeys.KeepLoggedInKey, false))
                     {
                         AnalyticsHelper.JustLog("SaveAuthToken");
                         try
                         {
-                            await SecureStorage.SetAsync("AuthToken_key", result.Token);
+                            await SecureStorage.SetAsync(PreferenceKeys.AuthTokenKey, result.Token);
                         }
                         catch (Exception exc)
                         {
@@ -152,7 +153,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
                     {
                         // Without keep-logged-in, any token kept from an earlier login is dropped
                         // so startup will not reuse it.
-                        SecureStorage.Remove("AuthToken_key");
+                        SecureStorage.Remove(PreferenceKeys.AuthTokenKey);
                     }
                     return;
                 }
@@ -171,7 +172,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
         public async Task<Member> CheckAuthTokenStatus()
         {
             AnalyticsHelper.JustLog("CheckingAuthTokenStatus");
-            var authToken = await SecureStorage.GetAsync("AuthToken_key");
+            var authToken = await SecureStorage.GetAsync(PreferenceKeys.AuthTokenKey);
             if (!string.IsNullOrWhiteSpace(authToken))
             {
                 // The token travels in the URL path.
@@ -182,7 +183,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
                     if (!member.Account.HasMonthlySubscription)
                     {
                         AnalyticsHelper.JustLog("NoMonthlySubscription");
-                        SecureStorage.Remove("AuthToken_key");
+                        SecureStorage.Remove(PreferenceKeys.AuthTokenKey);
                         ErrorMsg = AppResources.NoMonthlySubscription;
                     }
                     else
@@ -194,14 +195,14 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels{
                 else
                 {
                     AnalyticsHelper.JustLog($"AuthTokenInvalid:{member.Message}");
-                    SecureStorage.Remove("AuthToken_key");
+                    SecureStorage.Remove(PreferenceKeys.AuthTokenKey);
                     ErrorMsg = member.Message;
                 }
             }
             // Reached on no token, an error reply or no subscription; the token is removed again
             // even where a branch already did so.
             AnalyticsHelper.JustLog("AuthTokenInvalid");
-            SecureStorage.Remove("AuthToken_key");
+            SecureStorage.Remove(PreferenceKeys.AuthTokenKey);
             return null;
 
         }

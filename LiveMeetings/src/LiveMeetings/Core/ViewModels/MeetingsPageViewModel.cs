@@ -10,6 +10,7 @@ using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.Mobile;
 using Microsoft.AppCenter.Analytics;
 using System.Collections.Generic;
+using Com.BribeRa.LiveMeetings.Core.SocketServer;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
 using Xamarin.Forms.Internals;
 using Com.BribeRa.LiveMeetings.Core.Controls;
@@ -623,17 +624,17 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
             AnalyticsHelper.JustLog("SocketEventReceivedInMeetingsPage", new Dictionary<string, string>() { { "Event", args?.Response?.GetEventType() }, { "Data", args?.Response?.GetResponse()?.ToString() } });
             switch (args?.Response?.GetEventType()) {
-                case "meeting:start":
+                case SocketEventType.MeetingStart:
                     Device.BeginInvokeOnMainThread(() => {
                         startMeetingLogic();
                     });
                     break;
-                case "meeting:end":
+                case SocketEventType.MeetingEnd:
                     Device.BeginInvokeOnMainThread(() => {
                         meetingEnded();
                     });
                     break;
-                case "participant:toggle-stream-loaded":
+                case SocketEventType.ToggleStreamLoaded:
 
                     // Stream-loaded events before the meeting has started are ignored.
                     if (!MeetingStarted) { break; }
@@ -687,7 +688,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     }
                     break;
 
-                case "participant:toggle-pause":
+                case SocketEventType.TogglePause:
                     var pauseStreamEvent = args.Response.GetResponse().ToObject<PauseStreamEvent>();
                     
                     // Pause from the owner, matched by flag or by the meeting's owner id, only
@@ -720,7 +721,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         ToggleAttendeePause(this, new ToggleAttendeeStateEventArgs() { Id = pauseStreamEvent.Data.Participant.Id, State = pauseStreamEvent.Data.PauseState });
                     }
                     break;
-                case "participant:toggle-mute":
+                case SocketEventType.ToggleMute:
                     var muteStreamEvent = args.Response.GetResponse().ToObject<MuteStreamEvent>();
                     // Do not Mute PresenterOverlay or OwnerOverlay
                     if (muteStreamEvent.Data.Participant.Owner 
@@ -730,7 +731,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     ParticipantsViewModel.UpdateParticipant(muteStreamEvent.Data.Participant);
                     ToggleAttendeeMute?.Invoke(this, new ToggleAttendeeStateEventArgs() { Id = muteStreamEvent.Data.Participant.Id, State = muteStreamEvent.Data.MuteState });
                     break;
-                case "participant:toggle-camera":
+                case SocketEventType.ToggleCamera:
                     var cameraEvent = args.Response.GetResponse().ToObject<ToggleCameraEvent>();
                     // Set current Me
                     cameraEvent.Data.Participant.MeId = Me.Id;
@@ -772,7 +773,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         }
                     }
                     break;
-                case "popup:chat:toggle-enabled":
+                case SocketEventType.ToggleChatAccess:
                     var chatEnabledEvent = args.Response.GetResponse().ToObject<EnabledStateEvent>();
                     Meeting.Data.Modules.Chat.Enabled = chatEnabledEvent.Data.Enabled;
                     // Subscribers to "ChatToggled" read Meeting.Data after this, so the flag is
@@ -799,7 +800,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     }
                     OnPropertyChanged("AllowChat");
                     break;
-                case "popup:participants:toggle-enabled":
+                case SocketEventType.ToggleParticipantAccess:
                     //Get the state of Participants Enabled
                     var participantEnabledEvent = args.Response.GetResponse().ToObject<EnabledStateEvent>();
                     Meeting.Data.Modules.Participants.Enabled = participantEnabledEvent.Data.Enabled;
@@ -825,7 +826,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     }
                     OnPropertyChanged("AllowParticipants");
                     break;
-                case "meeting:toggle-question-visibility":
+                case SocketEventType.ToggleQuestionAccess:
                     var questionsVisibleEvent = args.Response.GetResponse().ToObject<QuestionsToggleEvent>();
                     this.AnswerQuestionViewModel.QuestionsVisible = questionsVisibleEvent.Data.Enabled;
                     MessagingCenter.Send(this, "QuestionsToggled");
@@ -851,7 +852,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     }
                     OnPropertyChanged("QuestionsVisible");
                     break;
-                case "participant:join":
+                case SocketEventType.ParticipantJoin:
                     AnalyticsHelper.JustLog("ParticipantJoinHandler");
                     var eventArgs = args.Response.GetResponse().ToObject<ParticipantJoinEvent>();
                     AnalyticsHelper.JustLog("BeforeUpdateMeetingData");
@@ -868,7 +869,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         PresenterToggled(this, null);
                     }
                     break;
-                case "participant:leave":
+                case SocketEventType.ParticipantLeave:
                     var leaveEvent = args.Response.GetResponse().ToObject<ParticipantLeaveEvent>();
                     // MeId is set first so that the Me check below is accurate.
                     leaveEvent.User.MeId = Meeting.Me.Id;
@@ -901,18 +902,18 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         }
                     }
                     break;
-                case "participant:block":
+                case SocketEventType.ParticipantBlocked:
                     var blockEvent = args.Response.GetResponse().ToObject<ParticipantBlockEvent>();
                     ParticipantsViewModel.RemoveParticipant(blockEvent.Data.Participant.Id);
                     break;
-                case "popup:chat:clear":
+                case SocketEventType.ChatClear:
                     ChatViewModel.ClearMessages();
                     break;
-                case "popup:chat:new-message":
+                case SocketEventType.ChatSend:
                     var chatMessageEvent = args.Response.GetResponse().ToObject<ChatEvent>();
                     ChatViewModel.ReceiveMessage(chatMessageEvent.Data.Message);
                     break;
-                case "media-presenter:desktop:toggle-stream":
+                case SocketEventType.DesktopStream:
                     var toggleDesktopEvent = args.Response.GetResponse().ToObject<ToggleDesktopStreamEvent>();
 
                     // Starting a desktop share closes the browser and the slides. Stopping it
@@ -927,7 +928,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     ToggleDesktopStream?.Invoke(this, new ToggleStateEventArgs(toggleDesktopEvent.Data.StreamState));
 
                     break;
-                case "media-presenter:presentation:start":
+                case SocketEventType.PresentationStart:
                     var startPresentationEvent = args.Response.GetResponse().ToObject<PresentationStartEvent>();
                     Presentation = startPresentationEvent.Data.Presentation;
                     // The presenter flag is recomputed because a presentation start can come after
@@ -938,7 +939,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     ToggleDesktopStream?.Invoke(this, new ToggleStateEventArgs(false));
                     ChangeSlide?.Invoke(this, new PresentationSlideEventArgs() { Start = true, SlideNumber = startPresentationEvent.Data.StartSlide });
                     break;
-                case "media-presenter:presentation:change-slide":
+                case SocketEventType.PresentationSlideChange:
                     var changeSlideEvent = args.Response.GetResponse().ToObject<PresentationChangeSlideEvent>();
                     if (ChangeSlide != null)
                     {
@@ -952,7 +953,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         SlideNumber = changeSlideEvent.Data.NewSlideNumber;
                     }
                     break;
-                case "media-presenter:presentation:video:play":
+                case SocketEventType.PresentationVideoPlay:
                     var playVideoSlideEvent = args.Response.GetResponse().ToObject<PresentationVideoStateEvent>();
                     // Play and pause echoes of this user's own action are skipped. Seek events are
                     // always applied.
@@ -961,23 +962,23 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     }
                     ToggleVideoSlide?.Invoke(this, new TogglePresentationVideo { Play=true,  currentTime =playVideoSlideEvent.Data.CurrentTime });
                     break;
-                case "media-presenter:presentation:video:pause":
+                case SocketEventType.PresentationVideoPause:
                     var pauseVideoSlideEvent = args.Response.GetResponse().ToObject<PresentationVideoStateEvent>();
                     if(Meeting.Me.Equals(pauseVideoSlideEvent.User)) {
                         break;
                     }
                     ToggleVideoSlide?.Invoke(this, new TogglePresentationVideo { Pause = true, currentTime = pauseVideoSlideEvent.Data.CurrentTime });
                     break;
-                case "media-presenter:presentation:video:seek":
+                case SocketEventType.PresentationVideoSeek:
                     var seekVideoSlideEvent = args.Response.GetResponse().ToObject<PresentationVideoStateEvent>();
                     ToggleVideoSlide?.Invoke(this, new TogglePresentationVideo { Seek = true, currentTime = seekVideoSlideEvent.Data.CurrentTime });
                     break;
-                case "media-presenter:presentation:end":
+                case SocketEventType.PresentationEnd:
                     Presentation = null;
                     OnPropertyChanged("ShowPresenterControls");
                     ChangeSlide?.Invoke(this, new PresentationSlideEventArgs() { End = true });
                     break;
-                case "participant:presenter:change":
+                case SocketEventType.TogglePresenterChange:
                     var presenterChangeEvent = args.Response.GetResponse().ToObject<PresenterChangeEvent>();
                     if (!presenterChangeEvent.IsError) {
                         // The server payload's presenter flag is not relied on, so it is forced to
@@ -1021,10 +1022,10 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         }
                     }
                     break;
-                case "whiteboard:clear":
+                case SocketEventType.WhiteboardClear:
                     DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "clear" } });
                     break;
-                case "whiteboard:draw":
+                case SocketEventType.WhiteboardDraw:
                     var drawWhiteboardEvent = args.Response.GetResponse().ToObject<WhiteboardDrawEvent>();
                     if (DrawOnWhiteboard != null) {
                         // The action is set to "draw" before the stroke is stored, so the history
@@ -1039,13 +1040,13 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         }
                     }
                     break;
-                case "whiteboard:undo":
+                case SocketEventType.WhiteboardUndo:
                     DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "undo" } });
                     break;
-                case "whiteboard:redo":
+                case SocketEventType.WhiteboardRedo:
                     DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "redo" } });
                     break;
-                case "whiteboard:toggle-visibility":
+                case SocketEventType.WhiteboardVisibility:
                     var toggleWhiteboardVisibilityEvent = args.Response.GetResponse().ToObject<VisibilityStateEvent>();
                     Meeting.Data.Modules.Whiteboard.Visible = toggleWhiteboardVisibilityEvent.Data.Visible;
                     MessagingCenter.Send(this, "PaletteToggled");
@@ -1070,7 +1071,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         }
                     }
                     break;
-                case "media-presenter:browser:toggle-visibility":
+                case SocketEventType.BrowserVisibility:
                     var toggleBrowserEvent = args.Response.GetResponse().ToObject<VisibilityStateEvent>();
                    
 
@@ -1090,19 +1091,19 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
                     }
                     break;
-                case "media-presenter:browser:location-change":
+                case SocketEventType.BrowserLocation:
                     var browserLocationEvent = args.Response.GetResponse().ToObject<BrowserLocationEvent>();
                     if (BrowserLocation != null) {
                         BrowserLocation(this, new BrowserLocationEventArgs() { Url = browserLocationEvent.Data.Url });
                     }
                     break;
-                case "meeting:current-state":
+                case SocketEventType.MeetingCurrentState:
                     // Received at app startup of Host
                     var currentStateEvent = args.Response.GetResponse().ToObject<MeetingCurrentStateEvent>();
                     updateMeetingData(currentStateEvent.Data.Meeting);
                     ParticipantsViewModel.RefreshParticipants(currentStateEvent.Data.Meeting.Modules.Participants.History);
                     break;
-                case "lobby:background:change":
+                case SocketEventType.MeetingBackgroundChange:
                     var lobbyBackgroundUrlEvent = args.Response.GetResponse().ToObject<MeetingBackgroundChange>();
                     // A meeting without settings gets them with its first background change.
                     Meeting.Data.Settings = Meeting.Data.Settings ?? new MeetingSettings();
@@ -1118,12 +1119,12 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     OnPropertyChanged("MeetingBackgroundColor");
                     OnPropertyChanged("WaitingRoomBackgroundColor");
                     break;
-                case "participant:toggle-background":
+                case SocketEventType.BackgroundChangeEvent:
                     //Host Only
                     var backgroundChangeEvent = args.Response.GetResponse().ToObject<BackgroundChangeEvent>();
                     this.BackgroundChanged?.Invoke(this, new ToggleAttendeePodEventArgs() { Id = backgroundChangeEvent.User.Id });
                     break;
-                case "meeting:ask-question":
+                case SocketEventType.AskQuestion:
                     if (IsOwner)
                         {
                             var currentEvent = args.Response.GetResponse().ToObject<AskQuestionEvent>();

@@ -12,8 +12,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public BackgroundChangeEvent(string meetingHash, Core.Models.MeetingParticipant user)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "participant:toggle-background";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.BackgroundChangeEvent;
             User = user;
         }
 

@@ -8,8 +8,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public ChatClearEvent(string meetingHash, Core.Models.MeetingParticipant user)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "popup:chat:clear";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ChatClear;
             User = user;
         }
     }

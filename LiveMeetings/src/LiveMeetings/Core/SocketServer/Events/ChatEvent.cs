@@ -18,8 +18,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public ChatEvent(string meetingHash, Core.Models.MeetingParticipant user, string text)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "popup:chat:new-message";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ChatSend;
             User = user;
             Text = text;
         }

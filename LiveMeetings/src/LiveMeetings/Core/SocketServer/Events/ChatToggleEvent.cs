@@ -15,8 +15,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public ChatToggleEvent(string meetingHash, Core.Models.MeetingParticipant user, bool newState)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "popup:chat:toggle-enabled";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ToggleChatAccess;
             User = user;
             Data = new ChatState { Enabled = newState };
         }

@@ -8,8 +8,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public EndMeetingEvent(string meetingHash, Core.Models.MeetingParticipant user)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "meeting:end";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.MeetingEnd;
             User = user;
         }
     }

@@ -16,8 +16,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public GetChatMessagesEvent(string meetingHash, MeetingParticipant user)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "popup:chat:get-messages";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ChatGetMessages;
             User = user;
         }
 

@@ -23,8 +23,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public MeetingBackgroundChange(string meetingHash, Core.Models.MeetingParticipant user, string name, string customUrl = null)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "lobby:background:change";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.MeetingBackgroundChange;
             User = user;
             Data = new BackgroundWrapper { Background = name };
             // Only a custom URL creates CustomBackground, so preset changes never send a

@@ -19,8 +19,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public MeetingCurrentStateEvent(string meetingHash, Core.Models.MeetingParticipant user)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "meeting:current-state";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.MeetingCurrentState;
             User = user;
         }
 

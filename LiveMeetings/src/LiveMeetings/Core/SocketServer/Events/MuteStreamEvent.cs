@@ -14,8 +14,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public MuteStreamEvent(string token, MeetingParticipant participant, bool newMuteState)
         {
             Token = token;
-            Application = "lm";
-            EventType = "participant:toggle-mute";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ToggleMute;
             User = participant;
             Data = new MuteStreamData
             {

@@ -16,8 +16,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public ParticipantBlockEvent(string meetingHash, MeetingParticipant owner, MeetingParticipant blockee)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "participant:block";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ParticipantBlocked;
             User = owner;
             Data = new ParticipantBlockData
             {

@@ -24,8 +24,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public ParticipantJoinEvent(string meetingHash, CreateUser user)
         {
             Token = meetingHash;               
-            Application = "lm";
-            EventType = "participant:join";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ParticipantJoin;
             User = new MeetingParticipant { Id = user.Id, Name = user.Name };
             // Exact, case-sensitive match: every platform other than "Android" is sent as "ios".
             if ("Android".Equals(Device.RuntimePlatform))

@@ -15,8 +15,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public ParticipantLeaveEvent(string meetingHash, MeetingParticipant participant)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "participant:leave";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ParticipantLeave;
             User = participant;
         }
     }

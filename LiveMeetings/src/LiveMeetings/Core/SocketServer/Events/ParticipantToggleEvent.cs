@@ -15,8 +15,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public ParticipantToggleEvent(string meetingHash, Core.Models.MeetingParticipant user, bool newState)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "popup:participants:toggle-enabled";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ToggleParticipantAccess;
             User = user;
             Data = new ChatState { Enabled = newState };
         }

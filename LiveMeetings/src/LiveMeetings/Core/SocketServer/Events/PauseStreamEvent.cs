@@ -14,8 +14,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public PauseStreamEvent(string token, MeetingParticipant participant, bool newPauseState)
         {
             Token = token;
-            Application = "lm";
-            EventType = "participant:toggle-pause";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.TogglePause;
             User = participant;
             Data = new PauseStreamData
             {

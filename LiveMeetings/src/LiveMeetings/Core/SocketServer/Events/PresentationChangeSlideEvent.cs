@@ -25,8 +25,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public PresentationChangeSlideEvent(string meetingHash, MeetingParticipant user, int newSlideNumber)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "media-presenter:presentation:change-slide";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.PresentationSlideChange;
             User = user;
             Data = new PresentationChangeSlideData
             {

@@ -14,8 +14,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public PresentationEndEvent(string meetingHash, MeetingParticipant user)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "media-presenter:presentation:end";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.PresentationEnd;
             User = user;
         }
     }

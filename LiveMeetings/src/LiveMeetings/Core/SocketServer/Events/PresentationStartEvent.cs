@@ -19,8 +19,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public PresentationStartEvent(string meetingHash, MeetingParticipant user, MeetingPresentation presentation)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "media-presenter:presentation:start";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.PresentationStart;
             User = user;
             Data = new PresentationStartData
             {

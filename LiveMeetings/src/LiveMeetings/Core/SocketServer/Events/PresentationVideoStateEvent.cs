@@ -24,8 +24,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
             return new PresentationVideoStateEvent
             {
                 Token = meetingHash,
-                Application = "lm",
-                EventType = "media-presenter:presentation:video:play",
+                Application = SocketEventType.Application,
+                EventType = SocketEventType.PresentationVideoPlay,
                 User = user,
                 Data = new PresentationVideoStateData
                 {
@@ -44,8 +44,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
             return new PresentationVideoStateEvent
             {
                 Token = meetingHash,
-                Application = "lm",
-                EventType = "media-presenter:presentation:video:pause",
+                Application = SocketEventType.Application,
+                EventType = SocketEventType.PresentationVideoPause,
                 User = user,
                 Data = new PresentationVideoStateData
                 {

@@ -19,8 +19,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public PresenterChangeEvent(string meetingHash, MeetingParticipant owner, MeetingParticipant newPresenter)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "participant:presenter:change";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.TogglePresenterChange;
             User = owner;
             Data = new PresenterChangeData
             {

@@ -10,8 +10,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public StartMeetingEvent(string meetingHash, MeetingParticipant meetingParticipant)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "meeting:start";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.MeetingStart;
             User = meetingParticipant;
 
         }

@@ -20,8 +20,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
             int podNumber, bool cameraState)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "participant:toggle-camera";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ToggleCamera;
             User = owner;
             Data = new ToggleCameraData
             {

@@ -19,8 +19,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public ToggleMediaAccessEvent(string token, MeetingParticipant user, bool mediaAccess)
         {
             Token = token;
-            Application = "lm";
-            EventType = "participant:toggle-media-access";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ToggleMediaAccess;
             User = user;
             Data = new AccessData()
             {

@@ -19,8 +19,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public ToggleStreamEvent(string token, MeetingParticipant user, bool streamLoaded)
         {
             Token = token;
-            Application = "lm";
-            EventType = "participant:toggle-stream-loaded";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ToggleStreamLoaded;
             User = user;
             Data = new StreamData()
             {

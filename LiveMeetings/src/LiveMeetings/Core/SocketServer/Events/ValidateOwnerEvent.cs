@@ -19,8 +19,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public ValidateOwnerEvent(string meetingHash, string ownerToken)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "meeting:validate-owner";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.ValidateOwner;
             User = new ValidateOwnerUser
             {
                 Token = ownerToken

@@ -25,8 +25,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public VisibilityStateEvent(string meetingHash, MeetingParticipant user, bool visible)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "whiteboard:toggle-visibility";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.WhiteboardVisibility;
 
             User = user;
 

@@ -14,8 +14,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public WhiteboardClearEvent(string meetingHash, MeetingParticipant user)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "whiteboard:clear";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.WhiteboardClear;
 
             User = user;
         }

@@ -23,8 +23,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public WhiteboardDrawEvent(string meetingHash, MeetingParticipant user, WhiteboardDraw draw)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "whiteboard:draw";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.WhiteboardDraw;
 
             User = user;
 

@@ -14,8 +14,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public WhiteboardRedoEvent(string meetingHash, MeetingParticipant user)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "whiteboard:redo";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.WhiteboardRedo;
 
             User = user;
         }

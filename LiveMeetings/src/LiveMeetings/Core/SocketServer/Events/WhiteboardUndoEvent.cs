@@ -13,8 +13,8 @@ namespace Com.BribeRa.LiveMeetings.Core.SocketServer.Events
         public WhiteboardUndoEvent(string meetingHash, MeetingParticipant user)
         {
             Token = meetingHash;
-            Application = "lm";
-            EventType = "whiteboard:undo";
+            Application = SocketEventType.Application;
+            EventType = SocketEventType.WhiteboardUndo;
 
             User = user;
         }
