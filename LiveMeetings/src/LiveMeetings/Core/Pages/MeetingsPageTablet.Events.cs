@@ -619,7 +619,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 						WebViewShare.Source = null;
 						WebViewShare.Opacity = 0;
 						WebViewShare.IsVisible = true;
-						await WebViewShare.FadeTo(1, 500);
+						await WebViewShare.FadeTo(1, PresentationFadeDuration);
 					}
 					else
 					{
@@ -628,7 +628,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 							// The "nothing shared" text is shown before the fade-out so the area
 							// is never blank.
 							TextNoShare.IsVisible = true;
-							await WebViewShare.FadeTo(0, 500);
+							await WebViewShare.FadeTo(0, PresentationFadeDuration);
 							WebViewShare.Source = null;
 							WebViewShare.IsVisible = false;
 						}
@@ -825,7 +825,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 					ImageSlideCurrent.IsVisible = true;
 					VideoSlide.IsVisible = false;
 
-					await ImageSlideCurrent.FadeTo(1, 500);
+					await ImageSlideCurrent.FadeTo(1, PresentationFadeDuration);
 					TextNoShare.IsVisible = false;
 				}
 				else if (slide.IsVideo)

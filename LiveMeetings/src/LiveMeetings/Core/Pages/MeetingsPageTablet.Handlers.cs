@@ -75,14 +75,14 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
 				if (ViewModel.ShowWhiteboard)
 				{
-					await ImageSlideCurrent.FadeTo (0, 500);
+					await ImageSlideCurrent.FadeTo (0, PresentationFadeDuration);
 				}
 				else
 				{
 					TextNoShare.IsVisible = true;
 					TextNoShare.Opacity = 1;
 
-					await ImageSlideCurrent.FadeTo (0, 500);
+					await ImageSlideCurrent.FadeTo (0, PresentationFadeDuration);
 				}
 				
 				// Hidden after the fade so the fade is visible. Clearing the selection lets the
@@ -120,7 +120,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 						// active, because a presentation covers that area anyway.
 						if (ViewModel.Presentation == null)
 						{
-							await TextNoShare.FadeTo (0, 500);
+							await TextNoShare.FadeTo (0, PresentationFadeDuration);
 							TextNoShare.IsVisible = false;
 						}
 						// Only the owner or presenter may draw. The flag is re-evaluated every
@@ -133,7 +133,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 						if (ViewModel.Presentation == null)
 						{
 							TextNoShare.IsVisible = true;
-							await TextNoShare.FadeTo (1, 500);
+							await TextNoShare.FadeTo (1, PresentationFadeDuration);
 						}
 					}
 				}
@@ -209,11 +209,11 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 				if (column.Width.Value == 0)
 				{
 					animation = new Animation (
-						duration =>
+						width =>
 						{
-							if (duration >= 0)
+							if (width >= 0)
 							{
-								column.Width = new GridLength (duration, GridUnitType.Star);
+								column.Width = new GridLength (width, GridUnitType.Star);
 							}
 						}, 0, getAnimationWidth(), Easing.SinIn);
 
@@ -222,11 +222,11 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 				else
 				{
 					animation = new Animation (
-						duration =>
+						width =>
 						{
-							if (duration >= 0)
+							if (width >= 0)
 							{
-								column.Width = new GridLength (duration, GridUnitType.Star);
+								column.Width = new GridLength (width, GridUnitType.Star);
 							}
 						}, getAnimationWidth(), 0, Easing.SinOut);
 
@@ -234,19 +234,19 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 				}
 
 				// A fixed name means a new toggle replaces a running one instead of stacking with
-				// it. The frame time is 16 ms and the run lasts 250 ms.
-				animation.Commit (this, "the animation", 16, 250, null,
+				// it. The frame time is 16 ms and the run lasts SideColumnAnimationDuration.
+				animation.Commit (this, "the animation", 16, SideColumnAnimationDuration, null,
 					(d, b) => { });
 			}
 		}
 
 		private double getAnimationWidth()
 		{
-			// In portrait the column opens to only 3 units.
-			return IsLandscape ? LandscapeAnimationGridLength : 3;
+			// In portrait the column opens to PortraitAnimationGridLength.
+			return IsLandscape ? LandscapeAnimationGridLength : PortraitAnimationGridLength;
 		}
 
-		#region text change event handlers
+		#region tap event handlers
 		private async void OnClearChatHistoryTapped (object sender, EventArgs args)
 		{
 			if (await DisplayAlert(AppResources.ConfirmClearChatTitle, AppResources.ConfirmClearChatMessage, AppResources.Yes, AppResources.No))
@@ -279,7 +279,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 		{
 			ViewModel.AnswerQuestionViewModel.SendVisibilityToggleEvent ();
 		}
-		#endregion text change event handlers
+		#endregion tap event handlers
 
 		#region cleanup
 		/// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
+using BribeRa.Mobile.Helpers.Pages;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.ViewModels;
@@ -13,7 +14,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Com.BribeRa.LiveMeetings.Core.Pages {
-    public partial class MeetingsPageTablet : global::BribeRa.Mobile.Helpers.Pages.OrientationAwarePage, IMeetingsPage {
+    public partial class MeetingsPageTablet : OrientationAwarePage, IMeetingsPage {
         private void StartPresenterVideo() {
             //Only start the Host video if the presenter is not the owner.
             //The Owner's video starts when the meeting starts instead of when the presentation starts.
@@ -171,9 +172,9 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages {
             Grid.SetRowSpan(PresentationFrame, 1);
             Grid.SetRowSpan(VideoLayout, 1);
             if (ViewModel.ChatViewModel.ChatShowing || ViewModel.ParticipantsViewModel.ParticipantsShowing || ViewModel.PresentationsViewModel.PresentationsShowing || ViewModel.WhiteboardPaletteShowing || ViewModel.InvitePeopleViewModel.Showing || ViewModel.AskQuestionViewModel.QuestionsShowing) {
-                // Portrait uses a fixed side column weight of 3 stars, while landscape uses
+                // Portrait uses PortraitAnimationGridLength, while landscape uses
                 // LandscapeAnimationGridLength.
-                SideColumn.Width = new GridLength(3, GridUnitType.Star);
+                SideColumn.Width = new GridLength(PortraitAnimationGridLength, GridUnitType.Star);
             }
             else {
                 SideColumn.Width = new GridLength(0, GridUnitType.Star);
@@ -278,8 +279,8 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages {
                 options.Add(AppResources.CopyMeetingLink);
                 // The choice is matched against the localized strings. Cancel and dismissal match
                 // none of them, so nothing happens.
-                string slctd = await Application.Current.MainPage.DisplayActionSheet(AppResources.ShareMeetingLink, AppResources.Cancel, null, options.ToArray());
-                if (Equals(slctd, AppResources.ChangeBackground)) {
+                string action = await Application.Current.MainPage.DisplayActionSheet(AppResources.ShareMeetingLink, AppResources.Cancel, null, options.ToArray());
+                if (Equals(action, AppResources.ChangeBackground)) {
                     if (ViewModel.UseModalPage) {
                         await Navigation.PushModalAsync(new BackgroundPage(ViewModel.Meeting.Data.Id, ViewModel.Me));
                     }
@@ -287,10 +288,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages {
                         await Navigation.PushAsync(new BackgroundPage(ViewModel.Meeting.Data.Id, ViewModel.Me));
                     }
                 }
-                else if (Equals(slctd, AppResources.InvitePageTitle)) {
+                else if (Equals(action, AppResources.InvitePageTitle)) {
                     showInvitePeople();
                 }
-                else if (Equals(slctd, AppResources.CopyMeetingLink)) {
+                else if (Equals(action, AppResources.CopyMeetingLink)) {
                     await Share.RequestAsync(string.Format(AppResources.MessageMeetingInProgress, ViewModel.MeetingUrl));
                 }
             }
@@ -500,11 +501,11 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages {
             foreach (var lang in presentation.Languages) {
                 languages.Add(lang.Language);
             }
-            var slctd = await DisplayActionSheet(AppResources.ChooseLanguage, AppResources.Cancel, null, languages.ToArray());
-            if (slctd != null && !AppResources.Cancel.Equals(slctd)) {
+            var action = await DisplayActionSheet(AppResources.ChooseLanguage, AppResources.Cancel, null, languages.ToArray());
+            if (action != null && !AppResources.Cancel.Equals(action)) {
                 // Maps the chosen label back through its index, so it assumes the language labels
                 // are unique. With duplicates, the first match would win.
-                string presentationId = presentation.Languages.ElementAt(languages.IndexOf(slctd)).Id;
+                string presentationId = presentation.Languages.ElementAt(languages.IndexOf(action)).Id;
                 // Not awaited, so the tap handler returns before the presentation has started.
                 ViewModel.PresentationsViewModel.StartPresentation(presentationId);
             }

@@ -36,8 +36,8 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
     private const double PortraitAnimationGridLength = 3;
     
     /// <summary>
-    /// This is the wait in milliseconds between stopping and restarting a video view after a
-    /// background change.
+    /// This is the length in milliseconds of the presentation area's fades, and the wait between
+    /// stopping and restarting a video view after a background change.
     /// </summary>
     private const int PresentationFadeDuration = 500;
 
