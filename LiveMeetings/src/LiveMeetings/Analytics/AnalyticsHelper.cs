@@ -22,21 +22,21 @@ namespace LiveMeetings.Analytics
         }
 
         /// <inheritdoc cref="IAnalyticsTracker"/>
-        public static void Track(string identifer, Dictionary<string, string> values = null)
+        public static void Track(string identifier, Dictionary<string, string> values = null)
         {
-            Tracker?.Track(identifer, values);
+            Tracker?.Track(identifier, values);
         }
 
         /// <inheritdoc cref="IAnalyticsTracker"/>
-        public static void Report(string identifer, Exception e, Dictionary<string, string> values = null)
+        public static void Report(string identifier, Exception e, Dictionary<string, string> values = null)
         {
-            Tracker?.Report(identifer, e, values);
+            Tracker?.Report(identifier, e, values);
         }
 
         /// <inheritdoc cref="IAnalyticsTracker"/>
-        public static void JustLog(string identifer, Dictionary<string, string> values = null)
+        public static void JustLog(string identifier, Dictionary<string, string> values = null)
         {
-            Tracker?.JustLog(identifer, values);
+            Tracker?.JustLog(identifier, values);
         }
 
         /// <inheritdoc cref="IAnalyticsTracker"/>

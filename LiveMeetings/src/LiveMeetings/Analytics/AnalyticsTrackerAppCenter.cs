@@ -30,11 +30,11 @@ namespace LiveMeetings.Analytics
             AppCenter.SetUserId(email);
         }
 
-        public void Report(string identifer, Exception e, Dictionary<string, string> values = null)
+        public void Report(string identifier, Exception e, Dictionary<string, string> values = null)
         {
             while (Logger != null)
             {
-                Logger(identifer);
+                Logger(identifier);
                 // e must not be null; its message is read before anything is sent.
                 Logger("ExceptionMessage" + e.Message);
                 Logger("StackTrace" + e.StackTrace);
@@ -60,27 +60,27 @@ namespace LiveMeetings.Analytics
             Logger?.Invoke("UserId: " + userId);
         }
 
-        public void Track(string identifer, Dictionary<string, string> values = null)
+        public void Track(string identifier, Dictionary<string, string> values = null)
         {
             while (Logger != null)
             {
-                Logger(identifer);
+                Logger(identifier);
                 logDictionary(values);
 
                 break;
             }
 
-            Microsoft.AppCenter.Analytics.Analytics.TrackEvent(identifer, values);
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent(identifier, values);
         }
 
         /// <summary>
         /// Writes to the debug log only and sends nothing to App Center.
         /// </summary>
-        public void JustLog(string identifer, Dictionary<string, string> values = null)
+        public void JustLog(string identifier, Dictionary<string, string> values = null)
         {
             while (Logger != null)
             {
-                Logger(identifer);
+                Logger(identifier);
                 logDictionary(values);
 
                 break;

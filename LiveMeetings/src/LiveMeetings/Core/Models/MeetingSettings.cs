@@ -29,10 +29,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Models
         public string ImageUrl { get; set; }
 
         [JsonProperty("dimensions")]
-        public Diminsions Dimensions { get; set; }
+        public Dimensions Dimensions { get; set; }
     }
 
-    public class Diminsions
+    public class Dimensions
     {
         [JsonProperty("height")]
         public string Height { get; set; }

@@ -103,7 +103,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Theme
             // default.
             if ("iOS".Equals(Device.RuntimePlatform))
             {
-                var rbtnSyle = new Style(typeof(RoundButton))
+                var roundButtonStyle = new Style(typeof(RoundButton))
                 {
                     Setters =
                     {
@@ -113,7 +113,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Theme
                     }
                 }
                 };
-                rd.Add(rbtnSyle);
+                rd.Add(roundButtonStyle);
             }
             return rd;
         }

@@ -145,24 +145,24 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 
 			// Frequency is matched against the localized labels shown in RecurrenceTypes; a value
 			// that matches none is sent as an empty string.
-			string recurrenceFrequence = "";
+			string recurrenceFrequency = "";
 
 			if (string.Equals(Meeting.RecurrenceFrequency, AppResources.RecurrenceDaily)) {
-				recurrenceFrequence = "daily";
+				recurrenceFrequency = "daily";
 			} else if (string.Equals(Meeting.RecurrenceFrequency, AppResources.RecurrenceWeekday)) {
-				recurrenceFrequence = "weekdaily";
+				recurrenceFrequency = "weekdaily";
 			} else if (string.Equals(Meeting.RecurrenceFrequency, AppResources.RecurrenceWeekly)) {
-				recurrenceFrequence = "weekly";
+				recurrenceFrequency = "weekly";
 			} else if (string.Equals(Meeting.RecurrenceFrequency, AppResources.RecurrenceMonthly)) {
-				recurrenceFrequence = "monthly";
+				recurrenceFrequency = "monthly";
 			} else if (string.Equals(Meeting.RecurrenceFrequency, AppResources.RecurrenceYearly)) {
-				recurrenceFrequence = "yearly";
+				recurrenceFrequency = "yearly";
 			}
 
 			createParams.Add(new KeyValuePair<string, string>("name", Meeting.Name));
 			createParams.Add(new KeyValuePair<string, string>("startDate", formatDate(Meeting.StartDate)));
 			createParams.Add(new KeyValuePair<string, string>("isPrivate", Meeting.PrivateMeeting ? "true" : "false"));
-			createParams.Add(new KeyValuePair<string, string>("recurrenceFrequency", recurrenceFrequence));
+			createParams.Add(new KeyValuePair<string, string>("recurrenceFrequency", recurrenceFrequency));
 			createParams.Add(new KeyValuePair<string, string>("recurrenceEndDate", formatDate(Meeting.RecurrenceEndDate)));
 
 			if (Meeting.Description != null) {
