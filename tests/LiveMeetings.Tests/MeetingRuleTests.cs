@@ -65,9 +65,9 @@ namespace LiveMeetings.Tests
             var meeting = new Meeting { Me = new MeetingParticipant { Id = "ME" }, Data = new MeetingData { Presenter = "ME", Modules = new Modules { Participants = new ParticipantModule { History = history } } } };
             var participants = new ParticipantsPageViewModel(meeting);
             participants.RefreshParticipants(null).Wait();
-            Assert.Same(guest, participants.ParticpantById("G1"));
+            Assert.Same(guest, participants.ParticipantById("G1"));
             participants.RemoveParticipant("G1");
-            Assert.Null(participants.ParticpantById("G1"));
+            Assert.Null(participants.ParticipantById("G1"));
         }
 
         [Fact]

@@ -38,8 +38,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Models
 
         public JObject ToJObject()
         {
-            var json = new JObject {["url"] = Url, ["type"] = Type};
-            return json;
+            return new JObject {["url"] = Url, ["type"] = Type};
         }
     }
 }

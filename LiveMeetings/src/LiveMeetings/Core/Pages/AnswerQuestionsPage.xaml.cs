@@ -1,4 +1,4 @@
-using global::Xamarin.Forms;
+using Xamarin.Forms;
 
 namespace Com.BribeRa.LiveMeetings.Core.Pages
 {

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
 using Com.BribeRa.LiveMeetings.Core.ViewModels;
+using Com.BribeRa.Mobile.SocketServer;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
@@ -33,7 +34,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 			var background = BackgroundList.SelectedItem as SocketServer.Events.CustomBackground;
 			var meetingBackgroundEvent = new MeetingBackgroundChange(ViewModel.MeetingHash, ViewModel.Me,
 				background.Name, null);
-			LiveMeetingsApp.SocketServer.Emit("send", (meetingBackgroundEvent.ToJObject()));
+			LiveMeetingsApp.SocketServer.Emit(EmitType.Send, meetingBackgroundEvent.ToJObject());
 			// Close the page the way it was shown. UseModalPage also controls whether the modal
 			// title bar is visible.
 			if (ViewModel.UseModalPage)
@@ -54,7 +55,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 			{
 				var meetingBackgroundEvent = new MeetingBackgroundChange(ViewModel.MeetingHash, ViewModel.Me,
 					"Custom", path);
-				LiveMeetingsApp.SocketServer.Emit("send", (meetingBackgroundEvent.ToJObject()));
+				LiveMeetingsApp.SocketServer.Emit(EmitType.Send, meetingBackgroundEvent.ToJObject());
 				if (ViewModel.UseModalPage)
 				{
 					await Navigation.PopModalAsync();

@@ -175,13 +175,13 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
             ownerWaitingContent.Children.Add(new Label
             {
                 HorizontalTextAlignment = TextAlignment.Center,
-                Text = (string)((IMarkupExtension)new TranslateExtension { Text = "MeetingNotStartedOwner" }).ProvideValue(null)
+                Text = (string)new TranslateExtension { Text = "MeetingNotStartedOwner" }.ProvideValue(null)
             });
             StartButton = new Button
             {
                 FontAttributes = FontAttributes.Bold,
                 FontSize = 18,
-                Text = (string)((IMarkupExtension)new TranslateExtension { Text = "StartMeeting" }).ProvideValue(null),
+                Text = (string)new TranslateExtension { Text = "StartMeeting" }.ProvideValue(null),
                 WidthRequest = 400
             };
             StartButton.Clicked += OnStartButtonClicked;
@@ -326,7 +326,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
             UserPod = new AttendeePod { HeightRequest = 75 };
             FlexLayout.SetBasis(UserPod, new FlexBasis(0.25f, true));
-            UserPod.AttendeeName = (string)((IMarkupExtension)new TranslateExtension { Text = "CameraLabelYou" }).ProvideValue(null);
+            UserPod.AttendeeName = (string)new TranslateExtension { Text = "CameraLabelYou" }.ProvideValue(null);
             UserPod.SetBinding(AttendeePod.ShowOverlayProperty, "ShowCameraOverlay");
             UserPod.SetValue(AttendeePod.AllowControlsProperty, true);
             UserPod.SetBinding(IsVisibleProperty, "CameraOn");
@@ -466,12 +466,12 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
                 HorizontalTextAlignment = TextAlignment.Start,
                 FontAttributes = FontAttributes.Bold,
                 FontSize = 20,
-                Text = (string)((IMarkupExtension)new TranslateExtension { Text = "MeetingNotStartedTitle" }).ProvideValue(null)
+                Text = (string)new TranslateExtension { Text = "MeetingNotStartedTitle" }.ProvideValue(null)
             });
             waitingText.Children.Add(new Label
             {
                 HorizontalTextAlignment = TextAlignment.Start,
-                Text = (string)((IMarkupExtension)new TranslateExtension { Text = "MeetingNotStarted" }).ProvideValue(null),
+                Text = (string)new TranslateExtension { Text = "MeetingNotStarted" }.ProvideValue(null),
                 LineBreakMode = LineBreakMode.WordWrap
             });
             waitingContent.Children.Add(waitingText);

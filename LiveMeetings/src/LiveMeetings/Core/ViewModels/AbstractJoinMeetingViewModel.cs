@@ -50,13 +50,13 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             LiveMeetingsApp.CurrentMeetingId = meetingHash;
             // Subscribe before Connect so events sent right after the connection opens are not
             // missed.
-            LiveMeetingsApp.SocketServer.EventReceived += socketServerEventHanadler;
+            LiveMeetingsApp.SocketServer.EventReceived += socketServerEventHandler;
             LiveMeetingsApp.SocketServer.Connect(WebServices.SocketServer, WebServices.SocketServerPort, 5);
         }
 
         public void DisconnectFromSocketServer()
         {
-            LiveMeetingsApp.SocketServer.EventReceived -= socketServerEventHanadler;
+            LiveMeetingsApp.SocketServer.EventReceived -= socketServerEventHandler;
             LiveMeetingsApp.SocketServer.Disconnect();
         }
 
@@ -108,7 +108,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                 Meeting.Id = meetingHash;
                 var participantJoin = new ParticipantJoinEvent(meetingHash, User);
 
-                LiveMeetingsApp.SocketServer.Emit("send", participantJoin.ToJObject());
+                LiveMeetingsApp.SocketServer.Emit(EmitType.Send, participantJoin.ToJObject());
 
             }
         }
@@ -163,7 +163,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         }
 
 
-        private void socketServerEventHanadler(object sender, EventReceivedEventArgs args)
+        private void socketServerEventHandler(object sender, EventReceivedEventArgs args)
         {
             AnalyticsHelper.JustLog("SocketEventReceivedInJoinMeeting", new Dictionary<string, string>
             {
@@ -175,7 +175,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             switch (args.Response.GetEventType())
             {
                 case SocketEventType.ParticipantJoin:
-                    var participantJoin = ((JContainer)args.Response.GetResponse()).ToObject<ParticipantJoinEvent>();
+                    var participantJoin = args.Response.GetResponse().ToObject<ParticipantJoinEvent>();
                     // Other participants' joins reach this client too; only its own user's is the
                     // reply to its join.
                     if (participantJoin.IsError || Equals(participantJoin.User?.Id, User?.Id))
@@ -185,12 +185,12 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     break;
 
                 case SocketEventType.MeetingCurrentState:
-                    var currentState = ((JContainer)args.Response.GetResponse()).ToObject<MeetingCurrentStateEvent>();
+                    var currentState = args.Response.GetResponse().ToObject<MeetingCurrentStateEvent>();
                     handleMeetingCurrentState(currentState);
                     break;
 
                 case SocketEventType.ValidateOwner:
-                    var ownerEvent = ((JContainer)args.Response.GetResponse()).ToObject<ValidateOwnerEvent>();
+                    var ownerEvent = args.Response.GetResponse().ToObject<ValidateOwnerEvent>();
                     handleValidateOwner(ownerEvent);
                     break;
             }
@@ -228,7 +228,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
             // The current-state request reuses the token and user returned in the join reply.
             var currentState = new MeetingCurrentStateEvent(participantJoin.Token, participantJoin.User);
-            LiveMeetingsApp.SocketServer.Emit("send", currentState.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, currentState.ToJObject());
         }
 
         private void handleMeetingCurrentState(MeetingCurrentStateEvent currentState)
@@ -250,7 +250,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
             // Unsubscribe before handing off so later current-state or join events from the same
             // socket do not call JoinMeeting a second time.
-            LiveMeetingsApp.SocketServer.EventReceived -= socketServerEventHanadler;
+            LiveMeetingsApp.SocketServer.EventReceived -= socketServerEventHandler;
 
             Meeting.Data = currentState.Data.Meeting;
             // Picks this client's own participant entry out of the state by the user id the server
@@ -285,7 +285,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             // the reply as the user id.
             User = new CreateUser { Id = ownerEvent.Data.JoinToken };
             var participantJoin = new ParticipantJoinEvent(ownerEvent.Token, User);
-            LiveMeetingsApp.SocketServer.Emit("send", participantJoin.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, participantJoin.ToJObject());
 
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using Com.BribeRa.LiveMeetings.Core.Events;
 using Com.BribeRa.LiveMeetings.Core.Models;
+using Com.BribeRa.Mobile.SocketServer;
 using BribeRa.Mobile.Helpers.Collections;
 using Xamarin.Forms;
 
@@ -50,7 +51,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 			var toggleQuestionsEvent = new QuestionsToggleEvent(
 				Meeting.Data.Id, Meeting.Me, QuestionsVisible);
 			
-			LiveMeetingsApp.SocketServer.Emit("send", toggleQuestionsEvent.ToJObject());
+			LiveMeetingsApp.SocketServer.Emit(EmitType.Send, toggleQuestionsEvent.ToJObject());
 
 		}
 

@@ -1,5 +1,6 @@
 using Com.BribeRa.LiveMeetings.Core.Events;
 using Com.BribeRa.LiveMeetings.Core.Models;
+using Com.BribeRa.Mobile.SocketServer;
 using BribeRa.Mobile.Helpers.Collections;
 
 namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
@@ -24,7 +25,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 		public void SendQuestion(string question){
 			// The event carries the meeting id and the sender so receivers can show who asked.
 			var askQuestionEvent = new AskQuestionEvent(Meeting.Id, Meeting.Me, question);
-			LiveMeetingsApp.SocketServer.Emit("send", askQuestionEvent.ToJObject());
+			LiveMeetingsApp.SocketServer.Emit(EmitType.Send, askQuestionEvent.ToJObject());
 
 		}
 	}

@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
+using Com.BribeRa.Mobile.SocketServer;
 using LiveMeetings.Analytics;
 using System.Text.RegularExpressions;
 using Xamarin.Forms;
@@ -71,7 +72,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 		public void AddUserMessage(string message)
 		{
 			ChatEvent chatEvent = new ChatEvent(Meeting.Id, Meeting.Me, message);
-			LiveMeetingsApp.SocketServer.Emit("send", chatEvent.ToJObject());
+			LiveMeetingsApp.SocketServer.Emit(EmitType.Send, chatEvent.ToJObject());
 		}
 
 		public void ReceiveMessage(ChatMessage message)
@@ -101,7 +102,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 		public void SendClearEvent()
 		{
 			ChatClearEvent chatClearEvent = new ChatClearEvent(Meeting.Data.Id, Meeting.Me);
-			LiveMeetingsApp.SocketServer.Emit("send", chatClearEvent.ToJObject());
+			LiveMeetingsApp.SocketServer.Emit(EmitType.Send, chatClearEvent.ToJObject());
 		}
 
 		public void SendVisibilityToggleEvent()
@@ -109,7 +110,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 			// Requests the opposite of the current enabled state; the local state is not changed
 			// here.
 			ChatToggleEvent chatToggleEvent = new ChatToggleEvent(Meeting.Data.Id, Meeting.Me, !ChatVisible);
-			LiveMeetingsApp.SocketServer.Emit("send", chatToggleEvent.ToJObject());
+			LiveMeetingsApp.SocketServer.Emit(EmitType.Send, chatToggleEvent.ToJObject());
 		}
 
 		public void ClearMessages()

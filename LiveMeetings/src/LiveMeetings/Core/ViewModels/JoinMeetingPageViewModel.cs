@@ -5,6 +5,7 @@ using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.Services;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
+using Com.BribeRa.Mobile.SocketServer;
 using Xamarin.Forms;
 
 namespace Com.BribeRa.LiveMeetings.Core.ViewModels
@@ -124,7 +125,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             if(LiveMeetingsApp.SocketServer.IsConnected())
             {
                 ValidateOwnerEvent e = new ValidateOwnerEvent(MeetingHash, InviteHash);
-                LiveMeetingsApp.SocketServer.Emit("send", e.ToJObject());
+                LiveMeetingsApp.SocketServer.Emit(EmitType.Send, e.ToJObject());
             }
             else
             {
@@ -210,7 +211,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         launchMeetingSelf = true;
                         Meeting.Id = MeetingHash;
                         ParticipantJoinEvent e = new ParticipantJoinEvent(MeetingHash, User);
-                        LiveMeetingsApp.SocketServer.Emit("send", e.ToJObject());
+                        LiveMeetingsApp.SocketServer.Emit(EmitType.Send, e.ToJObject());
                     }
                 }
             }

@@ -17,6 +17,7 @@ using Com.BribeRa.LiveMeetings.Core.Controls;
 using FFImageLoading.Svg.Forms;
 using LiveMeetings.Analytics;
 using Com.BribeRa.LiveMeetings.Core.Events;
+using Com.BribeRa.Mobile.SocketServer;
 using Polly;
 using Polly.Wrap;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
@@ -232,10 +233,10 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             // socket subscription comes last so no event arrives before the collections exist.
             fixAttendeeStreams();
 
-            ParticipantsViewModel = new ParticipantsPageViewModel(Meeting); ;
+            ParticipantsViewModel = new ParticipantsPageViewModel(Meeting);
             ParticipantsViewModel.NextAvailableAttendeePod = NextAvailablePod();
 
-            LiveMeetingsApp.SocketServer.EventReceived += socketServerEventHanadler;
+            LiveMeetingsApp.SocketServer.EventReceived += socketServerEventHandler;
         }
 
         /// <summary>
@@ -449,7 +450,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         public string PresenterName {
             get {
                 if (!string.IsNullOrWhiteSpace(Meeting.Data.Presenter)) {
-                    var presenter = ParticipantsViewModel.ParticpantById(Meeting.Data.Presenter);
+                    var presenter = ParticipantsViewModel.ParticipantById(Meeting.Data.Presenter);
                     if (presenter != null) {
                         if (Me.Id.Equals(presenter.Id)) {
                             return AppResources.CameraLabelSelfPresenter;
@@ -463,7 +464,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         public string OwnerName {
             get {
                 if (!string.IsNullOrWhiteSpace(Meeting.Data.Owner)) {
-                    var owner = ParticipantsViewModel.ParticpantById(Meeting.Data.Owner);
+                    var owner = ParticipantsViewModel.ParticipantById(Meeting.Data.Owner);
                     if (owner != null) {
                         // The self label needs both a matching id and Me.Owner. A matching id
                         // alone falls through to the name format.
@@ -537,7 +538,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         public void StartMeeting()
         {
             var socketEvent = new StartMeetingEvent(Meeting.Data.Id, Me);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
             startMeetingLogic();
         }
 
@@ -557,7 +558,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     AnalyticsHelper.JustLog("checking attendee streams");
 
 
-                    ToggleAttendeeCamera(this, new ToggleAttendeePodEventArgs() { State = true, Id = entry.Key, Name = ParticipantsViewModel.ParticpantById(entry.Key)?.Name, PodNumber = entry.Value });
+                    ToggleAttendeeCamera(this, new ToggleAttendeePodEventArgs() { State = true, Id = entry.Key, Name = ParticipantsViewModel.ParticipantById(entry.Key)?.Name, PodNumber = entry.Value });
                     ToggleAttendeePause?.Invoke(this, new ToggleAttendeeStateEventArgs() { State = false, Id = entry.Key });
                 }
             }
@@ -609,7 +610,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         /// toggle are marshalled to the main thread here. Every other case runs on the socket's
         /// thread.
         /// </summary>
-        void socketServerEventHanadler(object sender, Com.BribeRa.Mobile.SocketServer.EventReceivedEventArgs args) {
+        void socketServerEventHandler(object sender, EventReceivedEventArgs args) {
             // Null args or a null response is only tracked. The switch below gets null and falls
             // to the default case, so nothing throws.
             if(args == null )
@@ -747,7 +748,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         CameraOn = cameraEvent.Data.CameraState;
                         Me = cameraEvent.Data.Participant;
                         // A payload without a pod number gives pod 0.
-                        toggleCamera(cameraEvent.Data.CameraState, Me.Id, (int)cameraEvent.Data.PodNumber);
+                        toggleCamera(cameraEvent.Data.CameraState, Me.Id, cameraEvent.Data.PodNumber);
                     }
                     else
                     {
@@ -755,9 +756,9 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         {
                             // The attendee's pod is recorded before the camera event is raised, so
                             // any handler that calls NextAvailablePod already sees it.
-                            AttendeeStreams[cameraEvent.Data.Participant.Id] = (int)cameraEvent.Data.PodNumber;
+                            AttendeeStreams[cameraEvent.Data.Participant.Id] = cameraEvent.Data.PodNumber;
                             cameraEvent.Data.Participant.PodNumber = cameraEvent.Data.PodNumber;
-                            ToggleAttendeeCamera?.Invoke(this, new ToggleAttendeePodEventArgs() { State = true, Id = cameraEvent.Data.Participant.Id, PodNumber = (int)cameraEvent.Data.PodNumber, Name = cameraEvent.Data.Participant.Name });
+                            ToggleAttendeeCamera?.Invoke(this, new ToggleAttendeePodEventArgs() { State = true, Id = cameraEvent.Data.Participant.Id, PodNumber = cameraEvent.Data.PodNumber, Name = cameraEvent.Data.Participant.Name });
                             ParticipantsViewModel.NextAvailableAttendeePod = NextAvailablePod();
                         }
                         else
@@ -1225,7 +1226,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
         public async void SendEndMeetingEvent() {
             var socketEvent = new EndMeetingEvent(Meeting.Id, Meeting.Me);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
 
         public void LeaveThisMeeting() {
@@ -1236,7 +1237,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         }
 
         public void RemoveEventHandler() {
-            LiveMeetingsApp.SocketServer.EventReceived -= socketServerEventHanadler;
+            LiveMeetingsApp.SocketServer.EventReceived -= socketServerEventHandler;
         }
 
         #region presentations
@@ -1247,14 +1248,14 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         public void PreviousSlide() {
             if (AllowPreviousSlide) {
                 var socketEvent = new PresentationChangeSlideEvent(Meeting.Id, Meeting.Me, (slideNumber - 1));
-                LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+                LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
             }
         }
 
         public void NextSlide() {
             if (AllowNextSlide) {
                 var socketEvent = new PresentationChangeSlideEvent(Meeting.Id, Meeting.Me, (slideNumber + 1));
-                LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+                LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
             }
         }
 
@@ -1264,22 +1265,22 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         /// </summary>
         public void SlideByNumber(int slideNumber) {
             var socketEvent = new PresentationChangeSlideEvent(Meeting.Id, Meeting.Me, slideNumber);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
 
         public void PlayVideoSlide(int slide, double currentTime = 0) {
             var socketEvent = PresentationVideoStateEvent.PlayInstance(Meeting.Id, Meeting.Me, slide, currentTime);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
 
         public void PauseVideoSlide(int slide, double currentTime) {
             var socketEvent = PresentationVideoStateEvent.PauseInstance(Meeting.Id, Meeting.Me, slide, currentTime);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
 
         public void EndPresentation() {
             var socketEvent = new PresentationEndEvent(Meeting.Id, Meeting.Me);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
         #endregion
 
@@ -1294,7 +1295,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             OnPropertyChanged("ShowWhiteboard");
             OnPropertyChanged("ShowWhiteboardPalette");
             var socketEvent = new VisibilityStateEvent(Meeting.Id, Meeting.Me, Meeting.Data.Modules.Whiteboard.Visible);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
 
         /// <summary>
@@ -1303,22 +1304,22 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         /// </summary>
         public void DrawWhiteboard(WhiteboardDraw draw) {
             var socketEvent = new WhiteboardDrawEvent(Meeting.Id, Meeting.Me, draw);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
 
         public void UndoWhiteboard() {
             var socketEvent = new WhiteboardUndoEvent(Meeting.Id, Meeting.Me);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
 
         public void RedoWhiteboard() {
             var socketEvent = new WhiteboardRedoEvent(Meeting.Id, Meeting.Me);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
 
         public void ClearWhiteboard() {
             var socketEvent = new WhiteboardClearEvent(Meeting.Id, Meeting.Me);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
         #endregion
 
@@ -1329,22 +1330,22 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         /// </summary>
         public void SendPresenterStreamEvents() {
             var socketMediaAccessEvent = new ToggleMediaAccessEvent(Meeting.Id, Meeting.Me, true);
-            LiveMeetingsApp.SocketServer.Emit("send", socketMediaAccessEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketMediaAccessEvent.ToJObject());
             var socketStreamEvent = new ToggleStreamEvent(Meeting.Id, Meeting.Me, true);
-            LiveMeetingsApp.SocketServer.Emit("send", socketStreamEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketStreamEvent.ToJObject());
         }
 
         public void SendAttendeeStreamEvents() {
             var socketMediaAccessEvent = new ToggleMediaAccessEvent(Meeting.Id, Meeting.Me, true);
-            LiveMeetingsApp.SocketServer.Emit("send", socketMediaAccessEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketMediaAccessEvent.ToJObject());
             var socketStreamEvent = new ToggleStreamEvent(Meeting.Id, Meeting.Me, true);
-            LiveMeetingsApp.SocketServer.Emit("send", socketStreamEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketStreamEvent.ToJObject());
         }
 
         public void ToggleAudio(bool mute) {
             MicMuted = mute;
             var socketEvent = new MuteStreamEvent(Meeting.Id, Meeting.Me, mute);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
 
         /// <summary>
@@ -1352,10 +1353,10 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         /// unknown.
         /// </summary>
         public void ToggleAudio(bool mute, String participantId) {
-            var participant = ParticipantsViewModel.ParticpantById(participantId);
+            var participant = ParticipantsViewModel.ParticipantById(participantId);
             if (participant != null) {
                 var socketEvent = new MuteStreamEvent(Meeting.Id, participant, mute);
-                LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+                LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
             }
         }
 
@@ -1368,14 +1369,14 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             if (IsOwner) { ShowOwnerOverlay = VideoPaused; }
             if (IsPresenter) { ShowPresenterOverlay = VideoPaused; }
             var socketEvent = new PauseStreamEvent(Meeting.Id, Meeting.Me, pause);
-            LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
         }
 
         public void ToggleVideo(bool pause, String participantId) {
-            var participant = ParticipantsViewModel.ParticpantById(participantId);
+            var participant = ParticipantsViewModel.ParticipantById(participantId);
             if (participant != null) {
                 var socketEvent = new PauseStreamEvent(Meeting.Id, participant, pause);
-                LiveMeetingsApp.SocketServer.Emit("send", socketEvent.ToJObject());
+                LiveMeetingsApp.SocketServer.Emit(EmitType.Send, socketEvent.ToJObject());
             }
         }
 

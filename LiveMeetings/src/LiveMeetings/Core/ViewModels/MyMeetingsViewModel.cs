@@ -9,6 +9,7 @@ using Com.BribeRa.LiveMeetings.Core.Pages;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.Services;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
+using Com.BribeRa.Mobile.SocketServer;
 using Xamarin.Forms;
 
 namespace Com.BribeRa.LiveMeetings.Core.ViewModels
@@ -151,7 +152,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                 IsLoading = false;
                 return new LaunchMeetingToken { Code = 500, Message = AppResources.LaunchMeetingError };
             }
-            LiveMeetingsApp.SocketServer.Emit("send", new ValidateOwnerEvent(lookup.Hash, launchToken.Token).ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, new ValidateOwnerEvent(lookup.Hash, launchToken.Token).ToJObject());
             return launchToken;
         }
 

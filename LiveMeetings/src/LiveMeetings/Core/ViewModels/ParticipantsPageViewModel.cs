@@ -1,5 +1,6 @@
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
+using Com.BribeRa.Mobile.SocketServer;
 using LiveMeetings.Analytics;
 using System;
 using System.Collections.Generic;
@@ -95,19 +96,19 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         {
             MeetingCurrentStateEvent meetingCurrentStateEvent = new MeetingCurrentStateEvent(Meeting.Id, Meeting.Me);
 
-            LiveMeetingsApp.SocketServer.Emit("send", meetingCurrentStateEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, meetingCurrentStateEvent.ToJObject());
         }
         public void SendVisibilityToggleEvent()
         {
             ParticipantToggleEvent participantToggleEvent = new ParticipantToggleEvent(Meeting.Data.Id, Meeting.Me, !ParticipantsVisible);
 
-            LiveMeetingsApp.SocketServer.Emit("send", participantToggleEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, participantToggleEvent.ToJObject());
         }
         public void SendParticipantBlockEvent(MeetingParticipant blockee)
         {
             ParticipantBlockEvent participantBlockEvent = new ParticipantBlockEvent(Meeting.Data.Id, Meeting.Me, blockee);
 
-            LiveMeetingsApp.SocketServer.Emit("send", participantBlockEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, participantBlockEvent.ToJObject());
         }
         public void SendMakePresenterEvent(MeetingParticipant newPresenter)
         {
@@ -115,7 +116,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             // shows the change even if the server never confirms it.
             newPresenter.Presenter = true;
             PresenterChangeEvent presenterChangeEvent = new PresenterChangeEvent(Meeting.Data.Id, Meeting.Me, newPresenter);
-            LiveMeetingsApp.SocketServer.Emit("send", presenterChangeEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, presenterChangeEvent.ToJObject());
         }
         public void SendToggleAttendeeMicEvent(MeetingParticipant participant)
         {
@@ -125,7 +126,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             bool muted = !participant.Muted;
             participant.Muted = muted;
             MuteStreamEvent ParticipantMuteEvent = new MuteStreamEvent(Meeting.Id, participant, muted);
-            LiveMeetingsApp.SocketServer.Emit("send", ParticipantMuteEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, ParticipantMuteEvent.ToJObject());
         }
 
         public void SendToggleAttendeePodEvent(MeetingParticipant participant)
@@ -138,7 +139,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             participant.PodNumber = attendeePodNumber;
             UpdateParticipant(participant);
             ToggleCameraEvent ParticipantPodToggleEvent = new ToggleCameraEvent(Meeting.Id, Meeting.Me, participant, attendeePodNumber, !participant.CameraOn);
-            LiveMeetingsApp.SocketServer.Emit("send", ParticipantPodToggleEvent.ToJObject());
+            LiveMeetingsApp.SocketServer.Emit(EmitType.Send, ParticipantPodToggleEvent.ToJObject());
         }
         /// <summary>
         /// Stamps the local member's id and privileges onto the participant, so rows can decide
@@ -164,7 +165,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
         /// <summary>
         /// Returns null for a null or empty id and for an unknown id.
         /// </summary>
-        public MeetingParticipant ParticpantById(string id)
+        public MeetingParticipant ParticipantById(string id)
         {
             MeetingParticipant participant = null;
             if (!string.IsNullOrEmpty(id))

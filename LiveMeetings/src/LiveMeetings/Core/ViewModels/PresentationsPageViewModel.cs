@@ -1,6 +1,7 @@
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.SocketServer.Events;
+using Com.BribeRa.Mobile.SocketServer;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -56,7 +57,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             {
                 PresentationStartEvent presentationEvent = new PresentationStartEvent(Meeting.Id, Meeting.Me, result);
 
-                LiveMeetingsApp.SocketServer.Emit("send", presentationEvent.ToJObject());
+                LiveMeetingsApp.SocketServer.Emit(EmitType.Send, presentationEvent.ToJObject());
                 success = true;
             }
             else

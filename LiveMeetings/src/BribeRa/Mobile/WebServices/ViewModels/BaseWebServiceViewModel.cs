@@ -179,9 +179,7 @@ namespace BribeRa.Mobile.WebServices.ViewModels
                         using (JsonTextReader reader = new JsonTextReader(streamReader))
                         {
                             //Using JSON list to generate a List<T>
-                            var tmpResponseWrapper = SharedSerializer.Deserialize<WebServiceResponse<List<T>>>(reader);
-
-                            responseWrapper.Items = new ObservableRangeCollection<T>(tmpResponseWrapper.Result);
+                            responseWrapper.Items = new ObservableRangeCollection<T>(SharedSerializer.Deserialize<WebServiceResponse<List<T>>>(reader).Result);
                         }
                     }
                 }
