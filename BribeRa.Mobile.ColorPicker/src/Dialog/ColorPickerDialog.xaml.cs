@@ -5,7 +5,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BribeRa.Mobile.ColorPicker.Dialog {
 	public partial class ColorPickerDialog : BribeRa.Mobile.Views.CustomDialog {
-		public static readonly BindableProperty SelectedColorProperty = BindableProperty.Create ("SelectedColor", typeof(Color), typeof(ColorPickerDialog), Color.Blue, BindingMode.TwoWay, null, new BindableProperty.BindingPropertyChangedDelegate (OnSelectedColorChanged), null, null, null);
+		public static readonly BindableProperty SelectedColorProperty = BindableProperty.Create ("SelectedColor", typeof(Color), typeof(ColorPickerDialog), Color.Blue, BindingMode.TwoWay, null, OnSelectedColorChanged, null, null, null);
 
 		static void OnSelectedColorChanged(BindableObject bindable, object oldValue, object newValue)
 		{
