@@ -41,10 +41,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Views
         {
             // A BindableProperty callback can fire before InitializeComponent has set
             // ProgressDialog, so it is null-checked here.
-            var uc = (ActivityIndicatorOverlay)bindable;
-            if (uc?.ProgressDialog != null)
+            var overlay = (ActivityIndicatorOverlay)bindable;
+            if (overlay?.ProgressDialog != null)
             {
-                uc.ProgressDialog.Color = (Color)newValue;
+                overlay.ProgressDialog.Color = (Color)newValue;
             }
         }
 
