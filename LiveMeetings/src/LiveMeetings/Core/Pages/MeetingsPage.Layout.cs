@@ -6,6 +6,7 @@ using FFImageLoading.Svg.Forms;
 using Com.BribeRa.LiveMeetings.Core.Controls;
 using Com.BribeRa.LiveMeetings.Core.Extensions;
 using Com.BribeRa.LiveMeetings.Core.Views;
+using Com.BribeRa.Mobile.Theme;
 
 using Microsoft.AppCenter.Crashes;
 using BribeRa.Mobile.Helpers.Pages;
@@ -41,7 +42,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
             var opacityConverter = new ImageOpacityValueConverter();
             Resources = new ResourceDictionary();
             Resources.Add("OpacityConverter", opacityConverter);
-            Style = (Style)Application.Current.Resources["NavigationPage"];
+            Style = (Style)Application.Current.Resources[ThemeConstants.NavigationPageKey];
             this.SetBinding(TitleProperty, "Meeting.Title");
 
             var rootGrid = new Grid

@@ -2,6 +2,7 @@ using System;
 using Com.BribeRa.LiveMeetings.Core.Controls;
 using Com.BribeRa.LiveMeetings.Core.Extensions;
 using Com.BribeRa.LiveMeetings.Core.Services;
+using Com.BribeRa.Mobile.Theme;
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
 using BribeRa.Mobile.Helpers.Pages;
@@ -182,7 +183,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
                 // so large attachments are not decoded at full resolution.
                 var preview = new CachedImage
                 {
-                    BackgroundColor = root.FindColorResource("OverlayOpaque"),
+                    BackgroundColor = root.FindColorResource(ThemeConstants.OverlayOpaqueColorKey),
                     HeightRequest = 200,
                     Aspect = Aspect.AspectFit,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
