@@ -11,6 +11,7 @@ using LiveMeetings.Analytics;
 using BribeRa.Mobile.Helpers.Collections;
 using BribeRa.Mobile.Helpers.Models;
 using BribeRa.Mobile.WebServices.Models;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Xamarin.Essentials;
 
 namespace BribeRa.Mobile.WebServices.ViewModels
@@ -1411,9 +1412,9 @@ namespace BribeRa.Mobile.WebServices.ViewModels
         {
             if (System.Net.HttpStatusCode.Unauthorized.Equals(response.StatusCode))
             {
-                if (response.Headers.Contains("TF-Unauthorized-Reason"))
+                if (response.Headers.Contains(HttpHeaders.TimeoutUnauthorizedKey))
                 {
-                    if (string.Equals(response.Headers.GetValues("TF-Unauthorized-Reason").First(), "auth-token-expired"))
+                    if (string.Equals(response.Headers.GetValues(HttpHeaders.TimeoutUnauthorizedKey).First(), HttpHeaders.TimeoutUnauthorizedValue))
                     {
                         return true;
                     }
@@ -1430,8 +1431,8 @@ namespace BribeRa.Mobile.WebServices.ViewModels
         /// </summary>
         private void appendAuthHeader(HttpClient client)
         {
-            client.DefaultRequestHeaders.Remove("authorization");
-            client.DefaultRequestHeaders.Add("authorization", $"Bearer {Token?.Token}");
+            client.DefaultRequestHeaders.Remove(HttpHeaders.AuthorizationHeaderKey);
+            client.DefaultRequestHeaders.Add(HttpHeaders.AuthorizationHeaderKey, string.Format(HttpHeaders.AuthorizationHeaderValue, Token?.Token));
         }
     }
 }

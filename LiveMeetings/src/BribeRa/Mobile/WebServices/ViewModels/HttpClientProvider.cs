@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Xamarin.Forms;
 
 namespace BribeRa.Mobile.WebServices.ViewModels
@@ -44,10 +44,10 @@ namespace BribeRa.Mobile.WebServices.ViewModels
 		{
 			// Default headers are added once per client, so each request carries the platform, app
 			// name, version and auth type.
-			client.DefaultRequestHeaders.Add("x-platform", Device.RuntimePlatform.ToLower());
-			client.DefaultRequestHeaders.Add("x-application", appName);
-			client.DefaultRequestHeaders.Add("x-application-version", appVersion.ToString());
-			client.DefaultRequestHeaders.Add("TF-Authorization-Type", "V4");
+			client.DefaultRequestHeaders.Add(HttpHeaders.PlatformHeaderKey, Device.RuntimePlatform.ToLower());
+			client.DefaultRequestHeaders.Add(HttpHeaders.AppHeaderKey, appName);
+			client.DefaultRequestHeaders.Add(HttpHeaders.AppVersionHeaderKey, appVersion.ToString());
+			client.DefaultRequestHeaders.Add(HttpHeaders.AuthorizationTypeKey, "V4");
 			client.Timeout = timeout;
 		}
 	}
