@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Pages;
 using Com.BribeRa.LiveMeetings.Core.Resources;
@@ -277,7 +278,7 @@ namespace Com.BribeRa.LiveMeetings.Core
             });
             // Subscribers match on these message strings, so they must stay in step with
             // "AppResuming" below.
-            MessagingCenter.Send(this, "AppPausing");
+            MessagingCenter.Send(this, Messages.AppPausing);
         }
 
         protected override void OnResume()
@@ -285,7 +286,7 @@ namespace Com.BribeRa.LiveMeetings.Core
             AnalyticsHelper.JustLog("AppResuming", new System.Collections.Generic.Dictionary<string, string>() {
                 { "SocketServerConnected", server.IsConnected().ToString() }
             });
-            MessagingCenter.Send(this, "AppResuming");
+            MessagingCenter.Send(this, Messages.AppResuming);
         }
 
         #region Alert/Notification

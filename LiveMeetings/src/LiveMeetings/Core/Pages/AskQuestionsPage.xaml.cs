@@ -1,3 +1,4 @@
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.Services;
 using System;
@@ -29,7 +30,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
             // The subscription lives only while the page is showing and is dropped in
             // OnDisappearing, so a hidden page never reacts to the host's toggle.
-            MessagingCenter.Subscribe<MeetingsPageViewModel>(this, "QuestionsToggled", visibilityToggled);
+            MessagingCenter.Subscribe<MeetingsPageViewModel>(this, Messages.QuestionsToggled, visibilityToggled);
 
             // QuestionsShowing tells the toggle handler whether this page is still on screen to be
             // closed.
@@ -41,7 +42,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
         {
             base.OnDisappearing();
 
-            MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, "QuestionsToggled");
+            MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, Messages.QuestionsToggled);
             ViewModel.QuestionsShowing = false;
         }
 

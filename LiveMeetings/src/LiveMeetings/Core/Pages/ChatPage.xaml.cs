@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Threading.Tasks;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.ViewModels;
@@ -66,7 +67,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 
             // The subscription lives only while the page is visible, so a toggle sent while the
             // page is hidden never reaches it.
-            MessagingCenter.Subscribe<MeetingsPageViewModel>(this, "ChatToggled",
+            MessagingCenter.Subscribe<MeetingsPageViewModel>(this, Messages.ChatToggled,
                 (sender) => visibilityToggled(sender));
             // leave relies on this flag to tell whether this page is the one being shown.
             ViewModel.ChatShowing = true;
@@ -77,7 +78,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
             base.OnDisappearing();
             // This unsubscribe has to match the Subscribe in OnAppearing, or a hidden page would
             // keep reacting to toggles.
-            MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, "ChatToggled");
+            MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, Messages.ChatToggled);
             ViewModel.ChatShowing = false;
         }
 

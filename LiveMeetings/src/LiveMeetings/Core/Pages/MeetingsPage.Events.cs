@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Com.BribeRa.LiveMeetings.Core.Controls;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Resources;
@@ -155,7 +156,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
          ViewModel.DrawOnWhiteboard += (object sender, WhiteboardDrawEventArgs args) => {
             // Actions other than draw, redo, undo and clear are ignored. The colour is parsed on
             // the event thread and only the canvas change is marshalled to the main thread.
-            if (string.Equals("draw", args.Draw.Action)) {
+            if (string.Equals(WhiteboardAction.Draw, args.Draw.Action)) {
                var color = Color.Black;
                try {
                   // Marker colour is expected as "rgba(r, g, b, a)" with r, g, b as 0–255 integers
@@ -179,15 +180,15 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
                Device.BeginInvokeOnMainThread(() => {
                   Whiteboard.DrawLine(color, args.Draw);
                });
-            } else if (string.Equals("redo", args.Draw.Action)) {
+            } else if (string.Equals(WhiteboardAction.Redo, args.Draw.Action)) {
                Device.BeginInvokeOnMainThread(() => {
                   Whiteboard.Redo();
                });
-            } else if (string.Equals("undo", args.Draw.Action)) {
+            } else if (string.Equals(WhiteboardAction.Undo, args.Draw.Action)) {
                Device.BeginInvokeOnMainThread(() => {
                   Whiteboard.Undo();
                });
-            } else if (string.Equals("clear", args.Draw.Action)) {
+            } else if (string.Equals(WhiteboardAction.Clear, args.Draw.Action)) {
                Device.BeginInvokeOnMainThread(() => {
                   Whiteboard.Clear();
                });
@@ -455,13 +456,13 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
          DesktopStream.Stop();
          DesktopStream.Release();
 
-         MessagingCenter.Unsubscribe<MeetingsPageViewModel, int>(this, "QuestionsCount");
-         MessagingCenter.Unsubscribe<AnswerQuestionViewModel, int>(this, "QuestionsCount");
+         MessagingCenter.Unsubscribe<MeetingsPageViewModel, int>(this, Messages.QuestionCount);
+         MessagingCenter.Unsubscribe<AnswerQuestionViewModel, int>(this, Messages.QuestionCount);
 
          // The pause and resume subscriptions are removed only on Android.
          if (Device.RuntimePlatform.Equals("Android")) {
-            MessagingCenter.Unsubscribe<LiveMeetingsApp>(this, "AppPausing");
-            MessagingCenter.Unsubscribe<LiveMeetingsApp>(this, "AppResuming");
+            MessagingCenter.Unsubscribe<LiveMeetingsApp>(this, Messages.AppPausing);
+            MessagingCenter.Unsubscribe<LiveMeetingsApp>(this, Messages.AppResuming);
          }
       }
 

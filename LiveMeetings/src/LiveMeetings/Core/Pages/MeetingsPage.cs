@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Com.BribeRa.LiveMeetings.Core.ViewModels;
 using FFImageLoading.Forms;
 using BribeRa.Mobile.Helpers.Pages;
@@ -143,22 +144,22 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
             setupPresentationEvents();
             setupWhiteboardEvents();
 
-            MessagingCenter.Subscribe<MeetingsPageViewModel, int>(this, "QuestionsCount", (sender, count) => {
+            MessagingCenter.Subscribe<MeetingsPageViewModel, int>(this, Messages.QuestionCount, (sender, count) => {
                 this.questionCount(count);
             });
 
-            MessagingCenter.Subscribe<AnswerQuestionViewModel, int>(this, "QuestionsCount", (sender, count) => {
+            MessagingCenter.Subscribe<AnswerQuestionViewModel, int>(this, Messages.QuestionCount, (sender, count) => {
                 this.questionCount(count);
             });
 
-            MessagingCenter.Subscribe<MeetingsPageViewModel>(this, "KillStreams", this.killStreams);
+            MessagingCenter.Subscribe<MeetingsPageViewModel>(this, Messages.KillStreams, this.killStreams);
 
             // The pause/resume handling is registered only on Android, where the presenter's
             // outgoing stream is stopped while the app is in the background and restarted on
             // resume.
             if(Device.RuntimePlatform.Equals("Android"))
             {			
-                MessagingCenter.Subscribe<LiveMeetingsApp>(this, "AppPausing", (sender) =>
+                MessagingCenter.Subscribe<LiveMeetingsApp>(this, Messages.AppPausing, (sender) =>
                 {
                     if (ViewModel.IsPresenter)
                     {
@@ -166,7 +167,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
                     }
                 });
 
-                MessagingCenter.Subscribe<LiveMeetingsApp>(this, "AppResuming", (sender) =>
+                MessagingCenter.Subscribe<LiveMeetingsApp>(this, Messages.AppResuming, (sender) =>
                 {
                     if (ViewModel.IsPresenter)
                     {

@@ -1,4 +1,5 @@
 using LiveMeetings.Analytics;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.Services;
 using Com.BribeRa.LiveMeetings.Core.Models;
@@ -144,7 +145,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 			// ignored.
 			ViewModel.DrawOnWhiteboard += (object sender, WhiteboardDrawEventArgs args) => 
 			{
-				if (string.Equals ("draw", args.Draw.Action))
+				if (string.Equals (WhiteboardAction.Draw, args.Draw.Action))
 				{
 					Color color = Color.Black;
 					try
@@ -169,19 +170,19 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 						Whiteboard.DrawLine (color, args.Draw);
 					});
 				}
-				else if (string.Equals ("redo", args.Draw.Action))
+				else if (string.Equals (WhiteboardAction.Redo, args.Draw.Action))
 				{
 					Device.BeginInvokeOnMainThread (() => {
 						Whiteboard.Redo ();
 					});
 				}
-				else if (string.Equals ("undo", args.Draw.Action))
+				else if (string.Equals (WhiteboardAction.Undo, args.Draw.Action))
 				{
 					Device.BeginInvokeOnMainThread (() => {
 						Whiteboard.Undo ();
 					});
 				}
-				else if (string.Equals ("clear", args.Draw.Action))
+				else if (string.Equals (WhiteboardAction.Clear, args.Draw.Action))
 				{
 					Device.BeginInvokeOnMainThread (() => {
 						Whiteboard.Clear ();
@@ -313,13 +314,13 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 				}
 			}
 
-			MessagingCenter.Unsubscribe<MeetingsPageViewModel, int>(this, "QuestionsCount");
-			MessagingCenter.Unsubscribe<AnswerQuestionViewModel, int>(this, "QuestionsCount");
+			MessagingCenter.Unsubscribe<MeetingsPageViewModel, int>(this, Messages.QuestionCount);
+			MessagingCenter.Unsubscribe<AnswerQuestionViewModel, int>(this, Messages.QuestionCount);
 
 			if (Device.RuntimePlatform.Equals("Android"))
 			{
-				MessagingCenter.Unsubscribe<LiveMeetingsApp>(this, "AppPausing");
-				MessagingCenter.Unsubscribe<LiveMeetingsApp>(this, "AppResuming");
+				MessagingCenter.Unsubscribe<LiveMeetingsApp>(this, Messages.AppPausing);
+				MessagingCenter.Unsubscribe<LiveMeetingsApp>(this, Messages.AppResuming);
 			}
 
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Com.BribeRa.LiveMeetings.Core.Controls;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Views;
@@ -218,33 +219,33 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
       
       setupChat();
       
-      MessagingCenter.Subscribe<MeetingsPageViewModel, int>(this, "QuestionsCount",
+      MessagingCenter.Subscribe<MeetingsPageViewModel, int>(this, Messages.QuestionCount,
         (sender, count) =>
         {
           questionCount(count);
         });
 
-      MessagingCenter.Subscribe<AnswerQuestionViewModel, int>(this, "QuestionsCount",
+      MessagingCenter.Subscribe<AnswerQuestionViewModel, int>(this, Messages.QuestionCount,
         (sender, count) =>
       {
         questionCount(count);
       });
       
-      MessagingCenter.Subscribe<MeetingsPageViewModel>(this, "KillStreams",
+      MessagingCenter.Subscribe<MeetingsPageViewModel>(this, Messages.KillStreams,
         killStreams);
       
       // Only Android stops the presenter's outgoing stream when the app pauses and starts it again
       // on resume. Other platforms keep it running.
       if (Device.RuntimePlatform.Equals("Android"))
       {
-        MessagingCenter.Subscribe<LiveMeetingsApp>(this, "AppPausing",
+        MessagingCenter.Subscribe<LiveMeetingsApp>(this, Messages.AppPausing,
           (sender) =>
           {
             if (ViewModel.IsPresenter)
               HostStream.Stop();
           });
 
-        MessagingCenter.Subscribe<LiveMeetingsApp>(this, "AppResuming",
+        MessagingCenter.Subscribe<LiveMeetingsApp>(this, Messages.AppResuming,
           (sender) =>
           {
             if (ViewModel.IsPresenter)
@@ -306,7 +307,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
       // These four subscriptions are taken on each appearance and dropped in OnDisappearing, so
       // they are live only while the page is on screen. The subscriptions made in the constructor
       // are never removed here.
-      MessagingCenter.Subscribe<MeetingsPageViewModel>(this, "ParticipantsToggled",
+      MessagingCenter.Subscribe<MeetingsPageViewModel>(this, Messages.ParticipantsToggled,
         sender =>
         {
           Device.BeginInvokeOnMainThread(()=>
@@ -325,7 +326,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
           }
         });
 
-      MessagingCenter.Subscribe<MeetingsPageViewModel>(this, "ChatToggled",
+      MessagingCenter.Subscribe<MeetingsPageViewModel>(this, Messages.ChatToggled,
         sender =>
         {
           Device.BeginInvokeOnMainThread(()=>
@@ -343,7 +344,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
           }
         });
       
-      MessagingCenter.Subscribe<MeetingsPageViewModel>(this, "PaletteToggled",
+      MessagingCenter.Subscribe<MeetingsPageViewModel>(this, Messages.WhiteboardPaletteToggled,
         sender =>
         {
           Device.BeginInvokeOnMainThread(()=>
@@ -351,7 +352,7 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
             WhiteboardPaletteVisibility.Source = ViewModel.ShowWhiteboard ? "ic_visibility_white_24dp" : "ic_visibility_off_white_24dp";
           });
         });
-      MessagingCenter.Subscribe<MeetingsPageViewModel>(this, "QuestionsToggled",
+      MessagingCenter.Subscribe<MeetingsPageViewModel>(this, Messages.QuestionsToggled,
         sender =>
         {
           Device.BeginInvokeOnMainThread(()=>
@@ -394,10 +395,10 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
     protected override void OnDisappearing()
     {
       base.OnDisappearing();
-      MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, "ParticipantsToggled");
-      MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, "ChatToggled");
-      MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, "PaletteToggled");
-      MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, "QuestionsToggled");
+      MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, Messages.ParticipantsToggled);
+      MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, Messages.ChatToggled);
+      MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, Messages.WhiteboardPaletteToggled);
+      MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, Messages.QuestionsToggled);
     }
     /// <summary>
     /// Returning true consumes the hardware back press, so the page stays until the leave is

@@ -1,4 +1,5 @@
 using System;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.LiveMeetings.Core.Resources;
 using Com.BribeRa.LiveMeetings.Core.ViewModels;
@@ -48,14 +49,14 @@ namespace Com.BribeRa.LiveMeetings.Core.Pages
 			base.OnAppearing();
 			// The subscription lasts only while the page is shown and is dropped in
 			// OnDisappearing, so a hidden page never pops itself or rebuilds its toolbar.
-			MessagingCenter.Subscribe<MeetingsPageViewModel>(this, "ParticipantsToggled", visibilityToggled);
+			MessagingCenter.Subscribe<MeetingsPageViewModel>(this, Messages.ParticipantsToggled, visibilityToggled);
 			ViewModel.ParticipantsShowing = true;
 		}
 
 		protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
-			MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, "ParticipantsToggled");
+			MessagingCenter.Unsubscribe<MeetingsPageViewModel>(this, Messages.ParticipantsToggled);
             // Clearing the list on leave means the next visit starts empty until the owner's
             // refresh or the guest's load fills it again.
             ViewModel.Participants = null;

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Input;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Com.BribeRa.LiveMeetings.Core.Events;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using Com.BribeRa.Mobile.SocketServer;
@@ -39,7 +40,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels {
 			// update a badge.
 			AnswerCommand = new Command<ParticipantQuestion>((question) => {
 				Questions.Remove(question);
-				MessagingCenter.Send(this, "QuestionsCount", Questions.Count);
+				MessagingCenter.Send(this, Messages.QuestionCount, Questions.Count);
 			});
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using Com.BribeRa.LiveMeetings.Core.Constants;
 using Com.BribeRa.LiveMeetings.Core.Models;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
@@ -529,7 +530,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                 {
                     for (var i = Meeting.Data.Modules.Whiteboard.HistoryStep; i > 0; i--)
                     {
-                        DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "undo" } });
+                        DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = WhiteboardAction.Undo } });
                     }
                 }
             }
@@ -779,7 +780,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     Meeting.Data.Modules.Chat.Enabled = chatEnabledEvent.Data.Enabled;
                     // Subscribers to "ChatToggled" read Meeting.Data after this, so the flag is
                     // written before the message is sent.
-                    MessagingCenter.Send(this, "ChatToggled");
+                    MessagingCenter.Send(this, Constants.Messages.ChatToggled);
                     if (chatEnabledEvent.Data.Enabled)
                     {
                         // Host toggles show a toast only to non-owners on tablets.
@@ -805,7 +806,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     //Get the state of Participants Enabled
                     var participantEnabledEvent = args.Response.GetResponse().ToObject<EnabledStateEvent>();
                     Meeting.Data.Modules.Participants.Enabled = participantEnabledEvent.Data.Enabled;
-                    MessagingCenter.Send(this, "ParticipantsToggled");
+                    MessagingCenter.Send(this, Constants.Messages.ParticipantsToggled);
                     if (participantEnabledEvent.Data.Enabled)
                     {
                         //Refresh our list of participants.
@@ -830,7 +831,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                 case SocketEventType.ToggleQuestionAccess:
                     var questionsVisibleEvent = args.Response.GetResponse().ToObject<QuestionsToggleEvent>();
                     this.AnswerQuestionViewModel.QuestionsVisible = questionsVisibleEvent.Data.Enabled;
-                    MessagingCenter.Send(this, "QuestionsToggled");
+                    MessagingCenter.Send(this, Constants.Messages.QuestionsToggled);
 
                     if (questionsVisibleEvent.Data.Enabled)
                     {
@@ -1024,7 +1025,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     }
                     break;
                 case SocketEventType.WhiteboardClear:
-                    DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "clear" } });
+                    DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = WhiteboardAction.Clear } });
                     break;
                 case SocketEventType.WhiteboardDraw:
                     var drawWhiteboardEvent = args.Response.GetResponse().ToObject<WhiteboardDrawEvent>();
@@ -1032,7 +1033,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                         // The action is set to "draw" before the stroke is stored, so the history
                         // replay draws it. The stroke is stored only when a DrawOnWhiteboard
                         // handler is attached.
-                        drawWhiteboardEvent.Data.Action = "draw";
+                        drawWhiteboardEvent.Data.Action = WhiteboardAction.Draw;
                         Meeting.Data.Modules.Whiteboard.AddHistory(drawWhiteboardEvent.Data);
                         // This user's own strokes are stored but not redrawn, since they are
                         // already on the local board.
@@ -1042,15 +1043,15 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                     }
                     break;
                 case SocketEventType.WhiteboardUndo:
-                    DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "undo" } });
+                    DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = WhiteboardAction.Undo } });
                     break;
                 case SocketEventType.WhiteboardRedo:
-                    DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "redo" } });
+                    DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = WhiteboardAction.Redo } });
                     break;
                 case SocketEventType.WhiteboardVisibility:
                     var toggleWhiteboardVisibilityEvent = args.Response.GetResponse().ToObject<VisibilityStateEvent>();
                     Meeting.Data.Modules.Whiteboard.Visible = toggleWhiteboardVisibilityEvent.Data.Visible;
-                    MessagingCenter.Send(this, "PaletteToggled");
+                    MessagingCenter.Send(this, Constants.Messages.WhiteboardPaletteToggled);
                     OnPropertyChanged("ShowWhiteboard");
 
                     // The first time the board becomes visible, the stored history is replayed the
@@ -1066,7 +1067,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
 
                             if (Meeting.Data.Modules.Whiteboard.HistoryStep != 0) {
                                 for (var i = Meeting.Data.Modules.Whiteboard.HistoryStep; i > 0; i--) {
-                                    DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = "undo" } });
+                                    DrawOnWhiteboard?.Invoke(this, new WhiteboardDrawEventArgs() { Draw = new WhiteboardDraw() { Action = WhiteboardAction.Undo } });
                                 }
                             }
                         }
@@ -1132,7 +1133,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
                             var currentMessage = currentEvent.Data.Message;
                             // The count sent is the number of questions before ReceiveQuestion
                             // plus one, so it matches the list once the new question is added.
-                            MessagingCenter.Send<MeetingsPageViewModel, int>(this, "QuestionsCount", this.AnswerQuestionViewModel.Questions.Count + 1);
+                            MessagingCenter.Send<MeetingsPageViewModel, int>(this, Constants.Messages.QuestionCount, this.AnswerQuestionViewModel.Questions.Count + 1);
                             this.AnswerQuestionViewModel.ReceiveQuestion(currentMessage.User, currentMessage.Question, currentMessage.TimeStamp);
                         }
                     break;
@@ -1193,7 +1194,7 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             AnalyticsHelper.JustLog("MeetingEnded", new Dictionary<string, string>() { { "Blocked", blocked.ToString() } });
 
             RemoveEventHandler();
-            MessagingCenter.Send(this, "KillStreams");
+            MessagingCenter.Send(this, Constants.Messages.KillStreams);
             if (!blocked) {
 
                 // The owner ended the meeting, so only other participants see the "host ended"
