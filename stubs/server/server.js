@@ -316,7 +316,8 @@ const server = http.createServer(async (req, res) => {
 });
 
 // ---------------------------------------------------------------- meeting socket
-const io = new Server(server, { allowEIO3: true, cors: { origin: '*' } });
+// The app's socket library waits pingTimeout from its own ping, so it needs the 60 s of the servers of its day.
+const io = new Server(server, { allowEIO3: true, pingTimeout: 60000, cors: { origin: '*' } });
 // The app's socket library (Engine.IO protocol 3) reads the text of a polling payload as UTF-8
 // bytes written one character each, as the servers of its day wrote it.
 io.engine.on('connection', (socket) => {
