@@ -211,14 +211,14 @@ namespace Com.BribeRa.LiveMeetings.Core.ViewModels
             // reloads that overlap neither share a list nor read the map while an update writes
             // it; the Participants setter then shows the sorted list.
             var participants = new ObservableCollection<MeetingParticipant>();
-            var participantsById = ParticipantsById?.Values.ToList();
+            var participantsCopy = ParticipantsById?.Values.ToList();
             var reload = System.Threading.Interlocked.Increment(ref reloads);
             await Task.Run(() =>
             {
 
-                if ((participantsById != null) && (participantsById.Count > 0))
+                if ((participantsCopy != null) && (participantsCopy.Count > 0))
                 {
-                    foreach (MeetingParticipant participant in participantsById)
+                    foreach (MeetingParticipant participant in participantsCopy)
                     {
                         participant.MeId = Me.Id;
                         participant.OwnerPrivilege = Me.Owner;
